@@ -1,0 +1,327 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Runtime.InteropServices;
+
+using TORTEZA.PrinoVex.Recovery.HyperVEngine;
+
+namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
+{
+    /// <summary>
+    /// This is use to identifies the valid and all partition from a Fixed Type VHD.
+    /// </summary>
+    public class PartitionManager : HelperBaseClass
+    {
+        #region Private Membes
+
+        /// <summary>
+        /// Counts the partitions added so far across recursive calls; it gives the number in
+        /// "PartitionN".
+        /// </summary>
+        private int m_PartNo;
+
+        /// <summary>
+        /// Offsets of the partition tables already read in the current scan
+        /// </summary>
+        private HashSet<long> m_VisitedTableOffsets;
+
+        #endregion
+
+        #region public Members
+
+        /// <summary>
+        /// All Valid and Partitions stored in this arraylist
+        /// </summary>
+        public ArrayList m_AllPartitions;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="p_strVHDFilePath"></param>
+        /// <param name="p_objMemMappedFile"></param>
+        public PartitionManager(string p_strVHDFilePath, CMemoryMappedFile p_objMemMappedFile)
+            : base(p_strVHDFilePath, p_objMemMappedFile)
+        {
+            m_PartNo = 1;
+            m_AllPartitions = null;
+            m_AllPartitions = new ArrayList();
+            // It starts at 0 and is incremented before use, so the first name is "Partition1".
+            m_PartNo = 0;
+            // Guards against extended-table chains that loop back to a table already read.
+            m_VisitedTableOffsets = new HashSet<long>();
+        }
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Creates a list of all the partitions for the provided Fixed VHD passed in by the user.
+        /// </summary>
+        /// <param name="p_lOffset">File offset to read data from</param>
+        /// <param name="f_bFirstEBRFoundFlag">Boolean value to indicate if EBR is found or not</param>
+        /// <param name="f_lFirstEBROffset">File offset for EBR</param>
+        /// <returns></returns>
+        public ArrayList ReadAllPartitions(ref long p_lOffset, bool f_bFirstEBRFoundFlag, long f_lFirstEBROffset)
+        {
+            int iReadStatus = 0;
+            int iSize = SECTOR_SIZE;
+            byte[] bytBuffer = new byte[iSize];
+            PartitionMetaData objParMetaData = null;
+            long lOffSet = 0;
+            VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL objMbrPartTable;
+
+            try
+            {
+                if (!f_bFirstEBRFoundFlag)
+                {
+                    // Only the top-level call clears the visited set; recursive calls pass the
+                    // flag as true, so the set persists for the whole scan.
+                    m_VisitedTableOffsets.Clear();
+                }
+                m_VisitedTableOffsets.Add(p_lOffset);
+
+                iReadStatus = ReadData(out bytBuffer, ref p_lOffset, ref iSize);
+                if (iReadStatus > 0)
+                {
+                    objMbrPartTable = new VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL();
+                    GCHandle Handle_Bytes_To_Struct = GCHandle.Alloc(bytBuffer, GCHandleType.Pinned);
+                    IntPtr TempIntPtr = Handle_Bytes_To_Struct.AddrOfPinnedObject();
+                    // Copies the four 16-byte table entries at 446 over the start of the same
+                    // pinned buffer, then marshals the struct from there; this overwrites the
+                    // buffer's first 64 bytes.
+                    Marshal.Copy(bytBuffer, 446, TempIntPtr, 64);
+                    objMbrPartTable = (VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL)Marshal.PtrToStructure(TempIntPtr,
+                                                    typeof(VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL));
+                    Handle_Bytes_To_Struct.Free();
+
+                    //For-Loop executed four times as there are 4 partitions in the MBR Table
+                    for (int iCnt = 0; iCnt < 4; iCnt++)
+                    {
+                        //If Found No Partition
+                        if ((0 == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE)
+                            && (0 == objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest)
+                            && (0 == objMbrPartTable.m_partition[iCnt].m_uiPartitionSize))
+                        {
+                            // An all-zero entry ends the table, and entries after it are not
+                            // examined.
+                            break;
+                        }
+
+                        // Check in MBR for Extended Partitions
+                        if (5 == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE
+                            || 15 == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE)
+                        {
+                            if (!f_bFirstEBRFoundFlag)
+                            {
+                                // The first EBR is located relative to this table; every later
+                                // link is relative to that first EBR, which is the
+                                // extended-partition base.
+                                lOffSet = p_lOffset + (objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest * (long)SECTOR_SIZE);
+                                f_lFirstEBROffset = lOffSet;
+                                f_bFirstEBRFoundFlag = true;
+                            }
+                            else
+                            {
+                                lOffSet = f_lFirstEBROffset + (objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest * (long)SECTOR_SIZE);
+                            }
+                            // Skipping an already-read offset stops endless recursion on a cyclic
+                            // chain.
+                            if (m_VisitedTableOffsets.Contains(lOffSet))
+                            {
+                                m_objLogFile.Error("PartitionManager : ReadAllPartitions()-> Partition table at offset " + lOffSet + " already read");
+                                continue;
+                            }
+                            ReadAllPartitions(ref lOffSet, f_bFirstEBRFoundFlag, f_lFirstEBROffset);
+                        }
+                        else
+                        {
+                            objParMetaData = new PartitionMetaData();
+
+                            objParMetaData.m_PARTITION_TYPE =  (VHDCommonStructures.PARTITION_TYPE)objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE;
+
+                            if ((5 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (15 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (14 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (6 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (11 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (12 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (7 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (1 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                (4 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE))
+                            {
+                                // An unsupported type ends the whole scan at this level and
+                                // returns what has been collected, so later entries in this table
+                                // are not read.
+                                return m_AllPartitions;
+                            }
+                            m_PartNo++;
+
+                            //Each element of the arraylist should contain ->  Partition Offset, Size of partion, Partition name and FirstDataEntryBlockOffset.
+                            //Convert the Logical offset we got for the MBR into Physical offset.   
+                            objParMetaData.m_uiOffsetInSectors = ((uint)p_lOffset / SECTOR_SIZE) + objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest;
+                            objParMetaData.m_uiTotalSizeInSectors = objMbrPartTable.m_partition[iCnt].m_uiPartitionSize;
+
+                            //These are in bytes.
+                            objParMetaData.m_lOffsetInBytes = p_lOffset + (objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest * (long)SECTOR_SIZE);
+
+                            //Find The Type Of The Partition
+                            objParMetaData.m_PARTITION_TYPE = PartitionTypeFinderFromBootSector(objParMetaData.m_lOffsetInBytes, SECTOR_SIZE, objParMetaData.m_PARTITION_TYPE);
+
+                            // This is the table offset plus the size, not the partition's end;
+                            // m_lActualSizeInBytes holds the size alone.
+                            objParMetaData.m_lTotalSizeInBytes = p_lOffset + (objMbrPartTable.m_partition[iCnt].m_uiPartitionSize * (long)SECTOR_SIZE);
+
+                            objParMetaData.m_lActualSizeInBytes = objMbrPartTable.m_partition[iCnt].m_uiPartitionSize * (long)SECTOR_SIZE;
+
+                            objParMetaData.m_strPartitionName = "Partition" + m_PartNo;
+
+                            m_AllPartitions.Add(objParMetaData);
+                        }
+                    }
+                }
+            }
+            catch (Exception objException)
+            {
+                m_objLogFile.Error("PartitionManager : ReadAllPartitions()->" + objException);
+            }
+            return m_AllPartitions;
+        }
+
+        /// <summary>
+        /// Reads one sector at p_loffset and checks the OEM ID at bytes 3-11. A match returns NTFS
+        /// or a FAT type; otherwise the type passed in is returned unchanged.
+        /// </summary>
+        public VHDCommonStructures.PARTITION_TYPE PartitionTypeFinderFromBootSector(long p_loffset, int p_Size, VHDCommonStructures.PARTITION_TYPE p_oldPartitionType)
+        {
+            byte[] p_byteBootSector = null;
+            int int_readbyte = 0;
+            VHDCommonStructures.PARTITION_TYPE p_PartitionType = p_oldPartitionType;
+            try
+            {
+                int_readbyte = ReadData(out p_byteBootSector, ref p_loffset, ref p_Size);
+
+                if (int_readbyte > 0)
+                {
+                    if ((p_byteBootSector[3] == 0x4E) && (p_byteBootSector[4] == 0x54) && (p_byteBootSector[5] == 0x46) && (p_byteBootSector[6] == 0x53))
+                    {
+                        p_PartitionType = VHDCommonStructures.PARTITION_TYPE.NTFS;
+                    }
+                    else if
+                      (
+                        //FAT32 xp
+                        (p_byteBootSector[3] == 0x4D) && (p_byteBootSector[4] == 0x53) && (p_byteBootSector[5] == 0x44) && (p_byteBootSector[6] == 0x4F) && (p_byteBootSector[7] == 0x53) && (p_byteBootSector[8] == 0x35) && (p_byteBootSector[9] == 0x2E) && (p_byteBootSector[10] == 0x30) && (p_byteBootSector[11] == 0x00)
+                        //FAT32 windows 7
+                        || (p_byteBootSector[3] == 0x50) && (p_byteBootSector[4] == 0x4B) && (p_byteBootSector[5] == 0x57) && (p_byteBootSector[6] == 0x49) && (p_byteBootSector[7] == 0x4E) && (p_byteBootSector[8] == 0x34) && (p_byteBootSector[9] == 0x2E) && (p_byteBootSector[10] == 0x31) && (p_byteBootSector[11] == 0x00)
+                        //FAT32 window Vista
+                        || (p_byteBootSector[3] == 0x4D) && (p_byteBootSector[4] == 0x53) && (p_byteBootSector[5] == 0x57) && (p_byteBootSector[6] == 0x49) && (p_byteBootSector[7] == 0x4E) && (p_byteBootSector[8] == 0x34) && (p_byteBootSector[9] == 0x2E) && (p_byteBootSector[10] == 0x31) && (p_byteBootSector[11] == 0x00)
+                      )
+                    {
+                        p_PartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
+                        p_PartitionType = FATPartitionTypeFinder(ref p_byteBootSector, p_PartitionType);
+                    }
+                }
+                else
+                {
+                    m_objLogFile.Error("InSide PartitionManager : PartitionTypeFinderFromBootSector()   Error In Reading The Boot Sector");
+                    return p_oldPartitionType;
+                }
+                // Both branches give the same result, so the method returns p_PartitionType either
+                // way.
+                if (p_PartitionType == p_oldPartitionType)
+                {
+                    p_PartitionType = p_oldPartitionType;
+                }
+                else
+                {
+                    return p_PartitionType;
+                }
+
+            }
+            catch (Exception objException)
+            {
+                m_objLogFile.Error("Inside PartitionManager : PartitionTypeFinderFromBootSector()" + objException.Message + objException.StackTrace);
+            }
+            return p_PartitionType;
+        }
+
+        /// <summary>
+        /// This method will identify the Partition type from the Boot Sector .
+        /// </summary>
+        /// <param name="p_byteBootSector">Boot Sector data as a byte array</param>
+        /// <param name="p_FATOldPartitionType">The input is passed in as a FAT Partition type.</param>
+        /// <returns></returns>
+        public VHDCommonStructures.PARTITION_TYPE FATPartitionTypeFinder(ref byte[] p_byteBootSector, VHDCommonStructures.PARTITION_TYPE p_FATOldPartitionType)
+        {
+            VHDCommonStructures.FAT32_BOOT_SECTOR m_VolInfo;
+            VHDCommonStructures.FAT16_BOOT_SECTOR m_FAT16;
+
+            VHDCommonStructures.PARTITION_TYPE p_endPartition = p_FATOldPartitionType;
+            string strFileSysType = string.Empty;
+            try
+            {
+                m_VolInfo = new VHDCommonStructures.FAT32_BOOT_SECTOR();
+
+                GCHandle Result = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
+                IntPtr Tempptr = Result.AddrOfPinnedObject();
+                // The copy goes onto the buffer itself, so the bytes are unchanged; the
+                // marshalling then reads the first 84 bytes as the struct.
+                Marshal.Copy(p_byteBootSector, 0, Tempptr, 84);
+
+                m_VolInfo = (VHDCommonStructures.FAT32_BOOT_SECTOR)Marshal.PtrToStructure(Tempptr,
+                (typeof(VHDCommonStructures.FAT32_BOOT_SECTOR)));
+
+                Result.Free();
+
+                strFileSysType = new System.Text.ASCIIEncoding().GetString(m_VolInfo.VolumeFileSystem);
+                strFileSysType = strFileSysType.Trim();
+
+                if (strFileSysType.Equals("FAT32"))
+                {
+                    p_endPartition = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
+                }
+                else
+                {
+                    //Find out if special type fs is there
+                    m_FAT16 = new VHDCommonStructures.FAT16_BOOT_SECTOR();
+
+                    //Copy from Buffer to Structure
+                    Result = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
+                    Tempptr = Result.AddrOfPinnedObject();
+                    Marshal.Copy(p_byteBootSector, 0, Tempptr, 84);
+
+                    m_FAT16 = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(Tempptr,
+                                                        (typeof(VHDCommonStructures.FAT16_BOOT_SECTOR)));
+
+                    Result.Free();
+
+                    strFileSysType = new System.Text.ASCIIEncoding().GetString(m_FAT16.FileSystemType);
+                    strFileSysType = strFileSysType.Trim();
+
+                    if (strFileSysType.Equals("FAT16"))
+                    {
+                        p_endPartition = VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA;
+                    }
+                    else
+                    {
+                        p_endPartition = VHDCommonStructures.PARTITION_TYPE.FAT12_WITH_LBA;
+                    }
+                }
+            }
+            catch (Exception exObj)
+            {
+                m_objLogFile.Error("In PartitionManager : FATPartitionTypeFinder " + exObj.Message + exObj.StackTrace);
+            }
+
+            return p_endPartition;
+        }
+
+        #endregion
+    }
+}
