@@ -1,5 +1,5 @@
 using TORTEZA.PrinoVex.Recovery.HyperVEngine;
-using TORTEZA.PrinoVex.Recovery.HyperVEngine.VHDCommonStructures;
+using static TORTEZA.PrinoVex.Recovery.HyperVEngine.VHDCommonStructures;
 using System.Windows.Forms;
 using System.Collections;
 

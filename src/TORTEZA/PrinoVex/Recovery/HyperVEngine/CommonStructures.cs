@@ -14,6 +14,28 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         public const string COOKIE = "conectix";
 
         /// <summary>
+        /// Size in bytes of one FAT short directory entry.
+        /// </summary>
+        public const int FAT32_SHORT_ENTRY_SIZE = 32;
+
+        /// <summary>
+        /// Bits of the attribute byte of a FAT directory entry; LONG_FILE_NAME is the combination
+        /// that marks a long-name entry.
+        /// </summary>
+        public enum FILE_ATTRIBUTES
+        {
+            READ_ONLY = 0x01,
+            HIDDEN = 0x02,
+            SYSTEM = 0x04,
+            VOLUME_LABEL = 0x08,
+            SUB_DIRECTORY = 0x10,
+            ARCHIEVE = 0x20,
+            DEVICE = 0x40,
+            RESERVED = 0x80,
+            LONG_FILE_NAME = 0x0F
+        }
+
+        /// <summary>
         /// Values match the big-endian DISK_TYPE field of the footer. For example, bytes 00 00 00
         /// 03 give 3, which is DynamicVHD. Reverse the bytes before casting on a little-endian
         /// machine.

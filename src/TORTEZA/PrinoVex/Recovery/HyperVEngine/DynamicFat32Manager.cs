@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Collections;
 using System.Text;
 using System.Threading;
-using TORTEZA.PrinoVex.Recovery.HyperVEngine.VHDCommonStructures;
+using static TORTEZA.PrinoVex.Recovery.HyperVEngine.VHDCommonStructures;
 using log4net;
 
 #endregion Using Directives
@@ -30,6 +30,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         #endregion
 
         FAT32_BOOT_SECTOR m_BootSector = new FAT32_BOOT_SECTOR();// Boot Sector Instance for Backup Purpose
+
+        public DynamicFat32Manager(ref PartitionMetaData p_objPartitionMetaData, ref DynamicVHD p_objDynamicVHD)
+            : base(ref p_objDynamicVHD, ref p_objPartitionMetaData)
+        {
+            m_objSubDirectories = new Queue();
+            m_objAllDirectoryRead = new ArrayList();
+        }
 
          #region--------------Implementation Methods-----------------------
          

@@ -8,6 +8,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
     {
         VHDCommonStructures.NTFS_BOOT_SETCOR m_BootSector;
 
+        public DynamicNTFSManager(ref PartitionMetaData p_objPartitionMetaData, ref DynamicVHD p_objDynamicVHD)
+            : base(ref p_objDynamicVHD, ref p_objPartitionMetaData)
+        {
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool readBootSector()
         {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using TORTEZA.PrinoVex.Recovery.VHDRecovery;
 using TORTEZA.PrinoVex.Recovery.HyperVEngine;
 namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 {
@@ -111,6 +110,32 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             m_AllPartitions = null;
             m_iRootCount = 1;
             m_iPartitionCnt = 0;
+        }
+
+        public DynamicVHD(VHDManager p_objVHDMgr, ref VHDCommonStructures.VHD_FOOTER p_VHDFooter, ref string p_strVHDFilePath, ref CMemoryMappedFile p_objCMemoryMappedFile)
+            : base(p_strVHDFilePath, p_objCMemoryMappedFile, p_objVHDMgr.m_scanSelectedScanType)
+        {
+            m_iPartitionCnt = 0;
+            m_iRootCount = 1;
+            m_AllPartitions = new ArrayList();
+            m_VHDFooter = p_VHDFooter;
+            m_objVHDMgr = p_objVHDMgr;
+            m_objDIRMapSeqToPath = new Hashtable();
+            m_objOrphanBufferQueue = new Queue();
+        }
+
+        /// <summary>
+        /// Makes a partition manager from a reader: it shares the reader's image and VHDManager,
+        /// carries over the dynamic disk header, block allocation table and partitions read, and
+        /// starts with an empty tree.
+        /// </summary>
+        protected DynamicVHD(ref DynamicVHD p_objDynamicVHD, ref PartitionMetaData p_objPartitionMetaData)
+            : this(p_objDynamicVHD.m_objVHDMgr, ref p_objDynamicVHD.m_VHDFooter, ref p_objDynamicVHD.m_strVHDFilePath, ref p_objDynamicVHD.m_objCMemoryMappedFile)
+        {
+            m_AllPartitions = p_objDynamicVHD.m_AllPartitions;
+            m_DynamicDiskHeader = p_objDynamicVHD.m_DynamicDiskHeader;
+            m_objBlockAllocationTable = p_objDynamicVHD.m_objBlockAllocationTable;
+            m_objPartitionMetaData = p_objPartitionMetaData;
         }
 
         /// <summary>
@@ -643,11 +668,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         if ((tblpartition.m_partition[prim_partition].m_bytPARTITION_TYPE == 5) || (tblpartition.m_partition[prim_partition] .m_bytPARTITION_TYPE  == 0x0f))  // an extended partition can also be of type 0Fh
                         {
+                            // A logical partition's offset is relative to its own EBR, which lies
+                            // this far past the first EBR (0 for the first EBR itself).
+                            uint uiOffsetForExtended = tblpartition.m_partition[prim_partition].m_uiPartitionOffest;
                             /// <summary>
                             /// This is the first Time We are reading the EXTENDED Boot..
                             /// </summary>
                             if (!p_bFirstEBRAccessFlag)
                             {
+                                uiOffsetForExtended = 0;
                                 /// <summary>
                                 /// This gives the offset of all extended boot records..must be added with the offset of the 
                                 /// first extended boot record.
@@ -668,7 +697,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             /// <summary>
                             /// Do Recursive call for other EBR.
                             /// </summary>
-                            ReadAllPartitions(p_lOffset, p_bFirstEBRAccessFlag, p_SectorCountForFirstEBR, tblpartition.m_partition[prim_partition].m_uiPartitionOffest);
+                            ReadAllPartitions(p_lOffset, p_bFirstEBRAccessFlag, p_SectorCountForFirstEBR, uiOffsetForExtended);
                         }//End of Extended Boot Record.
                         else
                         {

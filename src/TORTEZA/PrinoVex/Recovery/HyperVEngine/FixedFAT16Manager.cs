@@ -51,6 +51,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         private int m_iCLUSTERSIZE;
 
+        public FixedFAT16Manager(ref PartitionMetaData p_objPartitionMetaData, ref FixedVHD p_objFixedVHD)
+            : base(ref p_objFixedVHD, ref p_objPartitionMetaData)
+        {
+        }
+
         #region <<Scan Functionality>>
 
         /// <summary>
@@ -1031,7 +1036,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             // walk ends here.
             if (f_objDirectoryEntry.m_uiClusterNo == 0)
                 return false;
-            if (f_objDirectoryEntry.m_lStartOffsetInBytes >= m_objPartitionMetaData.m_lTotalSizeInBytes)
+            if (f_objDirectoryEntry.m_lStartOffsetInBytes >= m_objPartitionMetaData.m_lOffsetInBytes + m_objPartitionMetaData.m_lTotalSizeInBytes)
                 return false;
             // The folder's data offset is rebuilt from its start cluster and its root offset, not
             // taken from the stored start offset.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using TORTEZA.PrinoVex.Recovery.CommonControls;
 using System.Threading;
 using System.Runtime.CompilerServices;
 namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
@@ -19,6 +18,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         ExportFileManager m_objExportFile = null;
         bool m_bNextParentClusterNoSetterFlag = false;
         int m_iCLUSTERSIZE = 0;
+        public FixedFAT32Manager(ref PartitionMetaData p_objPartitionMetaData, ref FixedVHD p_objFixedVHD)
+            : base(ref p_objFixedVHD, ref p_objPartitionMetaData)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ScanPatition(bool m_bQuickScanTypeFlag)
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using VHDCommonStructures;
+using static TORTEZA.PrinoVex.Recovery.HyperVEngine.VHDCommonStructures;
 using System.Data;
 using System.Windows.Forms;
 namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
@@ -11,6 +11,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
     {
         private long m_lFileSize;
         private NTFS_BOOT_SETCOR m_BootSector;
+
+        public FixedNTFSManager(ref PartitionMetaData p_objPartitionMetaData, ref FixedVHD p_objFixedVHD)
+            : base(ref p_objFixedVHD, ref p_objPartitionMetaData)
+        {
+        }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void AddColumns(ref DataTable p_objFileTable)

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using TORTEZA.PrinoVex.Recovery.VHDRecoveryLibrary;
 using TORTEZA.PrinoVex.Recovery.HyperVEngine;
 
 #endregion
@@ -60,6 +59,29 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// entry gets a different key.
         /// </summary>
         private int m_iRootCount=0;
+
+        #endregion
+
+        #region Constructor
+
+        public FixedVHD(VHDManager p_objVHDMgr, string p_strVHDFilePath, ref CMemoryMappedFile p_objCMemoryMappedFile)
+            : base(p_strVHDFilePath, p_objCMemoryMappedFile, p_objVHDMgr.m_scanSelectedScanType)
+        {
+            m_objVHDMgr = p_objVHDMgr;
+            m_objMapSeqToPath = new Hashtable();
+            m_BufferedFileFldQueue = new Queue();
+        }
+
+        /// <summary>
+        /// Makes a partition manager from a reader: it shares the reader's image and VHDManager,
+        /// carries over the partitions read, and starts with an empty tree.
+        /// </summary>
+        protected FixedVHD(ref FixedVHD p_objFixedVHD, ref PartitionMetaData p_objPartitionMetaData)
+            : this(p_objFixedVHD.m_objVHDMgr, p_objFixedVHD.m_strVHDFilePath, ref p_objFixedVHD.m_objCMemoryMappedFile)
+        {
+            m_AllPartitions = p_objFixedVHD.m_AllPartitions;
+            m_objPartitionMetaData = p_objPartitionMetaData;
+        }
 
         #endregion
 

@@ -1,4 +1,3 @@
-using FileSigAnalyzer;
 using System;
 using System.Collections;
 using System.Data;
@@ -10,7 +9,6 @@ using System.Timers;
 using log4net;
 using log4net.Config;
 using System.Security.Cryptography;
-using DeepScanEngine;
 
 namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 {
@@ -393,14 +391,16 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             p_objPartitionList.Add(p_curPartitionMetaData);
                                             partitionType = p_curPartitionMetaData.m_PARTITION_TYPE.ToString();
                                             eUpdateProgressInDriveList(iPercentageCount, totalPartitionCount, partitionType);
-                                            // A FAT32 hit on a fixed image skips the whole volume
-                                            // plus one sector. On a dynamic image the scan
-                                            // advances seven sectors instead, so nearby sectors
-                                            // inside the same reserved area are not matched again.
+                                            // A FAT32 hit on a fixed image skips the whole volume,
+                                            // whose sector count takes in every sector of it, so a
+                                            // partition that follows at once is still found. On a
+                                            // dynamic image the scan advances seven sectors
+                                            // instead, so nearby sectors inside the same reserved
+                                            // area are not matched again.
                                             if (p_bFixedVHDFileFlag)
                                             {
-                                                f_loffset = f_loffset + p_curPartitionMetaData.m_lTotalSizeInBytes + 512;
-                                                lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + p_curPartitionMetaData.m_lTotalSizeInBytes + 512;
+                                                f_loffset = f_loffset + p_curPartitionMetaData.m_lTotalSizeInBytes;
+                                                lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + p_curPartitionMetaData.m_lTotalSizeInBytes;
                                             }
                                             else
                                             {

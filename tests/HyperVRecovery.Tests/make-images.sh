@@ -1,0 +1,75 @@
+#!/usr/bin/env bash
+# Makes the test images in folder $1: a raw disk with an NTFS, a FAT32 and a FAT16 partition
+# and a FAT16 logical partition in an extended one, each holding DIR1/INNER.TXT, ONE.TXT (one
+# cluster), MULTI.BIN (several clusters) and the deleted DEL.TXT; then fixed.vhd, dynamic.vhd,
+# wiped.vhd (fixed, partition table cleared), differencing.vhd (a fixed image whose footer says
+# differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
+# FAT16 for comparison.
+set -euo pipefail
+out=$1
+mkdir -p "$out/mnt"
+cd "$out"
+files() { # name cluster-size
+  mkdir -p "files/$1"
+  for f in INNER.TXT:$(( $2 / 2 )) ONE.TXT:$(( $2 - 100 )) MULTI.BIN:$(( $2 * 2 + 1000 )) DEL.TXT:$(( $2 - 10 )); do
+    head -c "${f#*:}" /dev/urandom > "files/$1/${f%%:*}"
+  done
+}
+files NTFS 4096; files FAT32 512; files FAT16 4096
+# start and size in sectors
+NTFS=(2048 40960) FAT32=(43008 81920) FAT16=(124928 32768) EXT=(157696 16384) LOGICAL=(159744 14336)
+disk=disk.raw
+rm -f "$disk"; truncate -s $(( (EXT[0] + EXT[1]) * 512 )) "$disk"
+sfdisk -q "$disk" <<TABLE
+label: dos
+start=${NTFS[0]}, size=${NTFS[1]}, type=7
+start=${FAT32[0]}, size=${FAT32[1]}, type=b
+start=${FAT16[0]}, size=${FAT16[1]}, type=6
+start=${EXT[0]}, size=${EXT[1]}, type=5
+start=${LOGICAL[0]}, size=${LOGICAL[1]}, type=6
+TABLE
+
+put() { dd if="$1" of="$disk" bs=512 seek="$2" conv=notrunc status=none; }
+oem() { printf 'MSDOS5.0' | dd of="$1" bs=1 seek=3 conv=notrunc status=none; }
+
+fat() { # type sectors-per-cluster start size
+  local d=files/FAT$1
+  rm -f fat.img; truncate -s $(( $4 * 512 )) fat.img
+  mkfs.fat -F "$1" -s "$2" -h "$3" -n VHDTEST fat.img >/dev/null
+  oem fat.img
+  export MTOOLS_SKIP_CHECK=1
+  mmd -i fat.img ::DIR1
+  mcopy -i fat.img $d/INNER.TXT ::DIR1/INNER.TXT
+  mcopy -i fat.img $d/ONE.TXT $d/MULTI.BIN $d/DEL.TXT ::
+  mdel -i fat.img ::DEL.TXT
+  put fat.img "$3"
+}
+fat 32 1 "${FAT32[@]}"
+fat 16 8 "${FAT16[@]}"
+fat 16 2 "${LOGICAL[@]}"
+
+rm -f ntfs.img; truncate -s $(( NTFS[1] * 512 )) ntfs.img
+mkntfs -q -F -f -c 4096 -p "${NTFS[0]}" ntfs.img >/dev/null 2>&1
+ntfs-3g ntfs.img mnt
+mkdir mnt/DIR1
+cp files/NTFS/INNER.TXT mnt/DIR1/
+cp files/NTFS/ONE.TXT files/NTFS/MULTI.BIN files/NTFS/DEL.TXT mnt/
+umount mnt
+# DEL.TXT is deleted by clearing the in-use bit of its MFT record (flags at 0x16).
+inode=$(ntfsinfo -F /DEL.TXT ntfs.img | awk '/^Dumping Inode/ {print $3; exit}')
+mft=$(od -An -tu8 -j48 -N8 ntfs.img | tr -d ' ')
+[ -n "$inode" ]
+flags=$(( mft * 4096 + inode * 1024 + 0x16 ))
+printf '\x00' | dd of=ntfs.img bs=1 seek=$flags conv=notrunc status=none
+put ntfs.img "${NTFS[0]}"
+rm -f fat.img ntfs.img
+
+qemu-img convert -f raw -O vpc -o subformat=fixed "$disk" fixed.vhd
+qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" dynamic.vhd
+cp fixed.vhd wiped.vhd
+dd if=/dev/zero of=wiped.vhd bs=1 seek=446 count=64 conv=notrunc status=none
+cp fixed.vhd differencing.vhd
+size=$(stat -c %s differencing.vhd)
+printf '\x00\x00\x00\x04' | dd of=differencing.vhd bs=1 seek=$(( size - 512 + 60 )) conv=notrunc status=none
+head -c 65536 /dev/urandom > notvhd.bin
+rm -f "$disk"
