@@ -20,6 +20,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
         internal Thread m_ScanThread;
         private DateTime m_ScanStartTime;
         private string m_strElapsedTime;
+        private int m_iPercentage;
 
         public MainForm(string p_strStartImagePath)
         {
@@ -146,19 +147,36 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
             });
         }
 
+        /// <summary>
+        /// Raised on the scan's worker thread, and on the window's own thread while saving.
+        /// </summary>
         private void VHDManager_FileFound(ParamsForProgress p_objParams)
         {
-            this.BeginInvoke((MethodInvoker)delegate { StatusLabel.Text = p_objParams.m_strFileName; });
-        }
-
-        private void VHDManager_UpdateProgress(int p_iPercentage)
-        {
-            this.BeginInvoke((MethodInvoker)delegate { ScanProgressBar.Value = Math.Max(0, Math.Min(100, p_iPercentage)); });
+            MethodInvoker objShowName = delegate { StatusLabel.Text = p_objParams.m_strFileName; };
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(objShowName);
+            }
+            else
+            {
+                objShowName();
+            }
         }
 
         /// <summary>
-        /// The engine reports time very often; only a change of the shown second is passed on.
+        /// The engine reports progress and time very often; only a change of what is shown is
+        /// passed on, so the window's thread is not flooded.
         /// </summary>
+        private void VHDManager_UpdateProgress(int p_iPercentage)
+        {
+            int iPercentage = Math.Max(0, Math.Min(100, p_iPercentage));
+            if (iPercentage != m_iPercentage)
+            {
+                m_iPercentage = iPercentage;
+                this.BeginInvoke((MethodInvoker)delegate { ScanProgressBar.Value = iPercentage; });
+            }
+        }
+
         private void VHDManager_UpdateTime()
         {
             string strElapsedTime = (DateTime.Now - m_ScanStartTime).ToString(@"hh\:mm\:ss");
@@ -290,6 +308,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
             FolderTreeView.Nodes.Clear();
             FileListView.Items.Clear();
             ScanProgressBar.Value = 0;
+            m_iPercentage = 0;
             m_objVHDManager.m_objFilesTable = new DataTable(p_objPartition.m_strPartitionName);
             m_objVHDManager.AddColumns();
             m_objVHDManager.StartScanProcess();
