@@ -20,7 +20,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         {
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(m_strFilePath));
                 m_objFileStream = new FileStream(m_strFilePath, FileMode.Create, FileAccess.Write);
                 return true;
             }
