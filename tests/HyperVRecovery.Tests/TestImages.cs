@@ -59,15 +59,17 @@ namespace HyperVRecovery.Tests
         }
 
         /// <summary>
-        /// Scans partition p_iIndex of the image into a new files table, as the main window does.
+        /// Scans partition p_iIndex of the image into a new files table, as the main window does,
+        /// after p_objBeforeScan, if given, has seen the manager.
         /// </summary>
-        public VHDManager Scan(string p_strImage, int p_iIndex, bool p_bQuickScan)
+        public VHDManager Scan(string p_strImage, int p_iIndex, bool p_bQuickScan, Action<VHDManager> p_objBeforeScan = null)
         {
             ArrayList objPartitions;
             VHDManager objVHDManager = Open(p_strImage, out objPartitions);
             PartitionMetaData objPartition = (PartitionMetaData)objPartitions[p_iIndex];
             objVHDManager.m_objFilesTable = new DataTable(objPartition.m_strPartitionName);
             objVHDManager.AddColumns();
+            p_objBeforeScan?.Invoke(objVHDManager);
             objVHDManager.StartScanProcess();
             Assert.True(objVHDManager.Scan(ref objPartition, p_bQuickScan));
             objVHDManager.StopScanProcess();

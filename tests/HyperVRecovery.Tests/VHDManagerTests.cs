@@ -181,6 +181,14 @@ namespace HyperVRecovery.Tests
         }
 
         [Fact]
+        public void FixedFAT16ScanReportsTheTime()
+        {
+            int iTimeReports = 0;
+            m_objImages.Scan("fixed.vhd", 2, true, m => m.eUpdateTime += () => iTimeReports++);
+            Assert.NotEqual(0, iTimeReports);
+        }
+
+        [Fact]
         public void StopScanProcessEndsARunningScan()
         {
             ArrayList objPartitions;

@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using TORTEZA.PrinoVex.Recovery.HyperVEngine;
 using TORTEZA.PrinoVex.Recovery.HyperVPresentation;
@@ -59,6 +60,14 @@ namespace HyperVRecovery.Tests
             ListView objPartitions = Find<ListView>(p_objForm, "PartitionListView");
             objPartitions.Items[p_iPartition].Selected = true;
             Find<Button>(p_objForm, "ScanButton").PerformClick();
+            Wait(p_objForm);
+        }
+
+        /// <summary>
+        /// Runs the window's messages until its scan or save has ended.
+        /// </summary>
+        private static void Wait(MainForm p_objForm)
+        {
             while (p_objForm.m_ScanThread.IsAlive)
             {
                 Application.DoEvents();
@@ -90,9 +99,43 @@ namespace HyperVRecovery.Tests
                 string strTarget = Path.Combine(m_objImages.Folder, "recovered");
                 Directory.CreateDirectory(strTarget);
                 objForm.RecoverFiles(new[] { (DataRow)objFiles.Items[0].Tag, (DataRow)objDeleted.Tag }, strTarget);
+                Wait(objForm);
                 Assert.Equal(m_objImages.Original("NTFS", "INNER.TXT"), File.ReadAllBytes(Path.Combine(strTarget, "INNER.TXT")));
                 Assert.Equal(m_objImages.Original("NTFS", "DEL.TXT"), File.ReadAllBytes(Path.Combine(strTarget, "DEL.TXT")));
                 Assert.StartsWith("2 file(s) saved", objForm.Controls.OfType<StatusStrip>().Single().Items["StatusLabel"].Text);
+            }
+        }
+
+        /// <summary>
+        /// The save runs on a worker thread, so Stop, pressed once the first file's name shows,
+        /// ends it before the second file is written. The worker waits until Stop is pressed.
+        /// </summary>
+        [Fact]
+        public void StopEndsARecover()
+        {
+            using (MainForm objForm = new MainForm(null))
+            using (ManualResetEvent objStopped = new ManualResetEvent(false))
+            {
+                objForm.Show();
+                objForm.OpenImage(m_objImages.Image("dynamic.vhd"), true);
+                ScanAndWait(objForm, 0);
+                VHDManager objVHDManager = (VHDManager)typeof(MainForm).GetField("m_objVHDManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(objForm);
+                objVHDManager.FileFound += p => objStopped.WaitOne(5000);
+                DataRow[] objRows = new[] { "ONE.TXT", "MULTI.BIN" }.Select(n => objVHDManager.m_objFilesTable.Rows.Cast<DataRow>().First(r => (string)r["strName"] == n)).ToArray();
+                string strTarget = Path.Combine(m_objImages.Folder, "stopped");
+                Directory.CreateDirectory(strTarget);
+                ToolStripItem objStatus = objForm.Controls.OfType<StatusStrip>().Single().Items["StatusLabel"];
+                objForm.RecoverFiles(objRows, strTarget);
+                while (objForm.m_ScanThread.IsAlive && objStatus.Text != "ONE.TXT")
+                {
+                    Application.DoEvents();
+                }
+                Find<Button>(objForm, "StopButton").PerformClick();
+                objStopped.Set();
+                Wait(objForm);
+                Assert.Equal(m_objImages.Original("NTFS", "ONE.TXT"), File.ReadAllBytes(Path.Combine(strTarget, "ONE.TXT")));
+                string strSecond = Path.Combine(strTarget, "MULTI.BIN");
+                Assert.False(File.Exists(strSecond) && File.ReadAllBytes(strSecond).SequenceEqual(m_objImages.Original("NTFS", "MULTI.BIN")));
             }
         }
 

@@ -98,8 +98,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         #endregion
         #region all protected methods
         protected void UpdateTime()
-        { 
-        
+        {
+            m_objVHDMgr.UpdateTime();
         }
         protected void UpdateProgress(int p_iPercentage)
         {

@@ -148,7 +148,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
         }
 
         /// <summary>
-        /// Raised on the scan's worker thread, and on the window's own thread while saving.
+        /// Raised on the worker thread of a scan or a save.
         /// </summary>
         private void VHDManager_FileFound(ParamsForProgress p_objParams)
         {
@@ -165,10 +165,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
 
         /// <summary>
         /// The engine reports progress and time very often; only a change of what is shown is
-        /// passed on, so the window's thread is not flooded.
+        /// passed on, so the window's thread is not flooded. Progress reports refresh the elapsed
+        /// time too, as some readers report no time.
         /// </summary>
         private void VHDManager_UpdateProgress(int p_iPercentage)
         {
+            VHDManager_UpdateTime();
             int iPercentage = Math.Max(0, Math.Min(100, p_iPercentage));
             if (iPercentage != m_iPercentage)
             {
@@ -330,12 +332,26 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
         }
 
         /// <summary>
-        /// Saves the files of the given rows of the files table into the folder.
+        /// Saves the files of the given rows of the files table into the folder, on a worker
+        /// thread.
         /// </summary>
         internal void RecoverFiles(DataRow[] p_objRows, string p_strTargetFolder)
         {
+            if (m_ScanThread != null && m_ScanThread.IsAlive)
+            {
+                return;
+            }
+            VHDManager objVHDManager = m_objVHDManager;
+            objVHDManager.StartSaveProcess();
+            m_ScanStartTime = DateTime.Now;
+            m_ScanThread = new Thread(delegate () { SaveFiles(objVHDManager, p_objRows, p_strTargetFolder); });
+            m_ScanThread.IsBackground = true;
+            m_ScanThread.Start();
+        }
+
+        private void SaveFiles(VHDManager p_objVHDManager, DataRow[] p_objRows, string p_strTargetFolder)
+        {
             int iSavedCount = 0;
-            m_objVHDManager.StartSaveProcess();
             foreach (DataRow objRow in p_objRows)
             {
                 FileMetaData objFileMetaData = new FileMetaData();
@@ -353,14 +369,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
                 objFileMetaData.m_PARTITION_TYPE = (VHDCommonStructures.PARTITION_TYPE)objRow["PARTITION_TYPE"];
                 objFileMetaData.m_strSeqNo = objRow["SeqNo"] as string;
                 objFileMetaData.m_strParentSeqNo = objRow["ParentSeqNo"] as string;
-                if (m_objVHDManager.Save(ref objFileMetaData, ref p_strTargetFolder, ref p_strTargetFolder))
+                if (p_objVHDManager.Save(ref objFileMetaData, ref p_strTargetFolder, ref p_strTargetFolder))
                 {
                     iSavedCount++;
                 }
             }
-            m_objVHDManager.StopSaveProcess();
-            StatusLabel.Text = iSavedCount + " file(s) saved to " + p_strTargetFolder + "." + (m_objVHDManager.m_bFilePathExceedsFlag
+            p_objVHDManager.StopSaveProcess();
+            string strStatus = iSavedCount + " file(s) saved to " + p_strTargetFolder + "." + (p_objVHDManager.m_bFilePathExceedsFlag
                 ? " PathExceededFiles.csv in that folder lists the paths that were too long." : string.Empty);
+            this.BeginInvoke((MethodInvoker)delegate { StatusLabel.Text = strStatus; });
         }
 
         #endregion

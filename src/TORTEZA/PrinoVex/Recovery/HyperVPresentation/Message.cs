@@ -5,6 +5,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVPresentation
     /// </summary>
     public static class Message
     {
-        public const string CAPTION = "PrinoVex Hyper-V Recovery 2.0";
+        public const string CAPTION = "PrinoVex Hyper-V Recovery";
     }
 }
