@@ -725,11 +725,46 @@ namespace DSOFramer
             }
         }
 
+        /// <summary>
+        /// Unadvises every sink still connected and releases the connection point, when the
+        /// provider is disposed or, failing that, collected.
+        /// </summary>
+        ~_DFramerCtlEvents_EventProvider()
+        {
+            this.UnadviseAll();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            this.Finalize();
+            this.UnadviseAll();
             GC.SuppressFinalize(this);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UnadviseAll()
+        {
+            Monitor.Enter(this);
+            try
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_DFramerCtlEvents_SinkHelper helper in this.m_aEventSinkHelpers)
+                    {
+                        this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

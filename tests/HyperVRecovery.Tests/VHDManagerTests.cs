@@ -53,6 +53,15 @@ namespace HyperVRecovery.Tests
         }
 
         [Fact]
+        public void InitPassesOverAnUnsupportedPartition()
+        {
+            ArrayList objPartitions;
+            m_objImages.Open("linuxfirst.vhd", out objPartitions);
+            Assert.Equal(new uint[] { 43008, 124928, 159744 },
+                objPartitions.Cast<PartitionMetaData>().Select(p => p.m_uiOffsetInSectors));
+        }
+
+        [Fact]
         public void AdvanceModeListsTheSamePartitions()
         {
             VHDManager objVHDManager = new VHDManager(m_objImages.Image("dynamic.vhd"), 1);
@@ -64,7 +73,8 @@ namespace HyperVRecovery.Tests
 
         /// <summary>
         /// The FAT16 partition lies right after the FAT32 one, so skipping past FAT32 must not
-        /// overshoot it.
+        /// overshoot it. A stray sector named NTFS lies before the first partition, and the first
+        /// search runs with nobody listening to its progress.
         /// </summary>
         [Fact]
         public void DeepScanFindsThePartitionsOfAWipedTable()
@@ -73,10 +83,12 @@ namespace HyperVRecovery.Tests
             objVHDManager.OpenVHDFile();
             Assert.False(objVHDManager.Init());
             List<string> objReports = new List<string>();
-            objVHDManager.eUpdateProgressInDriveList += (p, c, n) => objReports.Add(c + " " + n);
             Assert.Equal(2, objVHDManager.InitForDeepScan());
             objVHDManager.StartScanProcess();
             ArrayList objPartitions;
+            objVHDManager.DeepScanPartitionFinder(0, out objPartitions, true);
+            Assert.Equal(4, objPartitions.Count);
+            objVHDManager.eUpdateProgressInDriveList += (p, c, n) => objReports.Add(c + " " + n);
             objVHDManager.DeepScanPartitionFinder(0, out objPartitions, true);
             Assert.Equal(new[] { "NTFS 1048576", "FAT32_WITH_CHS 22020096", "FAT16_WITH_LBA 63963136", "FAT16_WITH_LBA 81788928" },
                 objPartitions.Cast<PartitionMetaData>().Select(p => p.m_PARTITION_TYPE + " " + p.m_lOffsetInBytes));

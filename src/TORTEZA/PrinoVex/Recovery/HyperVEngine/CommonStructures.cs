@@ -282,15 +282,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
             public Byte[] FileNameFirstPart;
             public Byte Attribute;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-            public Byte[] Unused1;
+            public Byte Unused1;
+            public Byte SNFChecksum;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12)]
             public Byte[] FileNameSecondPart;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
             public Byte[] Unused2;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
             public Byte[] FileNameThirdPart;
-            public Byte SNFChecksum;
         }
 
         /// <summary>

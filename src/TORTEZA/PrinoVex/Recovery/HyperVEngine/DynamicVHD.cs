@@ -281,7 +281,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 iOffsetOfDiskSig = 0;
                 return false;
             }
-            return true;
+            return iReturnValue > 0;
         }//End for function ReadDynamicDiskHeader().
 
         /// <summary>
@@ -330,7 +330,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 m_objBlockAllocationTable = new Hashtable();
-                while (iReadCount < p_lEndBlockOffset - p_lStartBlockOffset)
+                while (p_lStartBlockOffset < p_lEndBlockOffset)
                 {
                     /// <summary>
                     /// Update the time to the percentage bar.
@@ -361,10 +361,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             try
                             {
-                                if (bytBATValueForReading[3] != 0xff && bytBATValueForReading[2] != 0xff && bytBATValueForReading[1] != 0xff && bytBATValueForReading[0] != 0xff)
+                                if (bytBATValueForReading[3] != 0xff || bytBATValueForReading[2] != 0xff || bytBATValueForReading[1] != 0xff || bytBATValueForReading[0] != 0xff)
                                 {
                                     uiBATValueForReading = System.BitConverter.ToUInt32(bytBATValueForReading, 0);
-                                    m_objBlockAllocationTable.Add((Convert.ToInt64((lIndexToGo + iBAT) / 4)).ToString(), uiBATValueForReading);
+                                    m_objBlockAllocationTable.Add((Convert.ToInt64((lIndexToGo + iReadCount + iBAT) / 4)).ToString(), uiBATValueForReading);
                                 }
                             }
                             catch (Exception objException)
@@ -377,6 +377,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }//End of While Loop
                         iReadCount += value;
                     }//End of If Loop
+                    if (value <= 0)
+                    {
+                        return false;
+                    }
                 }//End of While
             }
             catch (Exception objException)
@@ -579,7 +583,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 return -1;
             }
 
-            if (p_uiBATIndex <= uiBATValue)
+            if (p_uiBATIndex < uiBATValue)
             {
                 p_uiBATIndex *= 4;
                 lOffset += Convert.ToInt64(p_uiBATIndex);
@@ -828,7 +832,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 }
                 else
                 {
-                    objBootSector16 = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
+                    objBootSector16 = new VHDCommonStructures.FAT16_BOOT_SECTOR();
                     Hnd = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
                     rBuf = Hnd.AddrOfPinnedObject();
                     //Copy buf into  P_FAT16_BOOT_SECTOR
@@ -1604,6 +1608,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         bool bFlag = false;
                         TreeObject objOldTreeObject = null;
                         TreeObject objTempTreeObject = null;
+                        Stack objRemovedParents = new Stack();
                         String tempStr = objTreeObject.m_strParentSeqNo;
 
                         while (true)
@@ -1626,11 +1631,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         m_objDIRMapSeqToPath.Add((object)(tmpData.m_strSeqNo), (object)objTempTreeObject.m_objChildTreeNode);
                                     }
 
-                                    if (objOldTreeObject != null)
-                                    {
-                                        m_objOrphanBufferQueue.Enqueue(objOldTreeObject);
-                                        objOldTreeObject = null;
-                                    }
                                     continue;
                                 }
                                 else
@@ -1638,8 +1638,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     if (string.IsNullOrEmpty(objTempTreeObject.m_strParentSeqNo))
                                     {
                                         objTempTreeObject.m_strParentSeqNo = ((NodeData)m_objLostFolders.Tag).m_strSeqNo;
-                                        m_objOrphanBufferQueue.Enqueue(objTempTreeObject);
                                     }
+                                    objRemovedParents.Push(objTempTreeObject);
                                     objOldTreeObject = objTempTreeObject;
                                     tempStr = objTempTreeObject.m_strParentSeqNo;
                                     continue;
@@ -1651,6 +1651,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 break;
                             }
                         } //End of while to search for the orphan parent
+                        // Every ancestor taken out of the queue goes back in, the one nearest a
+                        // known folder first.
+                        while (objRemovedParents.Count > 0)
+                        {
+                            m_objOrphanBufferQueue.Enqueue(objRemovedParents.Pop());
+                        }
 
                         if (bFlag)
                         {
@@ -1658,14 +1664,19 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         else
                         {
-                            TreeNode objNode = new TreeNode(String.Concat("Folder", objTreeObject.m_strParentSeqNo));
-                            NodeData objNodeData = new NodeData();
-                            objNodeData.setNodeData((String)(objTreeObject.m_strParentSeqNo), m_objVHDMgr.m_objFilesTable.TableName, true);
-                            objNode.Tag = objNodeData;
+                            // The placeholder stands for the topmost missing parent; an ancestor
+                            // moved under LostFolders needs none.
+                            if (m_objDIRMapSeqToPath[(object)tempStr] == null)
+                            {
+                                TreeNode objNode = new TreeNode(String.Concat("Folder", tempStr));
+                                NodeData objNodeData = new NodeData();
+                                objNodeData.setNodeData(tempStr, m_objVHDMgr.m_objFilesTable.TableName, true);
+                                objNode.Tag = objNodeData;
 
-                            TreeObject objTreeObjectForParent = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objNode);
+                                TreeObject objTreeObjectForParent = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objNode);
 
-                            m_objOrphanBufferQueue.Enqueue(objTreeObjectForParent);
+                                m_objOrphanBufferQueue.Enqueue(objTreeObjectForParent);
+                            }
                             m_objOrphanBufferQueue.Enqueue(objTreeObject);
                         }
                     }
@@ -1693,6 +1704,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         bool bFlag = false;
                         TreeObject objOldTreeObject = null;
                         TreeObject objTempTreeObject = null;
+                        Stack objRemovedParents = new Stack();
                         String tempStr = objFileMetaData.m_strParentSeqNo;
 
                         while (true)
@@ -1714,11 +1726,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         m_objDIRMapSeqToPath.Add((object)(tmpData.m_strSeqNo), (object)objTempTreeObject.m_objChildTreeNode);
                                     }
 
-                                    if (objOldTreeObject != null)
-                                    {
-                                        m_objOrphanBufferQueue.Enqueue(objOldTreeObject);
-                                        objOldTreeObject = null;
-                                    }
                                     continue;
                                 }
                                 else
@@ -1726,8 +1733,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     if (string.IsNullOrEmpty(objTempTreeObject.m_strParentSeqNo))
                                     {
                                         objTempTreeObject.m_strParentSeqNo = ((NodeData)m_objLostFolders.Tag).m_strSeqNo;
-                                        m_objOrphanBufferQueue.Enqueue(objTempTreeObject);
                                     }
+                                    objRemovedParents.Push(objTempTreeObject);
                                     objOldTreeObject = objTempTreeObject;
                                     tempStr = objTempTreeObject.m_strParentSeqNo;
                                     continue;
@@ -1739,6 +1746,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 break;
                             }
                         } //End of while to search for the orphan parent
+                        // Every ancestor taken out of the queue goes back in, the one nearest a
+                        // known folder first.
+                        while (objRemovedParents.Count > 0)
+                        {
+                            m_objOrphanBufferQueue.Enqueue(objRemovedParents.Pop());
+                        }
 
                         if (bFlag)
                         {

@@ -581,6 +581,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         var bParentCheckFlag = false;
                         TreeObject objPrevParent = null;
                         TreeObject objParentObject = null;
+                        var objRemovedParents = new Stack();
                         var strParSeqNo = objTreeObj.m_strParentSeqNo;
                         // Walks up the chain of queued ancestors until one has a mapped parent or
                         // the chain ends. The comparison with objPrevParent stops the walk when
@@ -608,13 +609,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     m_objMapSeqToPath.Add(objNodeData.m_strSeqNo, objParentObject.m_objChildTreeNode);
                                 }
-                                // Puts the ancestor seen one step earlier back in the queue,
-                                // because RemoveParentFromQueue took it out.
-                                if (objPrevParent != null)
-                                {
-                                    m_BufferedFileFldQueue.Enqueue(objPrevParent);
-                                    objPrevParent = null;
-                                }
                                 break;
                             }
                             else
@@ -625,11 +619,17 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     objParentObject.m_strParentSeqNo =
                                         ((NodeData)m_objLostFolders.Tag).m_strSeqNo;
-                                    m_BufferedFileFldQueue.Enqueue(objParentObject);
                                 }
+                                objRemovedParents.Push(objParentObject);
                                 objPrevParent = objParentObject;
                                 strParSeqNo = objParentObject.m_strParentSeqNo;
                             }
+                        }
+                        // Every ancestor taken out of the queue goes back in, the one nearest a
+                        // known folder first, so none of them is lost.
+                        while (objRemovedParents.Count > 0)
+                        {
+                            m_BufferedFileFldQueue.Enqueue(objRemovedParents.Pop());
                         }
 
                         if (bParentCheckFlag)
@@ -639,18 +639,22 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         else
                         {
                             // No ancestor is known, so a deleted placeholder named "Folder" plus
-                            // the parent number is queued under LostFolders, followed by the entry
-                            // again. For example, a parent "1234" gives "Folder1234". Because the
-                            // entry is queued after the placeholder, the placeholder is attached
-                            // first.
-                            var objTempFolderTreeNode = new TreeNode("Folder" + objTreeObj.m_strParentSeqNo);
-                            var objNodeData = new NodeData();
-                            objNodeData.setNodeData(objTreeObj.m_strParentSeqNo, m_objVHDMgr.m_objFilesTable.TableName, true);
-                            objTempFolderTreeNode.Tag = (object)objNodeData;
+                            // the number of the topmost missing parent is queued under
+                            // LostFolders, followed by the entry again. For example, a parent
+                            // "1234" gives "Folder1234". Because the entry is queued after the
+                            // placeholder, the placeholder is attached first. An ancestor moved
+                            // under LostFolders needs none.
+                            if (m_objMapSeqToPath[strParSeqNo] == null)
+                            {
+                                var objTempFolderTreeNode = new TreeNode("Folder" + strParSeqNo);
+                                var objNodeData = new NodeData();
+                                objNodeData.setNodeData(strParSeqNo, m_objVHDMgr.m_objFilesTable.TableName, true);
+                                objTempFolderTreeNode.Tag = (object)objNodeData;
 
 
-                            var objTempTreeObject = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objTempFolderTreeNode);
-                            m_BufferedFileFldQueue.Enqueue(objTempTreeObject);
+                                var objTempTreeObject = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objTempFolderTreeNode);
+                                m_BufferedFileFldQueue.Enqueue(objTempTreeObject);
+                            }
                             m_BufferedFileFldQueue.Enqueue(objTreeObj);
                         }
                     }
@@ -681,6 +685,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         var bParentCheckFlag = false;
                         TreeObject objPrevParent = null;
                         TreeObject objParentObject = null;
+                        var objRemovedParents = new Stack();
                         var strParSeqNo = objFileMetaData.m_strParentSeqNo;
                         while (true)
                         {
@@ -705,11 +710,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     m_objMapSeqToPath.Add(objNodeData.m_strSeqNo, objParentObject.m_objChildTreeNode);
                                 }
-                                if (objPrevParent != null)
-                                {
-                                    m_BufferedFileFldQueue.Enqueue(objPrevParent);
-                                    objPrevParent = null;
-                                }
                                 break;
                             }
                             else
@@ -718,11 +718,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     objParentObject.m_strParentSeqNo =
                                         ((NodeData)m_objLostFolders.Tag).m_strSeqNo;
-                                    m_BufferedFileFldQueue.Enqueue(objParentObject);
                                 }
+                                objRemovedParents.Push(objParentObject);
                                 objPrevParent = objParentObject;
                                 strParSeqNo = objParentObject.m_strParentSeqNo;
                             }
+                        }
+                        while (objRemovedParents.Count > 0)
+                        {
+                            m_BufferedFileFldQueue.Enqueue(objRemovedParents.Pop());
                         }
                         if (bParentCheckFlag)
                         {

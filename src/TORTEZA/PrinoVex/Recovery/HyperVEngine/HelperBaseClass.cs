@@ -384,7 +384,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         }
 
         /// <summary>
-        /// Puts the saved original bytes, read from offsets 0x32-0x33 and 0x232-0x233, back over
+        /// Puts the saved original bytes, read from offsets 0x32-0x33 and 0x34-0x35, back over
         /// the last two bytes of each 512-byte sector of a 1024-byte entry.
         /// </summary>
         protected bool RemoveSeqNoFromDataBuffer(ref byte[] p_bytFileEntry)
@@ -397,8 +397,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 p_bytFileEntry[510] = p_bytFileEntry[0x32];
                 p_bytFileEntry[511] = p_bytFileEntry[0x33];
-                p_bytFileEntry[1022] = p_bytFileEntry[0x232];
-                p_bytFileEntry[1023] = p_bytFileEntry[0x233];
+                p_bytFileEntry[1022] = p_bytFileEntry[0x34];
+                p_bytFileEntry[1023] = p_bytFileEntry[0x35];
                 return true;
             }
         }
@@ -425,7 +425,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
         /// <summary>
         /// Resolves a path starting with "." against the image's folder: image "C:\\vm\\a.vhd" and
-        /// ".\\b.vhd" give "C:\\vm\\b.vhd". Any other path gives an empty string, not the input.
+        /// ".\\b.vhd" give "C:\\vm\\b.vhd", and "..\\b.vhd" gives "C:\\b.vhd". Any other path gives an
+        /// empty string, not the input.
         /// </summary>
         protected string GetCurrentDirectoryPath(string p_strFilePath)
         {
@@ -446,6 +447,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         strPath = m_strVHDFilePath.Substring(0, iPos);
                     }
 
+                    // A ".." prefix goes one folder up from the image's folder.
+                    if (p_strFilePath.StartsWith("..") && (iPos = strPath.LastIndexOf("\\")) != -1)
+                    {
+                        strPath = strPath.Substring(0, iPos);
+                        p_strFilePath = p_strFilePath.Substring(1);
+                    }
                     iPos = p_strFilePath.IndexOf(".");
                     if (iPos != -1)
                     {

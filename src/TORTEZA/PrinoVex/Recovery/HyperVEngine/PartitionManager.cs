@@ -156,16 +156,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 (1 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
                                 (4 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE))
                             {
-                                // An unsupported type ends the whole scan at this level and
-                                // returns what has been collected, so later entries in this table
-                                // are not read.
-                                return m_AllPartitions;
+                                // An unsupported type is passed over, and the later entries in
+                                // this table are still read.
+                                continue;
                             }
                             m_PartNo++;
 
                             //Each element of the arraylist should contain ->  Partition Offset, Size of partion, Partition name and FirstDataEntryBlockOffset.
                             //Convert the Logical offset we got for the MBR into Physical offset.   
-                            objParMetaData.m_uiOffsetInSectors = ((uint)p_lOffset / SECTOR_SIZE) + objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest;
+                            objParMetaData.m_uiOffsetInSectors = (uint)(p_lOffset / SECTOR_SIZE) + objMbrPartTable.m_partition[iCnt].m_uiPartitionOffest;
                             objParMetaData.m_uiTotalSizeInSectors = objMbrPartTable.m_partition[iCnt].m_uiPartitionSize;
 
                             //These are in bytes.

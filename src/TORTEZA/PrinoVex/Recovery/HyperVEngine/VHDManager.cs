@@ -290,7 +290,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 Array.Copy(pByteFullHDDChunk, lCurTraversalSizeInBytes, byteBootSector, 0, SECTOR_SIZE);
                                 if ((byteBootSector[510] == 0x55) && (byteBootSector[511] == 0xAA))
                                 {
-                                    if ((byteBootSector[3] == 0x4E) && (byteBootSector[4] == 0x54) && (byteBootSector[5] == 0x46) && (byteBootSector[6] == 0x53))
+                                    if ((byteBootSector[3] == 0x4E) && (byteBootSector[4] == 0x54) && (byteBootSector[5] == 0x46) && (byteBootSector[6] == 0x53) && (byteBootSector[11] != 0 || byteBootSector[12] != 0))
                                     {
                                         pCurPartitionInfo = new VHDCommonStructures.NTFS_BOOT_SETCOR();
                                         GCHandle handle = GCHandle.Alloc(byteBootSector, GCHandleType.Pinned);
@@ -303,9 +303,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         p_curPartitionMetaData.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
                                         p_curPartitionMetaData.m_lOffsetInBytes = f_loffset;
                                         // The sector offset uses the volume's own bytes-per-sector
-                                        // field from the boot sector, not SECTOR_SIZE. A zero in
-                                        // that field throws, and the catch below then ends the
-                                        // whole scan.
+                                        // field from the boot sector, not SECTOR_SIZE. A sector
+                                        // with a zero there is no volume and is stepped over.
                                         p_curPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pCurPartitionInfo.BytesperSector, 0));
                                         p_curPartitionMetaData.m_uiTotalSizeInSectors = (uint)pCurPartitionInfo.TotalSectors;
                                         // TotalSectors is widened to long before the multiply so
@@ -330,7 +329,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             p_objPartitionList.Add(p_curPartitionMetaData);
                                             f_loffset = f_loffset + p_curPartitionMetaData.m_lTotalSizeInBytes + 512;
                                             lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + p_curPartitionMetaData.m_lTotalSizeInBytes + 512;
-                                            eUpdateProgressInDriveList(iPercentageCount, totalPartitionCount, partitionType);
+                                            eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                         }
                                         else
                                         {
@@ -345,7 +344,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                                 totalPartitionCount = totalPartitionCount + 1;
                                                 p_objPartitionList.Add(p_curPartitionMetaData);
                                                 bSkip = true;
-                                                eUpdateProgressInDriveList(iPercentageCount, totalPartitionCount, partitionType);
+                                                eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                             }
                                             else
                                             {
@@ -355,9 +354,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + SECTOR_SIZE;
                                         }
                                     }
-                                    else if ((byteBootSector[3] == 0x4D) && (byteBootSector[4] == 0x53) && (byteBootSector[5] == 0x44) && (byteBootSector[6] == 0x4F) && (byteBootSector[7] == 0x53) && (byteBootSector[8] == 0x35) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x30) && (byteBootSector[11] == 0x00) ||
+                                    else if (((byteBootSector[3] == 0x4D) && (byteBootSector[4] == 0x53) && (byteBootSector[5] == 0x44) && (byteBootSector[6] == 0x4F) && (byteBootSector[7] == 0x53) && (byteBootSector[8] == 0x35) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x30) && (byteBootSector[11] == 0x00) ||
                                              (byteBootSector[3] == 0x50) && (byteBootSector[4] == 0x4B) && (byteBootSector[5] == 0x57) && (byteBootSector[6] == 0x49) && (byteBootSector[7] == 0x4E) && (byteBootSector[8] == 0x34) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x31) && (byteBootSector[11] == 0x00) ||
-                                               (byteBootSector[3] == 0x4D) && (byteBootSector[4] == 0x53) && (byteBootSector[5] == 0x57) && (byteBootSector[6] == 0x49) && (byteBootSector[7] == 0x4E) && (byteBootSector[8] == 0x34) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x31) && (byteBootSector[11] == 0x00))
+                                               (byteBootSector[3] == 0x4D) && (byteBootSector[4] == 0x53) && (byteBootSector[5] == 0x57) && (byteBootSector[6] == 0x49) && (byteBootSector[7] == 0x4E) && (byteBootSector[8] == 0x34) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x31) && (byteBootSector[11] == 0x00)) && byteBootSector[12] != 0)
                                     {
                                         // FAT32_WITH_CHS is only the starting guess.
                                         // FATPartitionTypeFinder keeps it only when the volume
@@ -380,17 +379,17 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             p_curPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT32MetaData.BytesPerSector, 0));
                                             // The FAT32 size comes from TotalSectors times the
                                             // volume's own bytes-per-sector value.
-                                            p_curPartitionMetaData.m_lTotalSizeInBytes = pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
+                                            p_curPartitionMetaData.m_lTotalSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
                                             p_curPartitionMetaData.m_uiTotalSizeInSectors = pFAT32MetaData.TotalSectors;
                                             // The post-increment names this partition with the
                                             // current count and bumps the count for the next one,
                                             // so names run Partition1, Partition2, and so on.
                                             p_curPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount++;
                                             p_curPartitionMetaData.m_strFileType = "FIXEDVHD";
-                                            p_curPartitionMetaData.m_lActualSizeInBytes = pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
+                                            p_curPartitionMetaData.m_lActualSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
                                             p_objPartitionList.Add(p_curPartitionMetaData);
                                             partitionType = p_curPartitionMetaData.m_PARTITION_TYPE.ToString();
-                                            eUpdateProgressInDriveList(iPercentageCount, totalPartitionCount, partitionType);
+                                            eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                             // A FAT32 hit on a fixed image skips the whole volume,
                                             // whose sector count takes in every sector of it, so a
                                             // partition that follows at once is still found. On a
@@ -427,14 +426,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             // used instead, so a 16-bit value of 0 paired with
                                             // 131072 in the 32-bit field gives 131072 sectors.
                                             totalSectors = System.BitConverter.ToUInt16(pFAT16MetaData.TotalSectors, 0) == 0 ? pFAT16MetaData.fat32TotalSectors : System.BitConverter.ToUInt16(pFAT16MetaData.TotalSectors, 0);
-                                            p_curPartitionMetaData.m_lTotalSizeInBytes = totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
+                                            p_curPartitionMetaData.m_lTotalSizeInBytes = (long)totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
                                             p_curPartitionMetaData.m_uiTotalSizeInSectors = totalSectors;
                                             p_curPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount++;
                                             p_curPartitionMetaData.m_strFileType = "FIXEDVHD";
-                                            p_curPartitionMetaData.m_lActualSizeInBytes = totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
+                                            p_curPartitionMetaData.m_lActualSizeInBytes = (long)totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
                                             p_objPartitionList.Add(p_curPartitionMetaData);
                                             partitionType = p_curPartitionMetaData.m_PARTITION_TYPE.ToString();
-                                            eUpdateProgressInDriveList(iPercentageCount, totalPartitionCount, partitionType);
+                                            eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                             // Unlike the NTFS and FAT32 paths, a fixed-image
                                             // FAT16/FAT12 hit skips exactly the volume size with
                                             // no extra sector.
@@ -500,11 +499,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 else
                 {
                     //Partition Type Fact16 Finder
-                    VHDCommonStructures.FAT16_BOOT_SECTOR pFAT16MetaData = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
+                    VHDCommonStructures.FAT16_BOOT_SECTOR pFAT16MetaData = new VHDCommonStructures.FAT16_BOOT_SECTOR();
                     handle = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
                     iPtr = handle.AddrOfPinnedObject();
                     Marshal.Copy(p_byteBootSector, 0, iPtr, 84);
                     pFAT16MetaData = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
+                    handle.Free();
                     strFileSystem = new ASCIIEncoding().GetString(pFAT16MetaData.FileSystemType);
                     strFileSystem = strFileSystem.Trim();
                     if (strFileSystem.Equals("FAT16"))
