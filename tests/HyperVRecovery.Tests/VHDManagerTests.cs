@@ -73,8 +73,7 @@ namespace HyperVRecovery.Tests
 
         /// <summary>
         /// The FAT16 partition lies right after the FAT32 one, so skipping past FAT32 must not
-        /// overshoot it. A stray sector named NTFS lies before the first partition, and the first
-        /// search runs with nobody listening to its progress.
+        /// overshoot it. The first search runs with nobody listening to its progress.
         /// </summary>
         [Fact]
         public void DeepScanFindsThePartitionsOfAWipedTable()

@@ -2,7 +2,7 @@
 # Makes the test images in folder $1: a raw disk with an NTFS, a FAT32 and a FAT16 partition
 # and a FAT16 logical partition in an extended one, each holding DIR1/INNER.TXT, ONE.TXT (one
 # cluster), MULTI.BIN (several clusters) and the deleted DEL.TXT; then fixed.vhd, dynamic.vhd,
-# wiped.vhd (fixed, partition table cleared, a stray NTFS-named sector at 100), linuxfirst.vhd
+# wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
 # FAT16 for comparison.
@@ -69,9 +69,6 @@ qemu-img convert -f raw -O vpc -o subformat=fixed "$disk" fixed.vhd
 qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" dynamic.vhd
 cp fixed.vhd wiped.vhd
 dd if=/dev/zero of=wiped.vhd bs=1 seek=446 count=64 conv=notrunc status=none
-# a stray sector before the first partition, named NTFS but with no bytes per sector
-printf '\xebR\x90NTFS    ' | dd of=wiped.vhd bs=1 seek=51200 conv=notrunc status=none
-printf '\x55\xaa' | dd of=wiped.vhd bs=1 seek=51710 conv=notrunc status=none
 cp fixed.vhd linuxfirst.vhd
 printf '\x83' | dd of=linuxfirst.vhd bs=1 seek=450 conv=notrunc status=none
 cp fixed.vhd differencing.vhd

@@ -642,7 +642,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.DynamicVHD.ToString();
                 m_objDynamicVHD = new DynamicVHD(this, ref m_VHDFooter, ref m_strVHDFilePath, ref m_objCMemoryMappedFile);
-                m_objDynamicVHD.GetAllPartitions();
+                if (!m_objDynamicVHD.GetAllPartitions())
+                {
+                    return false;
+                }
                 return true;
             }
             else if (ui16Val == 4)
@@ -849,6 +852,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 UpdateFile(new ParamsForProgress(p_objFileMetaData.m_strName, null, null));
                             }
+                            else
+                            {
+                                return false;
+                            }
                         }
                         else
                         {
@@ -867,6 +874,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             else
                             {
                                 m_objLogFile.Info("Unable To Save The File" + p_objFileMetaData.m_strName);
+                                return false;
                             }
                         }
                         else
@@ -911,6 +919,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 UpdateFile(new ParamsForProgress(p_objFileMetaData.m_strName, null, null));
                             }
+                            else
+                            {
+                                return false;
+                            }
                         }
                         else
                         {
@@ -926,6 +938,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 UpdateFile(new ParamsForProgress(p_objFileMetaData.m_strName, null, null));
                             }
+                            else
+                            {
+                                return false;
+                            }
                         }
                         else
                         {
@@ -940,6 +956,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             if (m_objFixedFAT16Mgr.Save(ref p_objFileMetaData, ref p_strTargetFilePath))
                             {
                                 UpdateFile(new ParamsForProgress(p_objFileMetaData.m_strName, null, null));
+                            }
+                            else
+                            {
+                                return false;
                             }
                         }
                         else
