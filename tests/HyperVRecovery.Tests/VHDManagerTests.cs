@@ -149,6 +149,22 @@ namespace HyperVRecovery.Tests
                 Assert.Equal(strName == strDeleted, Convert.ToBoolean(objRow["IsDeleted"]));
                 Assert.Contains(strName, objFileNames);
             }
+            if (p_strFileSystem == "NTFS")
+            {
+                return;
+            }
+
+            // FAT: a folder's and the root's entries past their first cluster, a file after a
+            // read-only one, and a long name with 0xFF in its UTF-16 bytes.
+            ParamsForProgress objBig = objFolders.Single(f => f.m_objChildNode.Text == "BIG");
+            Assert.Same(objRoot.m_objChildNode, objBig.m_objParentNode);
+            string strBigSeqNo = ((NodeData)objBig.m_objChildNode.Tag).m_strSeqNo;
+            Func<string, string, int> Count = (p_strPrefix, p_strParentSeqNo) => objVHDManager.m_objFilesTable.Rows.Cast<DataRow>()
+                .Count(r => ((string)r["strName"]).StartsWith(p_strPrefix) && (string)r["ParentSeqNo"] == p_strParentSeqNo);
+            Assert.Equal(150, Count("F", strBigSeqNo));
+            Assert.Equal(130, Count("R", strRootSeqNo));
+            Assert.Equal(1, Count("AFTER.TXT", strDirSeqNo));
+            Assert.Equal(1, Count("crème ÿ.txt", strRootSeqNo));
         }
 
         [Theory]
@@ -168,9 +184,9 @@ namespace HyperVRecovery.Tests
                 FileMetaData objFile = TestFiles.FromRow(objRow);
                 Assert.True(objVHDManager.Save(ref objFile, ref strTarget, ref strTarget));
             }
-            foreach (string strName in new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT" })
+            foreach (string strName in p_strFileSystem == "NTFS" ? new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT" } : new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT", "GONE.BIN" })
             {
-                string strSaved = Path.Combine(strTarget, p_strFileSystem != "NTFS" && strName == "DEL.TXT" ? "_EL.TXT" : strName);
+                string strSaved = Path.Combine(strTarget, p_strFileSystem == "NTFS" ? strName : strName == "DEL.TXT" ? "_EL.TXT" : strName == "GONE.BIN" ? "_ONE.BIN" : strName);
                 Assert.Equal(m_objImages.Original(p_strFileSystem, strName), File.ReadAllBytes(strSaved));
             }
             Assert.False(objVHDManager.m_bFilePathExceedsFlag);

@@ -1,12 +1,16 @@
 #!/usr/bin/env bash
 # Makes the test images in folder $1: a raw disk with an NTFS, a FAT32 and a FAT16 partition
 # and a FAT16 logical partition in an extended one, each holding DIR1/INNER.TXT, ONE.TXT (one
-# cluster), MULTI.BIN (several clusters) and the deleted DEL.TXT; then fixed.vhd, dynamic.vhd,
+# cluster), MULTI.BIN (several clusters) and the deleted DEL.TXT. The FAT volumes also hold
+# DIR1/AFTER.TXT after the read-only INNER.TXT, "crème ÿ.txt", the deleted GONE.BIN (several
+# clusters), BIG with F101.TXT to F250.TXT (several clusters of entries) and R101.TXT to
+# R230.TXT in the root (more than one cluster of entries); then fixed.vhd, dynamic.vhd,
 # wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
 # FAT16 for comparison.
 set -euo pipefail
+export LC_ALL=C.UTF-8
 out=$1
 mkdir -p "$out/mnt"
 cd "$out"
@@ -17,6 +21,16 @@ files() { # name cluster-size
   done
 }
 files NTFS 4096; files FAT32 512; files FAT16 4096
+fatfiles() { # name cluster-size: the FAT volumes' further files
+  local d=files/$1
+  mkdir -p "$d/BIG" "$d/ROOT"
+  head -c 100 /dev/urandom > "$d/AFTER.TXT"
+  head -c 100 /dev/urandom > "$d/crème ÿ.txt"
+  head -c $(( $2 * 2 + 1000 )) /dev/urandom > "$d/GONE.BIN"
+  for i in $(seq 101 250); do echo "$i" > "$d/BIG/F$i.TXT"; done
+  for i in $(seq 101 230); do echo "$i" > "$d/ROOT/R$i.TXT"; done
+}
+fatfiles FAT32 512; fatfiles FAT16 4096
 # start and size in sectors
 NTFS=(2048 40960) FAT32=(43008 81920) FAT16=(124928 32768) EXT=(157696 16384) LOGICAL=(159744 14336)
 disk=disk.raw
@@ -39,10 +53,14 @@ fat() { # type sectors-per-cluster start size
   mkfs.fat -F "$1" -s "$2" -h "$3" -n VHDTEST fat.img >/dev/null
   oem fat.img
   export MTOOLS_SKIP_CHECK=1
-  mmd -i fat.img ::DIR1
+  mmd -i fat.img ::DIR1 ::BIG
   mcopy -i fat.img $d/INNER.TXT ::DIR1/INNER.TXT
-  mcopy -i fat.img $d/ONE.TXT $d/MULTI.BIN $d/DEL.TXT ::
-  mdel -i fat.img ::DEL.TXT
+  mattrib -i fat.img +r ::DIR1/INNER.TXT
+  mcopy -i fat.img $d/AFTER.TXT ::DIR1/AFTER.TXT
+  mcopy -i fat.img $d/ONE.TXT $d/MULTI.BIN $d/DEL.TXT $d/GONE.BIN "$d/crème ÿ.txt" ::
+  mcopy -i fat.img $d/BIG/* ::BIG/
+  mcopy -i fat.img $d/ROOT/* ::
+  mdel -i fat.img ::DEL.TXT ::GONE.BIN
   put fat.img "$3"
 }
 fat 32 1 "${FAT32[@]}"

@@ -545,13 +545,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         Marshal.Copy(p_bytDirectoryTable, iDirEntryOffset, dst, 32);
                         objFATLongDirectoryEntry = (FATLongEntry)Marshal.PtrToStructure(dst, typeof(FATLongEntry));
                         ptr.Free();
-                        // Long-name slots hold UTF-16 text split across three fields. 0xFF padding
-                        // and NULs are stripped. Slots come before their short entry in reverse
+                        // Long-name slots hold UTF-16 text split across three fields. 0xFFFF
+                        // padding and NULs are stripped. Slots come before their short entry in reverse
                         // order, so each new piece is prepended.
                         string strLognName = (Encoding.Unicode.GetString(StringToByteArray(
-                          BitConverter.ToString(objFATLongDirectoryEntry.FileNameFirstPart).Replace("-", "").Replace("FF", "")
-                                                        + BitConverter.ToString(objFATLongDirectoryEntry.FileNameSecondPart).Replace("-", "").Replace("FF", "")
-                                                        + BitConverter.ToString(objFATLongDirectoryEntry.FileNameThirdPart).Replace("-", "").Replace("FF", "")))).Replace("\0", "");
+                          BitConverter.ToString(objFATLongDirectoryEntry.FileNameFirstPart).Replace("-", "")
+                                                        + BitConverter.ToString(objFATLongDirectoryEntry.FileNameSecondPart).Replace("-", "")
+                                                        + BitConverter.ToString(objFATLongDirectoryEntry.FileNameThirdPart).Replace("-", "")))).Replace("\uFFFF", "").Replace("\0", "");
                         p_strName = strLognName + p_strName;
                         #endregion
                     }

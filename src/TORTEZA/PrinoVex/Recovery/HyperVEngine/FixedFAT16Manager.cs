@@ -252,7 +252,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     // Each comparison tests the same byte against a different value, so this
                     // branch is never taken and the sweep always steps one sector.
-                    if (f_objReadBuffer[f_localOffset] == 'F' && f_objReadBuffer[f_localOffset] == 'I' && f_objReadBuffer[f_localOffset] == 'L' && f_objReadBuffer[f_localOffset] == 'E' && f_objReadBuffer[f_localOffset] == 0X30)
+                    else if (f_objReadBuffer[f_localOffset] == 'F' && f_objReadBuffer[f_localOffset] == 'I' && f_objReadBuffer[f_localOffset] == 'L' && f_objReadBuffer[f_localOffset] == 'E' && f_objReadBuffer[f_localOffset] == 0X30)
                     {
                         byte[] localBuffer = new byte[MFT_FILE_SIZE];
 
@@ -393,7 +393,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     // Each comparison tests the same byte, so this branch is never taken and the
                     // sweep always moves one sector.
-                    if (f_objReadBuffer[f_localOffset] == 'F' && f_objReadBuffer[f_localOffset] == 'I' && f_objReadBuffer[f_localOffset] == 'L' && f_objReadBuffer[f_localOffset] == 'E' && f_objReadBuffer[f_localOffset] == 0X30)
+                    else if (f_objReadBuffer[f_localOffset] == 'F' && f_objReadBuffer[f_localOffset] == 'I' && f_objReadBuffer[f_localOffset] == 'L' && f_objReadBuffer[f_localOffset] == 'E' && f_objReadBuffer[f_localOffset] == 0X30)
                     {
                         byte[] localBuffer = new byte[MFT_FILE_SIZE];
 
@@ -414,13 +414,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 GetAllOrphans();
 
                 f_objMemoryMapFiles._fs.Close();
-                // The done event is set only when the range finishes without an exception; a
-                // waiter that needs the signal depends on this path.
+                // The done event is set when the range finishes, and after an exception too.
                 f_objThreadParams.m_DoneEvent.Set();
             }
             catch (Exception obe)
             {
                 HelperBaseClass.m_objLogFile.Error("FixedNTFSManager : DoWork()-->" + obe.Message);
+                f_objThreadParams.m_DoneEvent.Set();
             }
         }
 
@@ -487,8 +487,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     return false;
 
                 // Reads exactly one cluster, so a folder larger than a cluster is handled by
-                // following its chain below.
-                ReadData(out f_objReadBuffer, ref p_lOffset, ref m_iCLUSTERSIZE);
+                // following its chain below. The root area is read whole instead, as it has a
+                // fixed size and no chain.
+                bool bRootArea = p_lOffset == p_offsetforRootDirectory;
+                // A continuation cluster's entries belong to the folder p_oldParentSeqNo names.
+                bool bContinuation = m_bNextParentClusterNoSetterFlag;
+                int iSizeToRead = bRootArea ? Convert.ToInt32(f_totalsectorcountInRootDirectory) : m_iCLUSTERSIZE;
+                ReadData(out f_objReadBuffer, ref p_lOffset, ref iSizeToRead);
 
                 int f_LengthOfBuffer = f_objReadBuffer.Length;
 
@@ -675,7 +680,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             p_IsDeleted = true;
                         }
-                        FileMetaData f_objFileMetaData = CalCulateFileInformation(ref f_objShortFileEntry, p_offsetforRootDirectory, p_lOffset, ref filenameNew);
+                        FileMetaData f_objFileMetaData = CalCulateFileInformation(ref f_objShortFileEntry, p_offsetforRootDirectory, bContinuation ? Convert.ToInt64(p_oldParentSeqNo) * SECTOR_SIZE : p_lOffset, ref filenameNew);
                         //Check if file is marked as deleted.
                         if (f_objFileMetaData.m_bIsDeleted)
                         {
@@ -699,28 +704,28 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         f_objLongFileEntry = (VHDCommonStructures.FATLongEntry)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FATLongEntry));
                         f_objHandle.Free();
                         f_bHasChildtEntry = true;
-                        // The three name pieces are UTF-16; bytes 0xFF (padding) and null
+                        // The three name pieces are UTF-16; 0xFFFF (padding) and null
                         // characters are dropped. Each new piece is put in front of the text so
                         // far, because the long-name entries are stored last piece first.
-                        string f_strLongFileName = Encoding.Unicode.GetString(StringToByteArray(BitConverter.ToString(f_objLongFileEntry.FileNameFirstPart).Replace("-", "").Replace("FF", "") + BitConverter.ToString(f_objLongFileEntry.FileNameSecondPart).Replace("-", "").Replace("FF", "") + BitConverter.ToString(f_objLongFileEntry.FileNameThirdPart).Replace("-", "").Replace("FF", ""))).Replace("\0", "");
+                        string f_strLongFileName = Encoding.Unicode.GetString(StringToByteArray(BitConverter.ToString(f_objLongFileEntry.FileNameFirstPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameSecondPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameThirdPart).Replace("-", ""))).Replace("\uFFFF", "").Replace("\0", "");
                         f_strLongFileNameNew = f_strLongFileName + f_strLongFileNameNew;
                     }
                     f_iDirectoryIndex = f_iDirectoryIndex + 32;
                     // When the cluster is used up and the folder has a start cluster, the next
                     // cluster of the chain is listed by a recursive call.
-                    if (f_iDirectoryIndex >= f_LengthOfBuffer && p_startClusterNumber != 0)
+                    if (f_iDirectoryIndex >= f_LengthOfBuffer && p_startClusterNumber != 0 && !bRootArea)
                     {
                         f_ClusterNo = CalCulateNextClusterNumberFromFAT(ref p_startClusterNumber);
-                        if (!(f_ClusterNo == 0xFFFF || f_ClusterNo == 0xFFFF))
+                        // Free (0), reserved, bad and end-of-chain values end the chain.
+                        if (f_ClusterNo >= 2 && f_ClusterNo < 0xFFF7)
                         {
-                            // The next cluster lies (cluster - 2) clusters past the root offset,
-                            // e.g. cluster 5 with 4 sectors of 512 bytes is 3 * 2048 = 6144 bytes
-                            // past it.
-                            f_lNextByteOffsetForRootDirectory = p_offsetforRootDirectory + (((long)Convert.ToUInt64(f_ClusterNo) - 2) * m_objFAt32BootSector.SectorsPerCluster * BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0));
-                            // While the continuation is listed, its entries keep the parent
-                            // sequence number of the folder that owns the chain.
+                            // The next cluster lies (cluster - 2) clusters past the data area,
+                            // which follows the root area.
+                            f_lNextByteOffsetForRootDirectory = getOffsetFromClusterNo(f_ClusterNo, p_offsetforRootDirectory.ToString());
+                            // While the continuation is listed, its entries keep the sequence
+                            // number of the folder that owns the chain as their parent.
                             m_bNextParentClusterNoSetterFlag = true;
-                            GetAllFilesAndFolders(f_lNextByteOffsetForRootDirectory, p_offsetforRootDirectory, ref f_ClusterNo, filename, f_objDirectoryEntry.m_strParentSeqNo);
+                            GetAllFilesAndFolders(f_lNextByteOffsetForRootDirectory, p_offsetforRootDirectory, ref f_ClusterNo, filename, bContinuation ? p_oldParentSeqNo : Convert.ToInt32(p_lOffset / SECTOR_SIZE).ToString());
                             m_bNextParentClusterNoSetterFlag = false;
                             // The rest of this call ends here, because the recursive call has
                             // handled the following cluster.
@@ -942,9 +947,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     else
                     {
                         // Without a chain the data is taken as contiguous from the start cluster,
-                        // one cluster at a time, until the file size is passed; this is the only
+                        // one cluster at a time, up to the file size; this is the only
                         // way to read a deleted file whose FAT entries were freed.
-                        while (f_ActualSizeRead <= f_lFileSize)
+                        while (f_ActualSizeRead < f_lFileSize)
                         {
                             if (f_lFileSize < m_iCLUSTERSIZE)
                             {
@@ -956,6 +961,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             }
                             if (!m_objVHDMgr.IsSave())
                                 break;
+                            // The last cluster is read only as far as the file goes.
+                            iCLUSTERSIZE = Convert.ToInt32(Math.Min(m_iCLUSTERSIZE, f_lFileSize - f_ActualSizeRead));
                             iBytesRead = ReadData(out f_ReadBuffer, ref f_ByteOffSet, ref iCLUSTERSIZE);
                             f_ActualSizeRead = f_ActualSizeRead + iBytesRead;
                             // The offset advances by the size of the buffer returned, keeping
@@ -1201,9 +1208,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             f_objLongFileEntry = (VHDCommonStructures.FATLongEntry)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FATLongEntry));
                             f_objHandle.Free();
                             f_bHasChildtEntry = true;
-                            // UTF-16 name pieces with 0xFF padding and nulls dropped; each piece
+                            // UTF-16 name pieces with 0xFFFF padding and nulls dropped; each piece
                             // goes in front, as the long-name entries are stored last piece first.
-                            string f_strLongFileName = Encoding.Unicode.GetString(StringToByteArray(BitConverter.ToString(f_objLongFileEntry.FileNameFirstPart).Replace("-", "").Replace("FF", "") + BitConverter.ToString(f_objLongFileEntry.FileNameSecondPart).Replace("-", "").Replace("FF", "") + BitConverter.ToString(f_objLongFileEntry.FileNameThirdPart).Replace("-", "").Replace("FF", ""))).Replace("\0", "");
+                            string f_strLongFileName = Encoding.Unicode.GetString(StringToByteArray(BitConverter.ToString(f_objLongFileEntry.FileNameFirstPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameSecondPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameThirdPart).Replace("-", ""))).Replace("\uFFFF", "").Replace("\0", "");
                             f_strLongFileNameNew = f_strLongFileName + f_strLongFileNameNew;
                         }
                         f_iDirectoryIndex = f_iDirectoryIndex + 32;
@@ -1213,12 +1220,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             UInt16 f_ClusterNo = (UInt16)f_objDirectoryEntry.m_uiClusterNo;
                             f_ClusterNo = CalCulateNextClusterNumberFromFAT(ref f_ClusterNo);
-                            // 0xFFFF and 0xFFF both end the chain.
-                            if (!(f_ClusterNo == 0xFFFF || f_ClusterNo == 0xFFF))
+                            // Free (0), reserved, bad and end-of-chain values end the chain.
+                            if (f_ClusterNo >= 2 && f_ClusterNo < 0xFFF7)
                             {
-                                // Next cluster offset, e.g. cluster 7 with 2048-byte clusters is 5
-                                // * 2048 = 10240 bytes past the root offset.
-                                f_lNextByteOffsetForRootDirectory = f_objDirectoryEntry.m_lRootDIROffset + ((Convert.ToUInt32(f_ClusterNo) - 2) * m_objFAt32BootSector.SectorsPerCluster * BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0));
+                                // Next cluster offset, in the data area after the root area.
+                                f_lNextByteOffsetForRootDirectory = getOffsetFromClusterNo(f_ClusterNo, f_objDirectoryEntry.m_lRootDIROffset.ToString());
 
                                 // The continuation keeps the folder's own sequence number as the
                                 // parent of its entries.

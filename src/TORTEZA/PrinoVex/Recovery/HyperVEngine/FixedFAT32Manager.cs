@@ -207,8 +207,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         pbytResultBuffer[(lAddOnOffsetInBytes + 33)] == (byte)'.' && 
                         pbytResultBuffer[lAddOnOffsetInBytes + 11] == 0x10)
                     {
-                        // The cluster is parsed only if all of it lies inside the current block.
-                        // In both cases the sweep moves past one cluster.
+                        // The cluster is parsed only if all of it lies inside the current block;
+                        // otherwise a new block is read from its start. The sweep then moves
+                        // past one cluster.
                         if ((lAddOnOffsetInBytes + m_iCLUSTERSIZE) <= iReadReturnValue)
                         {
                             byte[] bytResultBuffer = new byte[m_iCLUSTERSIZE];
@@ -222,6 +223,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 GetAllFilesAndFolders(lOffset, lOffsetForRootDirectory, ref uiFATEntryForNextClusterNo, null, null);
                             }
+                        }
+                        else if (lAddOnOffsetInBytes > 0)
+                        {
+                            // A cluster crossing the block edge is read again from its start.
+                            lAddOnOffsetInBytes = iReadReturnValue;
+                            continue;
                         }
                         // The buffer position and the absolute offset move together, so they keep
                         // describing the same byte.
@@ -336,6 +343,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // Exactly one cluster is read. m_iCLUSTERSIZE is passed by ref, so it must already
                 // have been set in ScanPatition.
                 ReadData(out bytDataBuffer, ref p_lOffset, ref m_iCLUSTERSIZE);
+                // A continuation cluster's entries belong to the folder p_oldParentSeqNo names.
+                bool bContinuation = m_bNextParentClusterNoSetterFlag;
                 int iReadReturnValue = bytDataBuffer.Length;  
                 // The attribute byte of the first entry must match at least one attribute bit
                 // pattern, or the whole cluster is not treated as a directory.
@@ -501,7 +510,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 strFileName = System.Text.Encoding.ASCII.GetString(StringToByteArray(System.BitConverter.ToString(objShrotFileEntry.FileName, 0, 8).Replace("-", string.Empty)));
                                 strFileName = strFileName.Trim();
-                                strFileName += System.Text.Encoding.ASCII.GetString(StringToByteArray(System.BitConverter.ToString(objShrotFileEntry.FileExtension, 0, 3).Replace("-", string.Empty)));
+                                strFileName += System.Text.Encoding.ASCII.GetString(StringToByteArray(System.BitConverter.ToString(objShrotFileEntry.FileExtension, 0, 3).Replace("-", string.Empty))).Trim();
                             }
                             else
                             {
@@ -576,7 +585,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // CalCulateFileInformation sets deletion from 0xE5 and from a deleted
                             // parent. Its answer wins when true; otherwise the local flag is
                             // written into it.
-                            FileMetaData objFileMetaData = CalCulateFileInformation(ref objShrotFileEntry, p_offsetforRootDirectory, p_lOffset, ref strFileName);
+                            FileMetaData objFileMetaData = CalCulateFileInformation(ref objShrotFileEntry, p_offsetforRootDirectory, bContinuation ? Convert.ToInt64(p_oldParentSeqNo) * SECTOR_SIZE : p_lOffset, ref strFileName);
 
                             if (objFileMetaData.m_bIsDeleted)
                             {
@@ -601,10 +610,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             objLongFileEntry = (VHDCommonStructures.FATLongEntry)Marshal.PtrToStructure(buffer, typeof(VHDCommonStructures.FATLongEntry));
                             handle.Free();
                             bLongEntryFiles = true;
-                            // Each LFN entry holds three UTF-16 name pieces. "FF" runs are removed
-                            // from the hex text to drop 0xFFFF padding, and NUL characters are
-                            // stripped.
-                            string fullFileName = System.Text.Encoding.Unicode.GetString(StringToByteArray(System.BitConverter.ToString(objLongFileEntry.FileNameFirstPart).Replace("-", string.Empty).Replace("FF", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameSecondPart).Replace("-", string.Empty).Replace("FF", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameThirdPart).Replace("-", string.Empty).Replace("FF", string.Empty))).Replace("\0", "");
+                            // Each LFN entry holds three UTF-16 name pieces. The 0xFFFF padding
+                            // characters and NUL characters are stripped.
+                            string fullFileName = System.Text.Encoding.Unicode.GetString(StringToByteArray(System.BitConverter.ToString(objLongFileEntry.FileNameFirstPart).Replace("-", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameSecondPart).Replace("-", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameThirdPart).Replace("-", string.Empty))).Replace("\uFFFF", "").Replace("\0", "");
                             // LFN entries are stored last piece first, so each new piece is put in
                             // front of the name gathered so far.
                             strLongFileName = fullFileName + strLongFileName;
@@ -616,20 +624,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     if ((iByteCounter >= (iReadReturnValue)) && p_startClusterNumber != 0)
                     {
                         uinextClusterNumber = CalCulateNextClusterNumberFromFAT(ref p_startClusterNumber);
-                        // 0x0FFFFFFF and 0xFFFFFFFF mark the end of the chain, and no continuation
-                        // is read.
-                        if (!(uinextClusterNumber == (uint)0xffffffff || uinextClusterNumber == (uint)0x0FFFFFFF))
+                        // Free (0), reserved, bad and end-of-chain values end the chain, and no
+                        // continuation is read.
+                        if ((uinextClusterNumber & 0x0FFFFFFF) >= 2 && (uinextClusterNumber & 0x0FFFFFFF) < 0x0FFFFFF7)
                         {
                             // set the offset for new Cluster
                             lOffset = p_offsetforRootDirectory + ((((long)System.Convert.ToUInt64(uinextClusterNumber) - 2) * m_objFAt32BootSector.SectorsPerCluster * System.BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));
 
                             // While this flag is set, CalculateFolderInfo takes the parent from
                             // p_oldParentSeqNo. Folders in the continuation cluster then stay
-                            // under the original directory.
+                            // under the original directory, whose own sequence number is passed.
                             m_bNextParentClusterNoSetterFlag = true;
-                            // This uses objDirectoryEntry.m_strParentSeqNo, so an entry must have
-                            // been created earlier in this cluster for this call to work.
-                            GetAllFilesAndFolders(lOffset, p_offsetforRootDirectory, ref  uinextClusterNumber, fileName, objDirectoryEntry.m_strParentSeqNo);
+                            GetAllFilesAndFolders(lOffset, p_offsetforRootDirectory, ref  uinextClusterNumber, fileName, bContinuation ? p_oldParentSeqNo : Convert.ToUInt32(p_lOffset / SECTOR_SIZE).ToString());
                             m_bNextParentClusterNoSetterFlag = false;
                         }
                     }
@@ -637,8 +643,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // The flag is cleared whatever happened in the loop, so later calls go back to the
                 // normal parent rule.
                 m_bNextParentClusterNoSetterFlag = false;
-                // This starts draining the subfolder queue once this cluster has been read.
-                traverseforsubdirectories();
+                // This drains the subfolder queue, one folder a call, once this cluster has been
+                // read.
+                while (traverseforsubdirectories())
+                {
+                }
             }
             catch (Exception ex)
             {
@@ -842,7 +851,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     {
                         // Without a chain, the file is assumed to occupy contiguous clusters from
                         // its start cluster.
-                        while (lOffsetInBytes <= lFileSize)
+                        while (lOffsetInBytes < lFileSize)
                         {
                             if (lFileSize < m_iCLUSTERSIZE)
                             {
@@ -857,6 +866,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 break;
                             }
+                            // The last cluster is read only as far as the file goes.
+                            iEntrySize = System.Convert.ToInt32(Math.Min(m_iCLUSTERSIZE, lFileSize - lOffsetInBytes));
                             iReadReturnValue = ReadData(out abytDirEntry, ref lOffset, ref iEntrySize);
                             lOffsetInBytes += iReadReturnValue;
                             // Here the offset is moved forward by the bytes returned, because the
@@ -977,8 +988,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 break;
                             }
-                            // Exact attribute values 0x30, 0x26 and 0x22 are accepted here as
-                            // well, on top of the single values.
+                            // Exact attribute values 0x30, 0x26 and 0x22, and any mix of the
+                            // read-only, hidden, system, folder and archive bits, are accepted here
+                            // as well, on top of the single values.
                             if (!(bytDataBuffer[11] == (byte)VHDCommonStructures.FILE_ATTRIBUTES.READ_ONLY ||
                                 bytDataBuffer[11] == (byte)VHDCommonStructures.FILE_ATTRIBUTES.HIDDEN ||
                                  bytDataBuffer[11] == (byte)VHDCommonStructures.FILE_ATTRIBUTES.SYSTEM ||
@@ -990,7 +1002,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                  bytDataBuffer[11] == (byte)VHDCommonStructures.FILE_ATTRIBUTES.LONG_FILE_NAME ||
                                  bytDataBuffer[11] == 0x30 ||
                                  bytDataBuffer[11] == 0x26 ||
-                                 bytDataBuffer[11] == 0x22))
+                                 bytDataBuffer[11] == 0x22 ||
+                                 (bytDataBuffer[11] & 0xC8) == 0))
                             {
                                 break;
                             }
@@ -1149,7 +1162,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     objLongFileEntry = (VHDCommonStructures.FATLongEntry)Marshal.PtrToStructure(buffer, typeof(VHDCommonStructures.FATLongEntry));
                                     handle.Free();
                                     bLongEntryFiles = true;
-                                    string fullFileName = System.Text.Encoding.Unicode.GetString(StringToByteArray(System.BitConverter.ToString(objLongFileEntry.FileNameFirstPart).Replace("-", string.Empty).Replace("FF", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameSecondPart).Replace("-", string.Empty).Replace("FF", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameThirdPart).Replace("-", string.Empty).Replace("FF", string.Empty))).Replace("\0", "");
+                                    string fullFileName = System.Text.Encoding.Unicode.GetString(StringToByteArray(System.BitConverter.ToString(objLongFileEntry.FileNameFirstPart).Replace("-", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameSecondPart).Replace("-", string.Empty) + System.BitConverter.ToString(objLongFileEntry.FileNameThirdPart).Replace("-", string.Empty))).Replace("\uFFFF", "").Replace("\0", "");
                                     strLongFileName = fullFileName + strLongFileName;
 
                                 }
@@ -1162,10 +1175,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 // get the Cluster No
                                 uinextClusterNumber = objDFNode.m_uiClusterNo;
                                 uiReturnValueForSectorsInFATTable = CalCulateNextClusterNumberFromFAT(ref uinextClusterNumber);
-                                if (!(uiReturnValueForSectorsInFATTable == (uint)0xffffffff || uiReturnValueForSectorsInFATTable == (uint)0x0FFFFFFF))
+                                if ((uiReturnValueForSectorsInFATTable & 0x0FFFFFFF) >= 2 && (uiReturnValueForSectorsInFATTable & 0x0FFFFFFF) < 0x0FFFFFF7)
                                 {
                                     // set the offset for new Cluster
-                                    lOffset = objDFNode.m_lRootDIROffset + (((System.Convert.ToUInt32(uiReturnValueForSectorsInFATTable) - 2) * m_objFAt32BootSector.SectorsPerCluster * System.BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));
+                                    lOffset = getOffsetFromClusterNo(uiReturnValueForSectorsInFATTable, objDFNode.m_lRootDIROffset.ToString());
                                     m_bNextParentClusterNoSetterFlag = true;
                                     // The continuation cluster is walked with the folder's own
                                     // sequence number as the parent, so its children attach to
@@ -1183,9 +1196,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         HelperBaseClass.m_objLogFile.Error("FATFileManager -> traverse() -> Read error");
                     }
                 }
-                // The next queued folder is processed even when this one was already read or
-                // failed to read.
-                traverseforsubdirectories();
+                // The caller goes on with the next queued folder even when this one was already
+                // read or failed to read.
             }
             catch (Exception ex)
             {
@@ -1350,7 +1362,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
             else
             {
-                p_objDirectoryEntry.m_lStartOffsetInBytes = p_offsetforRootDirectory + (((Convert.ToUInt32(strCluster) - 2) * m_objFAt32BootSector.SectorsPerCluster * System.BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));
+                p_objDirectoryEntry.m_lStartOffsetInBytes = p_offsetforRootDirectory + (((Convert.ToInt64(strCluster) - 2) * m_objFAt32BootSector.SectorsPerCluster * System.BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));
             }
             if (p_objShortFileEntry.FileName[0] == 0xe5)
             {
@@ -1403,9 +1415,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     abytStartCluster[i] = Location[i];
                 }
                 abytStartCluster[Location.Length] = p_HighByte[0];
-                // The second high byte is copied only when both high bytes are non-zero. Otherwise
-                // that byte stays 0.
-                if (p_HighByte[0] != 0 && p_HighByte[1] != 0)
+                // The second high byte is copied whenever it is non-zero. Otherwise that byte stays
+                // 0.
+                if (p_HighByte[1] != 0)
                 {
                     abytStartCluster[Location.Length + 1] = p_HighByte[1];
                 }
