@@ -184,12 +184,24 @@ namespace HyperVRecovery.Tests
                 FileMetaData objFile = TestFiles.FromRow(objRow);
                 Assert.True(objVHDManager.Save(ref objFile, ref strTarget, ref strTarget));
             }
-            foreach (string strName in p_strFileSystem == "NTFS" ? new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT" } : new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT", "GONE.BIN" })
+            foreach (string strName in p_strFileSystem == "NTFS" ? new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT", "RES.TXT", "SPARSE.BIN" } : new[] { "ONE.TXT", "MULTI.BIN", "INNER.TXT", "DEL.TXT", "GONE.BIN" })
             {
                 string strSaved = Path.Combine(strTarget, p_strFileSystem == "NTFS" ? strName : strName == "DEL.TXT" ? "_EL.TXT" : strName == "GONE.BIN" ? "_ONE.BIN" : strName);
                 Assert.Equal(m_objImages.Original(p_strFileSystem, strName), File.ReadAllBytes(strSaved));
             }
             Assert.False(objVHDManager.m_bFilePathExceedsFlag);
+        }
+
+        [Theory]
+        [InlineData("fixed.vhd")]
+        [InlineData("dynamic.vhd")]
+        public void SaveReportsAFileItCouldNotWrite(string p_strImage)
+        {
+            VHDManager objVHDManager = m_objImages.Scan(p_strImage, 0, true);
+            string strTarget = Path.Combine(m_objImages.Folder, "missing-" + p_strImage);
+            FileMetaData objFile = TestFiles.FromRow(objVHDManager.m_objFilesTable.Rows.Cast<DataRow>().First(r => (string)r["strName"] == "MULTI.BIN"));
+            objVHDManager.StartSaveProcess();
+            Assert.False(objVHDManager.Save(ref objFile, ref strTarget, ref strTarget));
         }
 
         [Fact]

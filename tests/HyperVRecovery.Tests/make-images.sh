@@ -4,7 +4,8 @@
 # cluster), MULTI.BIN (several clusters) and the deleted DEL.TXT. The FAT volumes also hold
 # DIR1/AFTER.TXT after the read-only INNER.TXT, "crème ÿ.txt", the deleted GONE.BIN (several
 # clusters), BIG with F101.TXT to F250.TXT (several clusters of entries) and R101.TXT to
-# R230.TXT in the root (more than one cluster of entries); then fixed.vhd, dynamic.vhd,
+# R230.TXT in the root (more than one cluster of entries). NTFS also holds RES.TXT (600 bytes,
+# kept in its record) and SPARSE.BIN (a cluster, a three-cluster hole, 3000 bytes); then fixed.vhd, dynamic.vhd,
 # wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
@@ -31,6 +32,8 @@ fatfiles() { # name cluster-size: the FAT volumes' further files
   for i in $(seq 101 230); do echo "$i" > "$d/ROOT/R$i.TXT"; done
 }
 fatfiles FAT32 512; fatfiles FAT16 4096
+head -c 600 /dev/urandom > files/NTFS/RES.TXT
+(head -c 4096 /dev/urandom; head -c 12288 /dev/zero; head -c 3000 /dev/urandom) > files/NTFS/SPARSE.BIN
 # start and size in sectors
 NTFS=(2048 40960) FAT32=(43008 81920) FAT16=(124928 32768) EXT=(157696 16384) LOGICAL=(159744 14336)
 disk=disk.raw
@@ -72,7 +75,8 @@ mkntfs -q -F -f -c 4096 -p "${NTFS[0]}" ntfs.img >/dev/null 2>&1
 ntfs-3g ntfs.img mnt
 mkdir mnt/DIR1
 cp files/NTFS/INNER.TXT mnt/DIR1/
-cp files/NTFS/ONE.TXT files/NTFS/MULTI.BIN files/NTFS/DEL.TXT mnt/
+cp files/NTFS/ONE.TXT files/NTFS/MULTI.BIN files/NTFS/DEL.TXT files/NTFS/RES.TXT mnt/
+cp --sparse=always files/NTFS/SPARSE.BIN mnt/
 umount mnt
 # DEL.TXT is deleted by clearing the in-use bit of its MFT record (flags at 0x16).
 inode=$(ntfsinfo -F /DEL.TXT ntfs.img | awk '/^Dumping Inode/ {print $3; exit}')

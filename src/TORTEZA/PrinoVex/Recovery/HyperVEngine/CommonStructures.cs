@@ -557,6 +557,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// A uint sector offset reaches at most 2^32 sectors, which is 2 TiB with 512-byte sectors.
         /// </summary>
         internal uint m_uiOffsetInSectors;
+        /// <summary>
+        /// A sparse run has no clusters on the disk and reads as zeros.
+        /// </summary>
+        internal bool m_bSparse;
         public DataRun()
         {
             m_lSizeinBytes = 0;

@@ -59,7 +59,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 m_objLogFile.Error("DynamicNTFSManager : readBootSector()->" + l_Exception.Message);
                 return false;
             }
-            return true;
+            return l_iResult > 0;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -243,6 +243,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                         p_lOffest = p_lOffest + l_iResult;
 
+                        if (l_iResult <= 0)
+                        {
+                            break;
+                        }
+
                     }
                     catch (Exception l_Exception)
                     {
@@ -256,7 +261,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 {
                     try
                     {
-                        l_iSize = (Convert.ToInt32(l_iSizeRead) + l_iSize - Convert.ToInt32(l_uiBlockSizeofPartition));
+                        l_iSize = Convert.ToInt32(l_uiBlockSizeofPartition - l_iSizeRead);
 
                         l_iResult = ReadData(out l_bytMFTBuffer, ref p_lOffest, ref l_iSize);
 
@@ -822,15 +827,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             try
                             {
-                                Int64 l_lDataOffset = p_objFileMetaData.m_lFileEntryOffsetOrClusterNo + l_ulAttributeOffset + l_objResident.usAttrOffset;
-
-                                byte[] l_bytData = null;
-
+                                // Resident data is taken from the record, whose sector ends
+                                // have their original bytes back.
                                 int l_iSize = Convert.ToInt32(l_objResident.uiLength);
 
-                                Int32 l_iResult = -1;
+                                byte[] l_bytData = new byte[l_iSize];
 
-                                l_iResult = ReadData(out l_bytData, ref l_lDataOffset, ref l_iSize);
+                                Array.Copy(p_bytFileEntry, l_ulAttributeOffset + l_objResident.usAttrOffset, l_bytData, 0, l_iSize);
+
+                                Int32 l_iResult = l_iSize;
 
                                 if (l_iResult >= 0)
                                 {
@@ -918,7 +923,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 //calculate the starting address of the next range of bytes to process/read
                                 l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + b_tmp_bytes_to_follow_1);
 
-                                if (b_tmp_bytes_to_follow_1 > 0)
+                                if (b_tmp_bytes_to_follow_2 == 0)
+                                {
+                                    // A run with no offset field is sparse.
+                                    DataRun l_objSparseRun = new DataRun();
+                                    l_objSparseRun.m_lSizeinBytes = (l_iTempLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0))) * m_BootSector.SectorsperCluster;
+                                    l_objSparseRun.m_bSparse = true;
+                                    l_objDataRuns.Add(l_objSparseRun);
+                                }
+                                else
                                 {
                                     // read  the run-offset integer
                                     byte[] temp = new byte[b_tmp_bytes_to_follow_2];
@@ -1054,6 +1067,17 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     l_lTemp = l_objDataRun.m_lSizeinBytes;
 
+                    // A sparse run holds no clusters and is written as zeros.
+                    if (l_objDataRun.m_bSparse)
+                    {
+                        for (Int64 l_lLeft = l_lTemp; l_lLeft > 0; l_lLeft -= BUFFER_SIZE)
+                        {
+                            l_bytData = new byte[Math.Min(l_lLeft, BUFFER_SIZE)];
+                            p_objExportFile.WriteData(ref l_bytData);
+                        }
+                        continue;
+                    }
+
                     m_DataOffset = getBlockIndex(l_objDataRun.m_uiOffsetInSectors);
 
                     l_uiBlockIndex = m_DataOffset.m_uiBlockNumber;
@@ -1091,6 +1115,27 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             if (l_iResult >= 0)
                             {
                                 p_objExportFile.WriteData(ref l_bytData);
+                            }
+                        }
+                        else
+                        {
+                            // A run larger than the buffer is read a buffer at a time.
+                            while (l_iTotalSize < l_lTemp && l_iRelPos <= GetFileSize())
+                            {
+                                l_iReadSize = Convert.ToInt32(Math.Min(l_lTemp - l_iTotalSize, BUFFER_SIZE));
+
+                                l_iResult = ReadData(out l_bytData, ref l_iRelPos, ref l_iReadSize);
+
+                                if (l_iResult <= 0)
+                                {
+                                    break;
+                                }
+
+                                p_objExportFile.WriteData(ref l_bytData);
+
+                                l_iTotalSize += l_iResult;
+
+                                l_iRelPos += l_iResult;
                             }
                         }
 
@@ -1192,7 +1237,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
             finally
             {
-                p_objExportFile.CloseFile();
+                p_objExportFile?.CloseFile();
             }
         }
     }

@@ -552,11 +552,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             try
                             {
-                                long l_lResByAttrOffset = p_objFileMetaData.m_lFileEntryOffsetOrClusterNo + i_uiOffset + objResidentAttribute.usAttrOffset;
-                                byte[] buffResident = null;
+                                // Resident data is taken from the record, whose sector ends
+                                // have their original bytes back.
                                 int i_NewDatalenth = Convert.ToInt32(objResidentAttribute.uiLength);
-                                int iRetVal = -1;
-                                iRetVal = ReadData(out buffResident, ref l_lResByAttrOffset, ref i_NewDatalenth);
+                                byte[] buffResident = new byte[i_NewDatalenth];
+                                Array.Copy(p_bytFileEntry, i_uiOffset + objResidentAttribute.usAttrOffset, buffResident, 0, i_NewDatalenth);
+                                int iRetVal = i_NewDatalenth;
                                 if (iRetVal > 0)
                                 {
                                     pobjExportFile = new ExportFileManager(ref p_strTargetFilePath, ref p_objFileMetaData.m_strName);
@@ -601,7 +602,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(abyLenFild), sizeof(long)));
                                 // Move past the length field
                                 i_uiOffset += abyLenFild;
-                                if (abyLenFild > 0)
+                                if (abyByteFiled2 == 0)
+                                {
+                                    // A run with no offset field is sparse.
+                                    DataRun objSparseRun = new DataRun();
+                                    objSparseRun.m_lSizeinBytes = (long)l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
+                                    objSparseRun.m_bSparse = true;
+                                    objNTFSMultipleDataRunsentry.Add(objSparseRun);
+                                }
+                                else
                                 {
                                      //Data Offset Attribute value (this is a signed attribute)
                                     byte[] abyDataRunOffet = new Byte[(int)abyByteFiled2];
@@ -644,8 +653,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 ((DataRun)objNTFSMultipleDataRunsentry[objNTFSMultipleDataRunsentry.Count - 1]).m_lSizeinBytes = formaxe;
                             }
                             //Load file 
-                            WriteFileData(ref p_strTargetFilePath, ref p_objFileMetaData, 
-                                ref objNTFSMultipleDataRunsentry, ref pobjExportFile);
+                            if (!WriteFileData(ref p_strTargetFilePath, ref p_objFileMetaData, 
+                                ref objNTFSMultipleDataRunsentry, ref pobjExportFile))
+                            {
+                                return false;
+                            }
                         }
                         break;
                     }
@@ -706,13 +718,23 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         // For multiple clusters(in multi data run) file handle
                         l_lBytetToRead = p_objFileMetaData.m_lRealSize - (lwrite - l_lBytetToRead);
                     }
-                    iCurrentSizeToRead = Convert.ToInt32(l_lBytetToRead);
-                    //Flush the cluster data to Disk File
-                    iret = ReadData(out abydataBuffer, ref  l_lCurrentOffset, ref iCurrentSizeToRead);
-                    if (iret > 0)
+                    // The run is read a buffer at a time; a sparse run is written as zeros.
+                    while (l_lBytetToRead > 0)
                     {
+                        iCurrentSizeToRead = Convert.ToInt32(Math.Min(l_lBytetToRead, BUFFER_SIZE));
+                        //Flush the cluster data to Disk File
+                        iret = objCurrentDataRun.m_bSparse ? iCurrentSizeToRead : ReadData(out abydataBuffer, ref  l_lCurrentOffset, ref iCurrentSizeToRead);
+                        if (objCurrentDataRun.m_bSparse)
+                        {
+                            abydataBuffer = new byte[iret];
+                        }
+                        if (iret <= 0)
+                        {
+                            break;
+                        }
                         p_objExportFile.WriteData(ref abydataBuffer);
-
+                        l_lCurrentOffset += iret;
+                        l_lBytetToRead -= iret;
                     }
                 }
                 p_objExportFile.CloseFile();
@@ -725,7 +747,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
             finally
             {
-                p_objExportFile.CloseFile();
+                p_objExportFile?.CloseFile();
             }
 
         } 
