@@ -149,8 +149,12 @@ namespace HyperVRecovery.Tests
                 Assert.Equal(strName == strDeleted, Convert.ToBoolean(objRow["IsDeleted"]));
                 Assert.Contains(strName, objFileNames);
             }
+            Func<string, string, int> Count = (p_strPrefix, p_strParentSeqNo) => objVHDManager.m_objFilesTable.Rows.Cast<DataRow>()
+                .Count(r => ((string)r["strName"]).StartsWith(p_strPrefix) && (string)r["ParentSeqNo"] == p_strParentSeqNo);
             if (p_strFileSystem == "NTFS")
             {
+                // The records of MANY's files lie in later pieces of the $MFT.
+                Assert.Equal(400, Count("G", ((NodeData)objFolders.Single(f => f.m_objChildNode.Text == "MANY").m_objChildNode.Tag).m_strSeqNo));
                 return;
             }
 
@@ -159,8 +163,6 @@ namespace HyperVRecovery.Tests
             ParamsForProgress objBig = objFolders.Single(f => f.m_objChildNode.Text == "BIG");
             Assert.Same(objRoot.m_objChildNode, objBig.m_objParentNode);
             string strBigSeqNo = ((NodeData)objBig.m_objChildNode.Tag).m_strSeqNo;
-            Func<string, string, int> Count = (p_strPrefix, p_strParentSeqNo) => objVHDManager.m_objFilesTable.Rows.Cast<DataRow>()
-                .Count(r => ((string)r["strName"]).StartsWith(p_strPrefix) && (string)r["ParentSeqNo"] == p_strParentSeqNo);
             Assert.Equal(150, Count("F", strBigSeqNo));
             Assert.Equal(130, Count("R", strRootSeqNo));
             Assert.Equal(1, Count("AFTER.TXT", strDirSeqNo));

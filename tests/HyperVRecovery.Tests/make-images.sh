@@ -5,7 +5,8 @@
 # DIR1/AFTER.TXT after the read-only INNER.TXT, "crème ÿ.txt", the deleted GONE.BIN (several
 # clusters), BIG with F101.TXT to F250.TXT (several clusters of entries) and R101.TXT to
 # R230.TXT in the root (more than one cluster of entries). NTFS also holds RES.TXT (600 bytes,
-# kept in its record) and SPARSE.BIN (a cluster, a three-cluster hole, 3000 bytes); then fixed.vhd, dynamic.vhd,
+# kept in its record), SPARSE.BIN (a cluster, a three-cluster hole, 3000 bytes) and MANY with
+# G101.TXT to G500.TXT, whose records lie in later pieces of a fragmented $MFT; then fixed.vhd, dynamic.vhd,
 # wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
@@ -77,6 +78,13 @@ mkdir mnt/DIR1
 cp files/NTFS/INNER.TXT mnt/DIR1/
 cp files/NTFS/ONE.TXT files/NTFS/MULTI.BIN files/NTFS/DEL.TXT files/NTFS/RES.TXT mnt/
 cp --sparse=always files/NTFS/SPARSE.BIN mnt/
+# The $MFT is fragmented: with the volume nearly full, FILLER's files take the clusters after
+# it, so the records of MANY's files go to other places.
+head -c $(( $(df -B1 --output=avail mnt | tail -1) - 1500000 )) /dev/zero > mnt/FULL.BIN
+mkdir mnt/FILLER mnt/MANY
+for i in $(seq 1 40); do head -c 8192 /dev/urandom > mnt/FILLER/H$i.BIN; done
+rm mnt/FULL.BIN
+for i in $(seq 101 500); do echo "$i" > mnt/MANY/G$i.TXT; done
 umount mnt
 # DEL.TXT is deleted by clearing the in-use bit of its MFT record (flags at 0x16).
 inode=$(ntfsinfo -F /DEL.TXT ntfs.img | awk '/^Dumping Inode/ {print $3; exit}')

@@ -338,11 +338,21 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 l_iOffsetInBytes = l_iOffsetInBytes + Convert.ToInt64(m_DataOffset.m_uiSectorInBlock * (BitConverter.ToInt16(m_BootSector.BytesperSector, 0)));
 
                 //Get Size Of MFT By Parsing The DataRuns
-                this.GetSizeOfMFTThroughDataRuns(l_iOffsetInBytes, ref l_uiTotSizeOfMFT);
+                ArrayList l_objMFTRuns = new ArrayList();
+                this.GetSizeOfMFTThroughDataRuns(l_iOffsetInBytes, ref l_uiTotSizeOfMFT, l_objMFTRuns);
 
                 //Datarun May Consist Of Fragmented Clusters - Block Sizes
                 l_uiSizeToRead = (uint)((uint)l_uiTotSizeOfMFT * Convert.ToInt16(m_BootSector.SectorsperCluster));
 
+                // The blocks of each run of a fragmented $MFT are read in turn, each block once.
+                Hashtable l_objBlocksRead = new Hashtable();
+                for (int l_iRun = 0; l_iRun == 0 || l_iRun < l_objMFTRuns.Count; l_iRun++)
+                {
+                if (l_iRun < l_objMFTRuns.Count)
+                {
+                    l_uiOffsetInSectors = ((DataRun)l_objMFTRuns[l_iRun]).m_uiOffsetInSectors;
+                    l_uiSizeToRead = (uint)(((DataRun)l_objMFTRuns[l_iRun]).m_lSizeinBytes / SECTOR_SIZE);
+                }
                 if (GetAllPartitionSectorsFromBlockAllocationTable(ref l_uiOffsetInSectors, l_uiSizeToRead))
                 {
                     try
@@ -355,6 +365,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
                                 break;
                             }
+
+                            if (l_objBlocksRead.Contains(l_strBlockNo))
+                            {
+                                continue;
+                            }
+                            l_objBlocksRead.Add(l_strBlockNo, null);
 
                             l_iCount = l_iCount + 1;
 
@@ -390,6 +406,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         return;
                     }
                 }
+                }
             }
 
             CreateOrphanNode();
@@ -399,8 +416,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool GetSizeOfMFTThroughDataRuns(Int64 p_lOffset, ref Int64 p_TotSizeOfMFT)
+        private bool GetSizeOfMFTThroughDataRuns(Int64 p_lOffset, ref Int64 p_TotSizeOfMFT, ArrayList p_objMFTRuns)
         {
+            Int64 l_lRunCluster = 0;
             ArrayList l_objDataRuns = new ArrayList();
 
             byte[] l_buffer = null;
@@ -567,6 +585,19 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 System.Runtime.InteropServices.Marshal.Copy(l_buffer, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32( b_tmp_bytes_to_follow_1));
                                 
                                 p_TotSizeOfMFT = p_TotSizeOfMFT + l_iTempLength;
+
+                                // The offset field is signed and counts from the previous run;
+                                // each run is kept, so that a fragmented $MFT is read whole.
+                                Int64 l_lRunOffset = b_tmp_bytes_to_follow_2 > 0 ? (sbyte)l_buffer[l_ulAttributeOffset + b_tmp_bytes_to_follow_1 + b_tmp_bytes_to_follow_2 - 1] : 0;
+                                for (int i = b_tmp_bytes_to_follow_2 - 2; i >= 0; i--)
+                                {
+                                    l_lRunOffset = (l_lRunOffset << 8) | l_buffer[l_ulAttributeOffset + b_tmp_bytes_to_follow_1 + i];
+                                }
+                                l_lRunCluster += l_lRunOffset;
+                                DataRun l_objMFTRun = new DataRun();
+                                l_objMFTRun.m_lSizeinBytes = l_iTempLength * m_BootSector.SectorsperCluster * Convert.ToInt64(SECTOR_SIZE);
+                                l_objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);
+                                p_objMFTRuns.Add(l_objMFTRun);
                                 
                                 //calculate the starting address of the next range of bytes to process/read
                                 l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + b_tmp_bytes_to_follow_1);

@@ -131,8 +131,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 abyMFTPart = new byte[(int)MFT_FILE_SIZE];
                 Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, (long)MFT_FILE_SIZE);
                  
-                ReadSizeOfMFTEntry(ref abyMFTPart,0,ref l_lSizefPartition);
+                ArrayList objMFTRuns = new ArrayList();
+                ReadSizeOfMFTEntry(ref abyMFTPart,0,ref l_lSizefPartition, objMFTRuns);
                 l_lTotalbyteRead = l_lSizefPartition;
+                int iMFTRun = 0;
+                long lMFTRunEnd = l_MFTStartOffset + (objMFTRuns.Count > 0 ? ((DataRun)objMFTRuns[0]).m_lSizeinBytes : l_lTotalbyteRead);
                 HelperBaseClass.m_objLogFile.Error("In FixedNTFSManager : DOWorkQuiCkScannerSIZE OF PARTOTION -->" + l_lTotalbyteRead.ToString() + "\n");
 
                 UpdateProgress(3);
@@ -153,9 +156,16 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     //REACH END OF PARTITION
                     if (!(loffset < m_objPartitionMetaData.m_lOffsetInBytes + (long)m_objPartitionMetaData.m_lActualSizeInBytes))
                     { break; }
-                    ///REACH END OF $MFT FILE 
-                    if (!(loffset < (l_MFTStartOffset + l_lTotalbyteRead)))
-                    { break; }
+                    ///REACH END OF A $MFT RUN: GO ON AT THE NEXT RUN, OR END
+                    if (!(loffset < lMFTRunEnd))
+                    {
+                        if (++iMFTRun >= objMFTRuns.Count)
+                        { break; }
+                        loffset = ((DataRun)objMFTRuns[iMFTRun]).m_uiOffsetInSectors * Convert.ToInt64(BitConverter.ToInt16(m_BootSector.BytesperSector, 0));
+                        lMFTRunEnd = loffset + ((DataRun)objMFTRuns[iMFTRun]).m_lSizeinBytes;
+                        l_lDataCounter = i_Bytesread;
+                        continue;
+                    }
                     //REACH END OF READ DATA BUFFER, LOAD NEW DATA 
                     if (l_lDataCounter >= i_Bytesread)
                     {
@@ -314,8 +324,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
           
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        unsafe private bool ReadSizeOfMFTEntry(ref byte[] f_bytDataBuffer,long p_lFileEntryOffset,ref long p_sizeofPartition)
+        unsafe private bool ReadSizeOfMFTEntry(ref byte[] f_bytDataBuffer,long p_lFileEntryOffset,ref long p_sizeofPartition, ArrayList p_objMFTRuns)
         {
+            long l_lRunCluster = 0;
             ArrayList pobjArrayList = new ArrayList();
             System.Runtime.InteropServices.GCHandle gch;
             System.IntPtr pBufferData;
@@ -433,6 +444,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 pBufferData = new System.IntPtr(&lEntryLength);
                                 Marshal.Copy(f_bytDataBuffer, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(abyLenFild), sizeof(long)));
                                 l_lTotal += lEntryLength;
+                                // The offset field is signed and counts from the previous run;
+                                // each run is kept, so that a fragmented $MFT is read whole.
+                                long l_lRunOffset = abyByteFiled2 > 0 ? (sbyte)f_bytDataBuffer[i_uiOffset + abyLenFild + abyByteFiled2 - 1] : 0;
+                                for (int i = abyByteFiled2 - 2; i >= 0; i--)
+                                {
+                                    l_lRunOffset = (l_lRunOffset << 8) | f_bytDataBuffer[i_uiOffset + abyLenFild + i];
+                                }
+                                l_lRunCluster += l_lRunOffset;
+                                DataRun objMFTRun = new DataRun();
+                                objMFTRun.m_lSizeinBytes = lEntryLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
+                                objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);
+                                p_objMFTRuns.Add(objMFTRun);
                                 // Skip the length and offset fields
                                 i_uiOffset += abyLenFild;
                                 i_uiOffset += abyByteFiled2;
