@@ -38,7 +38,7 @@ namespace HyperVRecovery.Tests
         }
 
         /// <summary>
-        /// The bytes a file was made with; FAT32, FAT16 or NTFS.
+        /// The bytes a file was made with; FAT32, FAT16, NTFS or UNALIGNED.
         /// </summary>
         public byte[] Original(string p_strFileSystem, string p_strName)
         {

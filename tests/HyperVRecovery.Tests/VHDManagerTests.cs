@@ -194,6 +194,26 @@ namespace HyperVRecovery.Tests
             Assert.False(objVHDManager.m_bFilePathExceedsFlag);
         }
 
+        /// <summary>
+        /// Dynamic FAT32 with no volume label and clusters that cross the 2 MB block ends:
+        /// SMALL.TXT's one cluster, the last parts of TAIL.BIN and TAIL2.BIN, and FRAG.BIN's last
+        /// part apart from the clusters before it.
+        /// </summary>
+        [Fact]
+        public void DynamicFAT32SavesClustersAcrossBlockEnds()
+        {
+            VHDManager objVHDManager = m_objImages.Scan("unaligned.vhd", 0, true);
+            string strTarget = Path.Combine(m_objImages.Folder, "saved-unaligned");
+            Directory.CreateDirectory(strTarget);
+            objVHDManager.StartSaveProcess();
+            foreach (string strName in new[] { "INNER.TXT", "SMALL.TXT", "TAIL.BIN", "TAIL2.BIN", "FRAG.BIN" })
+            {
+                FileMetaData objFile = TestFiles.FromRow(objVHDManager.m_objFilesTable.Rows.Cast<DataRow>().Single(r => (string)r["strName"] == strName));
+                Assert.True(objVHDManager.Save(ref objFile, ref strTarget, ref strTarget));
+                Assert.Equal(m_objImages.Original("UNALIGNED", strName), File.ReadAllBytes(Path.Combine(strTarget, strName)));
+            }
+        }
+
         [Theory]
         [InlineData("fixed.vhd")]
         [InlineData("dynamic.vhd")]

@@ -106,3 +106,38 @@ size=$(stat -c %s differencing.vhd)
 printf '\x00\x00\x00\x04' | dd of=differencing.vhd bs=1 seek=$(( size - 512 + 60 )) conv=notrunc status=none
 head -c 65536 /dev/urandom > notvhd.bin
 rm -f "$disk"
+
+# unaligned.vhd: dynamic, one FAT32 partition at 2048 with no volume label and 2-sector
+# clusters starting at odd sectors, so that a cluster crosses each 2 MB block end. It holds
+# DIR1/INNER.TXT, SMALL.TXT (one cluster, across the first block end), TAIL.BIN (its last part
+# across the second), TAIL2.BIN (its last part in the cluster across the third, before that
+# block's end) and FRAG.BIN, whose last part lies apart from the clusters before it.
+d=files/UNALIGNED
+mkdir -p $d
+rm -f fat.img; truncate -s $(( 143360 * 512 )) fat.img
+mkfs.fat -F 32 -s 2 -R 33 -a -h 2048 fat.img >/dev/null
+oem fat.img
+data=$(( 2048 + 33 + 2 * $(od -An -tu4 -j36 -N4 fat.img | tr -d ' ') ))
+cluster() { echo $(( ($1 - 1 - data) / 2 + 2 )); } # the cluster that crosses sector $1
+head -c 500 /dev/urandom > $d/INNER.TXT
+head -c $(( ($(cluster 4096) - 5) * 1024 )) /dev/urandom > $d/PAD.BIN
+head -c 1000 /dev/urandom > $d/SMALL.TXT
+head -c $(( ($(cluster 8192) - $(cluster 4096) - 1) * 1024 + 900 )) /dev/urandom > $d/TAIL.BIN
+head -c $(( ($(cluster 12288) - $(cluster 8192) - 2) * 1024 )) /dev/urandom > $d/PAD2.BIN
+head -c $(( 1024 + 400 )) /dev/urandom > $d/TAIL2.BIN
+head -c 3072 /dev/urandom > $d/HOLE.BIN
+head -c 100 /dev/urandom > $d/AFTER.BIN
+head -c 3172 /dev/urandom > $d/FRAG.BIN
+mmd -i fat.img ::DIR1
+mcopy -i fat.img $d/INNER.TXT ::DIR1/INNER.TXT
+mcopy -i fat.img $d/PAD.BIN $d/SMALL.TXT $d/TAIL.BIN $d/PAD2.BIN $d/TAIL2.BIN $d/HOLE.BIN $d/AFTER.BIN ::
+mdel -i fat.img ::HOLE.BIN
+# with the FSInfo hint of the next free cluster unknown, FRAG.BIN first fills HOLE.BIN's place
+printf '\xff\xff\xff\xff' | dd of=fat.img bs=1 seek=$(( 512 + 492 )) conv=notrunc status=none
+mcopy -i fat.img $d/FRAG.BIN ::
+truncate -s $(( (2048 + 143360) * 512 )) "$disk"
+put fat.img 2048
+rm -f fat.img
+sfdisk -q "$disk" <<< 'start=2048, size=143360, type=b'
+qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" unaligned.vhd
+rm -f "$disk"

@@ -25,6 +25,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// System.Collections.Queue For Recursion of SubDirectors
         /// </summary>
         Queue m_objSubDirectories;
+        /// <summary>
+        /// Set while TraverseSubDirectories drains the queue.
+        /// </summary>
+        bool m_bTraversingSubDirectories;
 
         ArrayList m_objAllDirectoryRead;
         #endregion
@@ -197,15 +201,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     bool byteReadAfterLoop = false;
                     // This steps the sector forward one buffer at a time until the remaining byte
                     // offset falls within a single buffer. For example, offset 70000 with a
-                    // 65536-byte buffer advances by 128 sectors and leaves 4464. The loop
-                    // condition is strictly greater than, so an offset equal to BUFFER_SIZE stays
-                    // in the first buffer.
-                    for (iBytesToRead = BUFFER_SIZE; lAddressToRead > BUFFER_SIZE; lAddressToRead -= BUFFER_SIZE)
+                    // 65536-byte buffer advances by 128 sectors and leaves 4464. An offset equal
+                    // to BUFFER_SIZE is the first entry of the next buffer.
+                    for (iBytesToRead = BUFFER_SIZE; lAddressToRead >= BUFFER_SIZE; lAddressToRead -= BUFFER_SIZE)
                     {
                         byteReadAfterLoop = true;
                         uiSectorNo += (Convert.ToUInt32(BUFFER_SIZE / SECTOR_SIZE));
                     }
-                    if (lAddressToRead <= BUFFER_SIZE)
+                    if (lAddressToRead < BUFFER_SIZE)
                     {
                         // The block and offset only need recomputing when the sector moved.
                         // Otherwise the FAT-start offset computed above is reused.
@@ -271,10 +274,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                 bytStartCluster[bytARCluster.Length] = p_bytHighByte[0];
 
-                // The second high byte is copied only when the first is also non-zero. A high word
-                // such as {0x00, 0x01} therefore yields only the low word plus a zero third byte,
-                // and the fourth byte keeps its array default of zero.
-                if (p_bytHighByte[0] != 0 && p_bytHighByte[1] != 0)
+                // The second high byte is copied whenever it is non-zero. A high word such as
+                // {0x00, 0x01} gives a zero third byte and 0x01 as the fourth.
+                if (p_bytHighByte[1] != 0)
                 {
                     bytStartCluster[bytARCluster.Length + 1] = p_bytHighByte[1];
                 }
@@ -718,9 +720,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     if ((iDirEntryOffset >= (int)iTotalLen) && (p_uiStartClustNo != 0))
                     {
                         uint uiNxtStartClusterNo = ReadNxtClusterSectorNoFromFileAllocationTable(ref p_uiStartClustNo);// To Get the Next ClusterNo
-                        // Both the 32-bit and the 28-bit all-ones values end the chain. A result
-                        // of 0 from a failed lookup is not excluded here.
-                        if (uiNxtStartClusterNo != 0xFFFFFFFF && uiNxtStartClusterNo != 0xFFFFFFF)
+                        // Free (0, also the result of a failed lookup), reserved, bad and
+                        // end-of-chain values end the chain.
+                        if ((uiNxtStartClusterNo & 0x0FFFFFFF) >= 2 && (uiNxtStartClusterNo & 0x0FFFFFFF) < 0x0FFFFFF7)
                         {
                             if (strRootDirRawSectorNo == null)
                             {
@@ -732,8 +734,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     }
                 }
 
-                // Queued sub-directories are drained after every table. The queue is shared, so
-                // nested calls may drain it first, and this then finds it empty.
+                // Queued sub-directories are drained after every table. The queue is shared;
+                // while it is being drained, a nested table leaves it to the drain under way.
                 TraverseSubDirectories();
             }
             catch (Exception ReadDirectoryTableEx)
@@ -753,12 +755,17 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         {
             long lOffset = -1; //To Read the Absolute VHD offset in BlockAllocation .
             DirectoryEntry objDir = null;
-            // The queue is emptied one entry per recursive call. Recursion depth grows with the
-            // number of queued folders.
-            if (m_objSubDirectories.Count == 0)
+            // The queue is emptied one entry a pass of the loop, by the outermost call only, so
+            // the depth does not grow with the number of queued folders.
+            if (m_objSubDirectories.Count == 0 || m_bTraversingSubDirectories)
             {
                 return true;
             }
+            m_bTraversingSubDirectories = true;
+            try
+            {
+            while (m_objSubDirectories.Count > 0)
+            {
             try
             {
                 UpdateTime();
@@ -778,14 +785,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     //Read the next Raw sector from BAT.The Cluster No Read from FAT32 is the RawSecotrNo of Root DIR.
                     lOffset = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber) + (Convert.ToInt64(m_DataOffset.m_uiSectorInBlock) * SECTOR_SIZE);
                     ReadSector(lOffset, true, m_DataOffset.m_uiBlockNumber.ToString(), Convert.ToUInt32(m_DataOffset.m_uiSectorInBlock), objDir.m_strName, objDir.m_uiClusterNo, objDir.m_bisDeleted);
-                
             }
             catch (Exception traverseSubDirectoriesEx)
             {
                 HelperBaseClass.m_objLogFile.Error("DynamicFat32Manager : traverseSubDirectories() -> " + traverseSubDirectoriesEx.Message);
                 HelperBaseClass.m_objLogFile.Error(traverseSubDirectoriesEx.StackTrace);
             }
-            TraverseSubDirectories();
+            }
+            }
+            finally
+            {
+                m_bTraversingSubDirectories = false;
+            }
             return false;
         }
 
@@ -835,7 +846,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             bytRecord = new byte[iLength - uiItrator];
                             Array.Copy(p_bytDataBuffer, uiItrator, bytRecord, 0, iLength - uiItrator);
                         }
-                        uiRECORDCOUNTER = uiItrator / SECTOR_SIZE;
+                        // The table's sector in its block: the buffer may start past the block
+                        // start, whose data follows the block's bitmap sector.
+                        uiRECORDCOUNTER = (uint)((p_lOffset - (Convert.ToInt64(m_objBlockAllocationTable[p_strBlockNo]) * SECTOR_SIZE + SECTOR_SIZE)) / SECTOR_SIZE);
                         // Orphan tables are read without a base sector, without a name and with
                         // cluster 0, so no chain is followed and they are flagged as
                         // deleted-context.
@@ -873,10 +886,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 }
                             }
                         }
-                        // After a record, the scan advances by the record size plus the sector
+                        // After a record, the scan advances by the record size, with the sector
                         // added below.
-                        uiItrator += MFT_FILE_SIZE;
-                        p_lOffset += MFT_FILE_SIZE;
+                        uiItrator += (uint)(MFT_FILE_SIZE - SECTOR_SIZE);
+                        p_lOffset += MFT_FILE_SIZE - SECTOR_SIZE;
                     }
                     uiItrator += SECTOR_SIZE;
                     p_lOffset += SECTOR_SIZE;
@@ -923,9 +936,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 HelperBaseClass.m_objLogFile.Error("DynamicFAT32Manager : ScanPartition -> " + GetBlockSizeEx.Message);
                 uiBlockSize = 0;
             }
-            // Blocks smaller than a buffer are read in one call. Otherwise the block is read one
-            // buffer at a time.
-            if (uiBlockSize < Convert.ToUInt32(BUFFER_SIZE))
+            // Blocks smaller than a buffer, and named sub-directories, are read in one call.
+            // Otherwise the block is read one buffer at a time.
+            if (uiBlockSize < Convert.ToUInt32(BUFFER_SIZE) || !String.IsNullOrEmpty(p_strSubDirName))
             {
                 #region To read the Complete Block in One Full Go.
                 iNoOfByteToRead = Convert.ToInt32(uiBlockSize);
@@ -1005,9 +1018,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     try
                     {
-                        // The length of the remaining partial read is derived from the bytes
-                        // already counted and the block size.
-                        iNoOfByteToRead = Convert.ToInt32(lByteCounter) + iNoOfByteToRead - Convert.ToInt32(uiBlockSize);
+                        // The remaining partial read runs from the bytes already counted to the
+                        // block size.
+                        iNoOfByteToRead = Convert.ToInt32(uiBlockSize - lByteCounter);
                         iLenOfDataRead = ReadData(out bytDataBuffer, ref p_lOffest, ref iNoOfByteToRead);
                         if (iLenOfDataRead >= 0)
                         {
@@ -1086,8 +1099,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     {
                         uiVaue = m_DataOffset.m_uiSectorInBlock;
                         // The root is read as cluster 2, the usual FAT32 root, under the name ".",
-                        // and not as deleted.
-                        ReadDirectoryTable(ref bytDirectoryTable, ref lOffsetInVHD, null, ref strBlockNo, ref uiVaue, ".", null, 2, false);
+                        // and not as deleted. Its own sector is then the cluster-2 base.
+                        ReadDirectoryTable(ref bytDirectoryTable, ref lOffsetInVHD, GetDIRRawSectorNo(ref strBlockNo, ref uiVaue), ref strBlockNo, ref uiVaue, ".", null, 2, false);
                     }
                 }
                 else
@@ -1280,10 +1293,23 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     m_DataOffset = getBlockIndex(uiSectorNo);
                     lBlockOffset = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber);
                     lOffset = lBlockOffset + (m_DataOffset.m_uiSectorInBlock * BitConverter.ToInt16(m_BootSector.BytesPerSector, 0));
-                    iBytesRead = ReadData(out byteReadBuffer, ref lOffset, ref iClusterSizeInBytes);
+                    // A cluster crossing the block end is read in two parts, the second from the
+                    // next block's start.
+                    int iFirstPart = Convert.ToInt32(Math.Min(iClusterSizeInBytes, lBlockOffset + uiBlockSizeInSec - lOffset));
+                    iBytesRead = ReadData(out byteReadBuffer, ref lOffset, ref iFirstPart);
                     if (iBytesRead >= 0)
                     {
                         objExportFileManager.WriteData(ref byteReadBuffer);
+                    }
+                    if (iFirstPart < iClusterSizeInBytes)
+                    {
+                        lOffset = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber + 1);
+                        int iSecondPart = iClusterSizeInBytes - iFirstPart;
+                        iBytesRead = ReadData(out byteReadBuffer, ref lOffset, ref iSecondPart);
+                        if (iBytesRead >= 0)
+                        {
+                            objExportFileManager.WriteData(ref byteReadBuffer);
+                        }
                     }
                 }
                 else
@@ -1428,10 +1454,24 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     // written, leaving the rest of the real size to read.
                     lSuccessFullWriteCounter -= iClusterSizeInBytes;
                     iBytesToRead = Convert.ToInt32(p_objFileMetaData.m_lRealSize - lSuccessFullWriteCounter);
+                    int iTailBytes = iBytesToRead;
                     if (iBytesToRead > 0)
                     {
-                        lAddress += iBytesRead;
-                        if (lBlockAddress + uiBlockSize >= (lAddress + iClusterSizeInBytes))
+                        // The tail lies in the cluster the chain names next; without a chain it
+                        // follows the bytes read last.
+                        if (uiCurrentClusterNo != 0)
+                        {
+                            uiSectorNo = p_objFileMetaData.m_uiRootDIRSectorNo + (Convert.ToUInt32((uiCurrentClusterNo - 2)) * m_BootSector.SectorsPerCluster);
+                            m_DataOffset = getBlockIndex(uiSectorNo);
+                            uiBlockNo = m_DataOffset.m_uiBlockNumber;
+                            lBlockAddress = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber);
+                            lAddress = lBlockAddress + (m_DataOffset.m_uiSectorInBlock * (BitConverter.ToInt16(m_BootSector.BytesPerSector, 0)));
+                        }
+                        else
+                        {
+                            lAddress += iBytesRead;
+                        }
+                        if (lBlockAddress + uiBlockSize >= (lAddress + iBytesToRead))
                         {
                             if (GetFileSize() >= lAddress)
                             {
@@ -1465,10 +1505,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             }
                             uiBlockNo++;
                             lBlockAddress = ReadOffsetFromBlockAllocationTable(uiBlockNo);
-                            // Unlike the loop, the tail's second part adds the last
-                            // sector-in-block offset to the next block's start.
-                            lAddress = lBlockAddress + (m_DataOffset.m_uiSectorInBlock * BitConverter.ToInt16(m_BootSector.BytesPerSector, 0));
-                            iBytesToRead = iClusterSizeInBytes - iBytesToRead;
+                            // As in the loop, the tail's second part starts at the next block's
+                            // start and holds the rest of the tail.
+                            lAddress = lBlockAddress;
+                            iBytesToRead = iTailBytes - iBytesToRead;
                             if (GetFileSize() >= lAddress)
                             {
                                 iBytesRead = ReadData(out byteReadBuffer, ref lAddress, ref iBytesToRead);
