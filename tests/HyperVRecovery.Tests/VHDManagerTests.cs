@@ -53,6 +53,14 @@ namespace HyperVRecovery.Tests
         }
 
         [Fact]
+        public void InitFailsOnADynamicImageWithoutItsHeader()
+        {
+            VHDManager objVHDManager = new VHDManager(m_objImages.Image("truncated.vhd"), 1);
+            Assert.True(objVHDManager.OpenVHDFile());
+            Assert.False(objVHDManager.Init());
+        }
+
+        [Fact]
         public void InitPassesOverAnUnsupportedPartition()
         {
             ArrayList objPartitions;
@@ -155,6 +163,11 @@ namespace HyperVRecovery.Tests
             {
                 // The records of MANY's files lie in later pieces of the $MFT.
                 Assert.Equal(400, Count("G", ((NodeData)objFolders.Single(f => f.m_objChildNode.Text == "MANY").m_objChildNode.Tag).m_strSeqNo));
+                // CLEVEL, BLEVEL and ALEVEL are met before their parents, and so is LEAF.TXT.
+                ParamsForProgress objC = objFolders.Single(f => f.m_objChildNode.Text == "CLEVEL");
+                Assert.Equal("BLEVEL", objC.m_objParentNode.Text);
+                Assert.Equal("ALEVEL", objFolders.Single(f => f.m_objChildNode.Text == "BLEVEL").m_objParentNode.Text);
+                Assert.Equal(1, Count("LEAF.TXT", ((NodeData)objC.m_objChildNode.Tag).m_strSeqNo));
                 return;
             }
 

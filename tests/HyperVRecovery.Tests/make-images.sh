@@ -6,7 +6,9 @@
 # clusters), BIG with F101.TXT to F250.TXT (several clusters of entries) and R101.TXT to
 # R230.TXT in the root (more than one cluster of entries). NTFS also holds RES.TXT (600 bytes,
 # kept in its record), SPARSE.BIN (a cluster, a three-cluster hole, 3000 bytes) and MANY with
-# G101.TXT to G500.TXT, whose records lie in later pieces of a fragmented $MFT; then fixed.vhd, dynamic.vhd,
+# G101.TXT to G500.TXT, whose records lie in later pieces of a fragmented $MFT, and
+# ZTOP/ALEVEL/BLEVEL/CLEVEL/LEAF.TXT, each recorded before its parent; then fixed.vhd, dynamic.vhd,
+# truncated.vhd (the first 512 bytes of dynamic.vhd: its footer's copy and no more),
 # wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
@@ -73,7 +75,18 @@ fat 16 2 "${LOGICAL[@]}"
 
 rm -f ntfs.img; truncate -s $(( NTFS[1] * 512 )) ntfs.img
 mkntfs -q -F -f -c 4096 -p "${NTFS[0]}" ntfs.img >/dev/null 2>&1
+# ZTOP/ALEVEL/BLEVEL/CLEVEL/LEAF.TXT: each gets a lower record than its parent, as ntfs-3g takes
+# the lowest free record at each mount, so a scan meets it before its parent.
 ntfs-3g ntfs.img mnt
+for i in 1 2 3 4; do echo "$i" > mnt/X$i; done
+mkdir mnt/ZTOP
+umount mnt
+for p in ZTOP/ALEVEL:X4 ZTOP/ALEVEL/BLEVEL:X3 ZTOP/ALEVEL/BLEVEL/CLEVEL:X2; do
+  ntfs-3g ntfs.img mnt; rm mnt/${p#*:}; mkdir mnt/${p%%:*}; umount mnt
+done
+ntfs-3g ntfs.img mnt
+rm mnt/X1
+echo leaf > mnt/ZTOP/ALEVEL/BLEVEL/CLEVEL/LEAF.TXT
 mkdir mnt/DIR1
 cp files/NTFS/INNER.TXT mnt/DIR1/
 cp files/NTFS/ONE.TXT files/NTFS/MULTI.BIN files/NTFS/DEL.TXT files/NTFS/RES.TXT mnt/
@@ -97,6 +110,7 @@ rm -f fat.img ntfs.img
 
 qemu-img convert -f raw -O vpc -o subformat=fixed "$disk" fixed.vhd
 qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" dynamic.vhd
+head -c 512 dynamic.vhd > truncated.vhd
 cp fixed.vhd wiped.vhd
 dd if=/dev/zero of=wiped.vhd bs=1 seek=446 count=64 conv=notrunc status=none
 cp fixed.vhd linuxfirst.vhd
