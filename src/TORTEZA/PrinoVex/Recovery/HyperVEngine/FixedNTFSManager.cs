@@ -461,6 +461,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 i_uiOffset += abyByteFiled2;
                                 continue;
                             }
+                            // The offset has moved past the runs, so the walk ends at the $DATA
+                            // attribute, whose runs are all it needs.
+                            break;
                         }
                     }
                     // Move reading pointer to next attribute..
