@@ -208,14 +208,18 @@ namespace HyperVRecovery.Tests
         }
 
         /// <summary>
-        /// Dynamic FAT32 with no volume label and clusters that cross the 2 MB block ends:
-        /// SMALL.TXT's one cluster, the last parts of TAIL.BIN and TAIL2.BIN, and FRAG.BIN's last
+        /// Dynamic FAT32 with no volume label, whose root is still the partition's folder, and
+        /// clusters that cross the 2 MB block ends: SMALL.TXT's one cluster, the last parts of TAIL.BIN and TAIL2.BIN, and FRAG.BIN's last
         /// part apart from the clusters before it.
         /// </summary>
         [Fact]
         public void DynamicFAT32SavesClustersAcrossBlockEnds()
         {
-            VHDManager objVHDManager = m_objImages.Scan("unaligned.vhd", 0, true);
+            List<ParamsForProgress> objFolders = new List<ParamsForProgress>();
+            VHDManager objVHDManager = m_objImages.Scan("unaligned.vhd", 0, true, m => m.FolderFound += objFolders.Add);
+            TreeNode objDir = objFolders.Single(f => f.m_objChildNode.Text == "DIR1").m_objParentNode;
+            Assert.Equal("Partition 1", objDir.Text);
+            Assert.False(((NodeData)objDir.Tag).m_bisDeleted);
             string strTarget = Path.Combine(m_objImages.Folder, "saved-unaligned");
             Directory.CreateDirectory(strTarget);
             objVHDManager.StartSaveProcess();

@@ -1100,7 +1100,16 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         uiVaue = m_DataOffset.m_uiSectorInBlock;
                         // The root is read as cluster 2, the usual FAT32 root, under the name ".",
                         // and not as deleted. Its own sector is then the cluster-2 base.
-                        ReadDirectoryTable(ref bytDirectoryTable, ref lOffsetInVHD, GetDIRRawSectorNo(ref strBlockNo, ref uiVaue), ref strBlockNo, ref uiVaue, ".", null, 2, false);
+                        string strRootSeqNo = GetDIRRawSectorNo(ref strBlockNo, ref uiVaue);
+                        ReadDirectoryTable(ref bytDirectoryTable, ref lOffsetInVHD, strRootSeqNo, ref strBlockNo, ref uiVaue, ".", null, 2, false);
+                        // The volume-label entry gives the root its folder. A root without one
+                        // gets it here, and what it holds is placed under it with the orphans.
+                        if (!m_objDIRMapSeqToPath.Contains(strRootSeqNo))
+                        {
+                            string strRootName = ".";
+                            bool bRootDeleted = false;
+                            UpdateFolderEntry(ref strRootName, ref strRootSeqNo, ref strRootSeqNo, ref bRootDeleted);
+                        }
                     }
                 }
                 else
