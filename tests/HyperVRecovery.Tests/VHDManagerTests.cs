@@ -52,6 +52,32 @@ namespace HyperVRecovery.Tests
             }
         }
 
+        /// <summary>
+        /// A 4.5 GB FAT32 partition, then a logical partition past 4 GB of the image: the table's
+        /// offsets, the deep search's sizes, and FAR's second cluster past 4 GB of the data.
+        /// </summary>
+        [Fact]
+        public void PartitionsAndFoldersPast4GB()
+        {
+            ArrayList objPartitions;
+            m_objImages.Open("big.vhd", out objPartitions);
+            Assert.Equal(new uint[] { 2048, 9441280 }, objPartitions.Cast<PartitionMetaData>().Select(p => p.m_uiOffsetInSectors));
+
+            VHDManager objVHDManager = new VHDManager(m_objImages.Image("big.vhd"), 1, "deep");
+            objVHDManager.OpenVHDFile();
+            Assert.Equal(2, objVHDManager.InitForDeepScan());
+            objVHDManager.StartScanProcess();
+            objVHDManager.DeepScanPartitionFinder(0, out objPartitions, true);
+            Assert.Equal(new[] { "FAT32_WITH_CHS 1048576", "FAT16_WITH_LBA 4833935360" },
+                objPartitions.Cast<PartitionMetaData>().Select(p => p.m_PARTITION_TYPE + " " + p.m_lOffsetInBytes));
+            Assert.InRange(((PartitionMetaData)objPartitions[0]).m_lTotalSizeInBytes, 9437184L * 512 - 1048576, 9437184L * 512);
+
+            List<ParamsForProgress> objFolders = new List<ParamsForProgress>();
+            objVHDManager = m_objImages.Scan("big.vhd", 0, true, m => m.FolderFound += objFolders.Add);
+            string strFarSeqNo = ((NodeData)objFolders.Single(f => f.m_objChildNode.Text == "FAR").m_objChildNode.Tag).m_strSeqNo;
+            Assert.Equal(150, objVHDManager.m_objFilesTable.Rows.Cast<DataRow>().Count(r => (string)r["ParentSeqNo"] == strFarSeqNo));
+        }
+
         [Fact]
         public void InitFailsOnADynamicImageWithoutItsHeader()
         {

@@ -155,3 +155,32 @@ rm -f fat.img
 sfdisk -q "$disk" <<< 'start=2048, size=143360, type=b'
 qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" unaligned.vhd
 rm -f "$disk"
+
+# big.vhd: fixed and sparse, a 4.5 GB FAT32 partition at 2048 whose folder FAR (150 files, two
+# clusters) lies past 4 GB of its data, then an extended partition past 4 GB of the image with a
+# FAT16 logical partition.
+BIG=(2048 9437184) BIGEXT=(9439232 34816) BIGLOGICAL=(9441280 32768)
+truncate -s $(( (BIGEXT[0] + BIGEXT[1]) * 512 )) "$disk"
+sfdisk -q "$disk" <<TABLE
+label: dos
+start=${BIG[0]}, size=${BIG[1]}, type=b
+start=${BIGEXT[0]}, size=${BIGEXT[1]}, type=5
+start=${BIGLOGICAL[0]}, size=${BIGLOGICAL[1]}, type=6
+TABLE
+rm -f fat.img; truncate -s $(( BIG[1] * 512 )) fat.img
+mkfs.fat -F 32 -s 8 -h ${BIG[0]} -n VHDTEST fat.img >/dev/null
+oem fat.img
+# the FSInfo hint of the next free cluster: 1100096, 4.5 GB into the data
+printf '\x40\xc9\x10\x00' | dd of=fat.img bs=1 seek=$(( 512 + 492 )) conv=notrunc status=none
+mkdir -p files/BIG/FAR
+for i in $(seq 101 250); do echo "$i" > files/BIG/FAR/F$i.TXT; done
+mmd -i fat.img ::FAR
+mcopy -i fat.img files/BIG/FAR/* ::FAR/
+dd if=fat.img of="$disk" bs=512 seek=${BIG[0]} conv=notrunc,sparse status=none
+rm -f fat.img; truncate -s $(( BIGLOGICAL[1] * 512 )) fat.img
+mkfs.fat -F 16 -h ${BIGLOGICAL[0]} -n VHDTEST fat.img >/dev/null
+oem fat.img
+put fat.img ${BIGLOGICAL[0]}
+rm -f fat.img
+qemu-img convert -f raw -O vpc -o subformat=fixed "$disk" big.vhd
+rm -f "$disk"
