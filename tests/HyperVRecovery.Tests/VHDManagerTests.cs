@@ -257,6 +257,19 @@ namespace HyperVRecovery.Tests
             }
         }
 
+        /// <summary>
+        /// 20,100 folders, each walked in turn.
+        /// </summary>
+        [Theory]
+        [InlineData("folders.vhd")]
+        [InlineData("folders-dynamic.vhd")]
+        public void ScanWalksThousandsOfFolders(string p_strImage)
+        {
+            List<string> objFolderNames = new List<string>();
+            m_objImages.Scan(p_strImage, 0, true, m => m.FolderFound += p => objFolderNames.Add(p.m_objChildNode.Text));
+            Assert.Equal(20100, objFolderNames.Count(n => n.Length == 4 && (n[0] == 'P' || n[0] == 'D')));
+        }
+
         [Theory]
         [InlineData("fixed.vhd")]
         [InlineData("dynamic.vhd")]

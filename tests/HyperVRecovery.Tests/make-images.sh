@@ -184,3 +184,20 @@ put fat.img ${BIGLOGICAL[0]}
 rm -f fat.img
 qemu-img convert -f raw -O vpc -o subformat=fixed "$disk" big.vhd
 rm -f "$disk"
+
+# folders.vhd (fixed) and folders-dynamic.vhd: one FAT32 partition at 2048 holding P100 to P199,
+# each with the folders D100 to D299.
+rm -f fat.img; truncate -s $(( FAT32[1] * 512 )) fat.img
+mkfs.fat -F 32 -s 1 -h 2048 -n VHDTEST fat.img >/dev/null
+oem fat.img
+for p in $(seq 100 199); do
+  folders=(::P$p); for f in $(seq 100 299); do folders+=(::P$p/D$f); done
+  mmd -i fat.img "${folders[@]}"
+done
+truncate -s $(( (2048 + FAT32[1]) * 512 )) "$disk"
+sfdisk -q "$disk" <<< "start=2048, size=${FAT32[1]}, type=b"
+put fat.img 2048
+rm -f fat.img
+qemu-img convert -f raw -O vpc -o subformat=fixed "$disk" folders.vhd
+qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" folders-dynamic.vhd
+rm -f "$disk"
