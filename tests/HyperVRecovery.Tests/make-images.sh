@@ -12,7 +12,8 @@
 # wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
-# FAT16 for comparison.
+# FAT16 for comparison. unaligned.vhd, big.vhd and folders*.vhd are described where they are
+# made.
 set -euo pipefail
 export LC_ALL=C.UTF-8
 out=$1
