@@ -764,34 +764,34 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             m_bTraversingSubDirectories = true;
             try
             {
-            while (m_objSubDirectories.Count > 0)
-            {
-            try
-            {
-                UpdateTime();
-                if (!IsScan())
+                while (m_objSubDirectories.Count > 0)
                 {
-                    return false;
+                    try
+                    {
+                        UpdateTime();
+                        if (!IsScan())
+                        {
+                            return false;
+                        }
+                        objDir = (DirectoryEntry)m_objSubDirectories.Dequeue();
+                        // A dequeued folder with cluster 0 ends the drain early, and any remaining entries
+                        // wait for the next call.
+                        if (objDir.m_uiClusterNo == 0)
+                        {
+                            return false;
+                        }
+                            // Locate the sector of the queued sub directory.
+                            m_DataOffset = getBlockIndex(objDir.m_uiRawSectorNo);
+                            //Read the next Raw sector from BAT.The Cluster No Read from FAT32 is the RawSecotrNo of Root DIR.
+                            lOffset = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber) + (Convert.ToInt64(m_DataOffset.m_uiSectorInBlock) * SECTOR_SIZE);
+                            ReadSector(lOffset, true, m_DataOffset.m_uiBlockNumber.ToString(), Convert.ToUInt32(m_DataOffset.m_uiSectorInBlock), objDir.m_strName, objDir.m_uiClusterNo, objDir.m_bisDeleted);
+                    }
+                    catch (Exception traverseSubDirectoriesEx)
+                    {
+                        HelperBaseClass.m_objLogFile.Error("DynamicFat32Manager : traverseSubDirectories() -> " + traverseSubDirectoriesEx.Message);
+                        HelperBaseClass.m_objLogFile.Error(traverseSubDirectoriesEx.StackTrace);
+                    }
                 }
-                objDir = (DirectoryEntry)m_objSubDirectories.Dequeue();
-                // A dequeued folder with cluster 0 ends the drain early, and any remaining entries
-                // wait for the next call.
-                if (objDir.m_uiClusterNo == 0)
-                {
-                    return false;
-                }
-                    // Locate the sector of the queued sub directory.
-                    m_DataOffset = getBlockIndex(objDir.m_uiRawSectorNo);
-                    //Read the next Raw sector from BAT.The Cluster No Read from FAT32 is the RawSecotrNo of Root DIR.
-                    lOffset = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber) + (Convert.ToInt64(m_DataOffset.m_uiSectorInBlock) * SECTOR_SIZE);
-                    ReadSector(lOffset, true, m_DataOffset.m_uiBlockNumber.ToString(), Convert.ToUInt32(m_DataOffset.m_uiSectorInBlock), objDir.m_strName, objDir.m_uiClusterNo, objDir.m_bisDeleted);
-            }
-            catch (Exception traverseSubDirectoriesEx)
-            {
-                HelperBaseClass.m_objLogFile.Error("DynamicFat32Manager : traverseSubDirectories() -> " + traverseSubDirectoriesEx.Message);
-                HelperBaseClass.m_objLogFile.Error(traverseSubDirectoriesEx.StackTrace);
-            }
-            }
             }
             finally
             {

@@ -348,64 +348,64 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 Hashtable l_objBlocksRead = new Hashtable();
                 for (int l_iRun = 0; l_iRun == 0 || l_iRun < l_objMFTRuns.Count; l_iRun++)
                 {
-                if (l_iRun < l_objMFTRuns.Count)
-                {
-                    l_uiOffsetInSectors = ((DataRun)l_objMFTRuns[l_iRun]).m_uiOffsetInSectors;
-                    l_uiSizeToRead = (uint)(((DataRun)l_objMFTRuns[l_iRun]).m_lSizeinBytes / SECTOR_SIZE);
-                }
-                if (GetAllPartitionSectorsFromBlockAllocationTable(ref l_uiOffsetInSectors, l_uiSizeToRead))
-                {
-                    try
+                    if (l_iRun < l_objMFTRuns.Count)
                     {
-                        UpdateProgress(3);
-
-                        foreach (string l_strBlockNo in m_objBlockAllocationTable.Keys)
+                        l_uiOffsetInSectors = ((DataRun)l_objMFTRuns[l_iRun]).m_uiOffsetInSectors;
+                        l_uiSizeToRead = (uint)(((DataRun)l_objMFTRuns[l_iRun]).m_lSizeinBytes / SECTOR_SIZE);
+                    }
+                    if (GetAllPartitionSectorsFromBlockAllocationTable(ref l_uiOffsetInSectors, l_uiSizeToRead))
+                    {
+                        try
                         {
-                            if (!IsScan())
+                            UpdateProgress(3);
+
+                            foreach (string l_strBlockNo in m_objBlockAllocationTable.Keys)
                             {
-                                break;
-                            }
+                                if (!IsScan())
+                                {
+                                    break;
+                                }
 
-                            if (l_objBlocksRead.Contains(l_strBlockNo))
-                            {
-                                continue;
-                            }
-                            l_objBlocksRead.Add(l_strBlockNo, null);
+                                if (l_objBlocksRead.Contains(l_strBlockNo))
+                                {
+                                    continue;
+                                }
+                                l_objBlocksRead.Add(l_strBlockNo, null);
 
-                            l_iCount = l_iCount + 1;
+                                l_iCount = l_iCount + 1;
 
-                            if (l_strBlockNo.Equals("0"))
-                            {
+                                if (l_strBlockNo.Equals("0"))
+                                {
 
-                                m_DataOffset = getBlockIndex(m_objPartitionMetaData.m_uiOffsetInSectors);
+                                    m_DataOffset = getBlockIndex(m_objPartitionMetaData.m_uiOffsetInSectors);
 
-                                l_iOffsetInBytes = Convert.ToInt64(m_objBlockAllocationTable[l_strBlockNo]) * Convert.ToInt64(SECTOR_SIZE) + Convert.ToInt64(m_DataOffset.m_uiSectorInBlock) * Convert.ToInt64(SECTOR_SIZE) + Convert.ToInt64(SECTOR_SIZE);
+                                    l_iOffsetInBytes = Convert.ToInt64(m_objBlockAllocationTable[l_strBlockNo]) * Convert.ToInt64(SECTOR_SIZE) + Convert.ToInt64(m_DataOffset.m_uiSectorInBlock) * Convert.ToInt64(SECTOR_SIZE) + Convert.ToInt64(SECTOR_SIZE);
 
-                                this.ReadSector(l_iOffsetInBytes, true, l_strBlockNo);
-                            }
+                                    this.ReadSector(l_iOffsetInBytes, true, l_strBlockNo);
+                                }
 
-                            else
-                            {
+                                else
+                                {
 
-                                l_iOffsetInBytes = Convert.ToInt64(m_objBlockAllocationTable[l_strBlockNo]) * Convert.ToInt64(SECTOR_SIZE) + Convert.ToInt64(SECTOR_SIZE);
+                                    l_iOffsetInBytes = Convert.ToInt64(m_objBlockAllocationTable[l_strBlockNo]) * Convert.ToInt64(SECTOR_SIZE) + Convert.ToInt64(SECTOR_SIZE);
 
-                                this.ReadSector(l_iOffsetInBytes, false, l_strBlockNo);
-                            }
+                                    this.ReadSector(l_iOffsetInBytes, false, l_strBlockNo);
+                                }
 
-                            l_iPercent = ((l_iCount * 100) / m_objBlockAllocationTable.Count);
+                                l_iPercent = ((l_iCount * 100) / m_objBlockAllocationTable.Count);
 
-                            if (((l_iPercent > 3) && (l_iPercent < 99)))
-                            {
-                                UpdateProgress((l_iPercent));
+                                if (((l_iPercent > 3) && (l_iPercent < 99)))
+                                {
+                                    UpdateProgress((l_iPercent));
+                                }
                             }
                         }
+                        catch (Exception ex)
+                        {
+                            HelperBaseClass.m_objLogFile.Error("DynamicNTFSManager : ScanPartition -> " + ex.Message);
+                            return;
+                        }
                     }
-                    catch (Exception ex)
-                    {
-                        HelperBaseClass.m_objLogFile.Error("DynamicNTFSManager : ScanPartition -> " + ex.Message);
-                        return;
-                    }
-                }
                 }
             }
 
@@ -588,12 +588,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                 // The offset field is signed and counts from the previous run;
                                 // each run is kept, so that a fragmented $MFT is read whole.
-                                Int64 l_lRunOffset = b_tmp_bytes_to_follow_2 > 0 ? (sbyte)l_buffer[l_ulAttributeOffset + b_tmp_bytes_to_follow_1 + b_tmp_bytes_to_follow_2 - 1] : 0;
-                                for (int i = b_tmp_bytes_to_follow_2 - 2; i >= 0; i--)
-                                {
-                                    l_lRunOffset = (l_lRunOffset << 8) | l_buffer[l_ulAttributeOffset + b_tmp_bytes_to_follow_1 + i];
-                                }
-                                l_lRunCluster += l_lRunOffset;
+                                l_lRunCluster += ReadDataRunOffset(l_buffer, l_ulAttributeOffset + b_tmp_bytes_to_follow_1, b_tmp_bytes_to_follow_2);
                                 DataRun l_objMFTRun = new DataRun();
                                 l_objMFTRun.m_lSizeinBytes = l_iTempLength * m_BootSector.SectorsperCluster * Convert.ToInt64(SECTOR_SIZE);
                                 l_objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);

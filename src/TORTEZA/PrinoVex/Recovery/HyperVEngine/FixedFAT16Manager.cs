@@ -490,8 +490,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // following its chain below. The root area is read whole instead, as it has a
                 // fixed size and no chain.
                 bool bRootArea = p_lOffset == p_offsetforRootDirectory;
-                // A continuation cluster's entries belong to the folder p_oldParentSeqNo names.
-                bool bContinuation = m_bNextParentClusterNoSetterFlag;
+                // The folder whose entries this cluster holds: itself, or for a continuation
+                // cluster the folder p_oldParentSeqNo names.
+                string strFolderSeqNo = m_bNextParentClusterNoSetterFlag ? p_oldParentSeqNo : Convert.ToInt32(p_lOffset / SECTOR_SIZE).ToString();
                 int iSizeToRead = bRootArea ? Convert.ToInt32(f_totalsectorcountInRootDirectory) : m_iCLUSTERSIZE;
                 ReadData(out f_objReadBuffer, ref p_lOffset, ref iSizeToRead);
 
@@ -680,7 +681,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             p_IsDeleted = true;
                         }
-                        FileMetaData f_objFileMetaData = CalCulateFileInformation(ref f_objShortFileEntry, p_offsetforRootDirectory, bContinuation ? Convert.ToInt64(p_oldParentSeqNo) * SECTOR_SIZE : p_lOffset, ref filenameNew);
+                        FileMetaData f_objFileMetaData = CalCulateFileInformation(ref f_objShortFileEntry, p_offsetforRootDirectory, Convert.ToInt64(strFolderSeqNo) * SECTOR_SIZE, ref filenameNew);
                         //Check if file is marked as deleted.
                         if (f_objFileMetaData.m_bIsDeleted)
                         {
@@ -725,7 +726,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // While the continuation is listed, its entries keep the sequence
                             // number of the folder that owns the chain as their parent.
                             m_bNextParentClusterNoSetterFlag = true;
-                            GetAllFilesAndFolders(f_lNextByteOffsetForRootDirectory, p_offsetforRootDirectory, ref f_ClusterNo, filename, bContinuation ? p_oldParentSeqNo : Convert.ToInt32(p_lOffset / SECTOR_SIZE).ToString());
+                            GetAllFilesAndFolders(f_lNextByteOffsetForRootDirectory, p_offsetforRootDirectory, ref f_ClusterNo, filename, strFolderSeqNo);
                             m_bNextParentClusterNoSetterFlag = false;
                             // The rest of this call ends here, because the recursive call has
                             // handled the following cluster.

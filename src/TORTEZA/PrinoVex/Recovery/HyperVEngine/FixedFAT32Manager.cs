@@ -343,8 +343,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // Exactly one cluster is read. m_iCLUSTERSIZE is passed by ref, so it must already
                 // have been set in ScanPatition.
                 ReadData(out bytDataBuffer, ref p_lOffset, ref m_iCLUSTERSIZE);
-                // A continuation cluster's entries belong to the folder p_oldParentSeqNo names.
-                bool bContinuation = m_bNextParentClusterNoSetterFlag;
+                // The folder whose entries this cluster holds: itself, or for a continuation
+                // cluster the folder p_oldParentSeqNo names.
+                string strFolderSeqNo = m_bNextParentClusterNoSetterFlag ? p_oldParentSeqNo : Convert.ToUInt32(p_lOffset / SECTOR_SIZE).ToString();
                 int iReadReturnValue = bytDataBuffer.Length;  
                 // The attribute byte of the first entry must match at least one attribute bit
                 // pattern, or the whole cluster is not treated as a directory.
@@ -585,7 +586,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // CalCulateFileInformation sets deletion from 0xE5 and from a deleted
                             // parent. Its answer wins when true; otherwise the local flag is
                             // written into it.
-                            FileMetaData objFileMetaData = CalCulateFileInformation(ref objShrotFileEntry, p_offsetforRootDirectory, bContinuation ? Convert.ToInt64(p_oldParentSeqNo) * SECTOR_SIZE : p_lOffset, ref strFileName);
+                            FileMetaData objFileMetaData = CalCulateFileInformation(ref objShrotFileEntry, p_offsetforRootDirectory, Convert.ToInt64(strFolderSeqNo) * SECTOR_SIZE, ref strFileName);
 
                             if (objFileMetaData.m_bIsDeleted)
                             {
@@ -635,7 +636,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // p_oldParentSeqNo. Folders in the continuation cluster then stay
                             // under the original directory, whose own sequence number is passed.
                             m_bNextParentClusterNoSetterFlag = true;
-                            GetAllFilesAndFolders(lOffset, p_offsetforRootDirectory, ref  uinextClusterNumber, fileName, bContinuation ? p_oldParentSeqNo : Convert.ToUInt32(p_lOffset / SECTOR_SIZE).ToString());
+                            GetAllFilesAndFolders(lOffset, p_offsetforRootDirectory, ref  uinextClusterNumber, fileName, strFolderSeqNo);
                             m_bNextParentClusterNoSetterFlag = false;
                         }
                     }

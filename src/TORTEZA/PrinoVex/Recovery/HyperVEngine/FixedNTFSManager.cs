@@ -446,12 +446,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 l_lTotal += lEntryLength;
                                 // The offset field is signed and counts from the previous run;
                                 // each run is kept, so that a fragmented $MFT is read whole.
-                                long l_lRunOffset = abyByteFiled2 > 0 ? (sbyte)f_bytDataBuffer[i_uiOffset + abyLenFild + abyByteFiled2 - 1] : 0;
-                                for (int i = abyByteFiled2 - 2; i >= 0; i--)
-                                {
-                                    l_lRunOffset = (l_lRunOffset << 8) | f_bytDataBuffer[i_uiOffset + abyLenFild + i];
-                                }
-                                l_lRunCluster += l_lRunOffset;
+                                l_lRunCluster += ReadDataRunOffset(f_bytDataBuffer, i_uiOffset + abyLenFild, abyByteFiled2);
                                 DataRun objMFTRun = new DataRun();
                                 objMFTRun.m_lSizeinBytes = lEntryLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
                                 objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);
@@ -748,11 +743,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     while (l_lBytetToRead > 0)
                     {
                         iCurrentSizeToRead = Convert.ToInt32(Math.Min(l_lBytetToRead, BUFFER_SIZE));
-                        //Flush the cluster data to Disk File
-                        iret = objCurrentDataRun.m_bSparse ? iCurrentSizeToRead : ReadData(out abydataBuffer, ref  l_lCurrentOffset, ref iCurrentSizeToRead);
                         if (objCurrentDataRun.m_bSparse)
                         {
-                            abydataBuffer = new byte[iret];
+                            abydataBuffer = new byte[iCurrentSizeToRead];
+                            iret = iCurrentSizeToRead;
+                        }
+                        else
+                        {
+                            //Flush the cluster data to Disk File
+                            iret = ReadData(out abydataBuffer, ref  l_lCurrentOffset, ref iCurrentSizeToRead);
                         }
                         if (iret <= 0)
                         {

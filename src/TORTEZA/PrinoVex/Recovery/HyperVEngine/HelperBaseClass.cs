@@ -384,6 +384,20 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         }
 
         /// <summary>
+        /// Reads a data run's offset field: p_iLength bytes at p_lOffset, little-endian and
+        /// signed. A field of no bytes gives 0.
+        /// </summary>
+        protected static long ReadDataRunOffset(byte[] p_bytRecord, long p_lOffset, int p_iLength)
+        {
+            long lRunOffset = p_iLength > 0 ? (sbyte)p_bytRecord[p_lOffset + p_iLength - 1] : 0;
+            for (int i = p_iLength - 2; i >= 0; i--)
+            {
+                lRunOffset = (lRunOffset << 8) | p_bytRecord[p_lOffset + i];
+            }
+            return lRunOffset;
+        }
+
+        /// <summary>
         /// Puts the saved original bytes, read from offsets 0x32-0x33 and 0x34-0x35, back over
         /// the last two bytes of each 512-byte sector of a 1024-byte entry.
         /// </summary>
