@@ -38,7 +38,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 {
                     return 0;
                 }
-                byte[] bytBuffer = new byte[Math.Min((long)p_iSize, _fs.Length - p_lOffset)];
+                byte[] bytBuffer = new byte[Math.Min(p_iSize, _fs.Length - p_lOffset)];
                 _fs.Seek(p_lOffset, SeekOrigin.Begin);
                 int iRead = 0;
                 int iCount;

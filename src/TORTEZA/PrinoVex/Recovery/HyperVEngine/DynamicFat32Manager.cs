@@ -717,7 +717,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     // At the end of the buffer the FAT chain is followed and the next cluster is
                     // read as the continuation of the same directory. A start cluster of 0, as
                     // used for orphan scans, never follows a chain.
-                    if ((iDirEntryOffset >= (int)iTotalLen) && (p_uiStartClustNo != 0))
+                    if ((iDirEntryOffset >= iTotalLen) && (p_uiStartClustNo != 0))
                     {
                         uint uiNxtStartClusterNo = ReadNxtClusterSectorNoFromFileAllocationTable(ref p_uiStartClustNo);// To Get the Next ClusterNo
                         // Free (0, also the result of a failed lookup), reserved, bad and

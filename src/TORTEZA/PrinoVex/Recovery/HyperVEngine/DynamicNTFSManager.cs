@@ -561,7 +561,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // the datarun is stored as a compact integer list of 
                             // runlength / runoffset pairs cascaded one after another.
 
-                            l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + l_objNonResident.usDatarunOffset);
+                            l_ulAttributeOffset = l_ulAttributeOffset + l_objNonResident.usDatarunOffset;
 
                             while ((b_offset = l_buffer[l_ulAttributeOffset++]) != 0x00)
                             {
@@ -595,9 +595,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 p_objMFTRuns.Add(l_objMFTRun);
                                 
                                 //calculate the starting address of the next range of bytes to process/read
-                                l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + b_tmp_bytes_to_follow_1);
+                                l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_1;
 
-                                l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + b_tmp_bytes_to_follow_2);
+                                l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_2;
                             }
                         }
 
@@ -947,7 +947,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32(b_tmp_bytes_to_follow_1));
 
                                 //calculate the starting address of the next range of bytes to process/read
-                                l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + b_tmp_bytes_to_follow_1);
+                                l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_1;
 
                                 if (b_tmp_bytes_to_follow_2 == 0)
                                 {
@@ -979,18 +979,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     }                                    
 
                                     //calculate the starting address of the next range of bytes to process
-                                    l_ulAttributeOffset = (UInt32)(l_ulAttributeOffset + b_tmp_bytes_to_follow_2);
+                                    l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_2;
 
                                     if (temp[b_tmp_bytes_to_follow_2 - 1] > 0x7F)
                                     {
                                         CalculateNegDataRunOffset(ref temp, ref offsetread);
-                                        l_lTempOffset = (UInt32)(l_lTempOffset - offsetread);
+                                        l_lTempOffset = l_lTempOffset - offsetread;
 
                                     }
 
                                     else
                                     {
-                                        l_lTempOffset = (uint)(l_lTempOffset + offsetread);
+                                        l_lTempOffset = l_lTempOffset + offsetread;
                                     }
 
 

@@ -222,7 +222,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 ParamsForProgress objParaForProgress = new ParamsForProgress(null, m_objLostFolders, m_objMachineNode);
                 m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                m_objDIRMapSeqToPath.Add((object)objNodeData.m_strSeqNo, (object)m_objLostFolders);
+                m_objDIRMapSeqToPath.Add(objNodeData.m_strSeqNo, m_objLostFolders);
 
                 return true;
             }
@@ -501,7 +501,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 GetBlockSizeInBytes(out uiBlockSizeInSectors);
-                uiBlockSizeInSectors = (uint)(uiBlockSizeInSectors / SECTOR_SIZE);
+                uiBlockSizeInSectors = uiBlockSizeInSectors / SECTOR_SIZE;
 
                 /// <summary>
                 /// The block Number is got by dividing the Sector to be found by the Blocksize in Sectors.
@@ -512,7 +512,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 /// The sector in block is calculated by doing a Modulo which gives the mod and hence the value in the sector wrt to the block so that we can give an
                 /// offset for reading the sector in that block when used in conjuction of the Block Number got above.
                 /// </summary>
-                objDataOffSet.m_uiSectorInBlock = (uint)(p_uiRawSectorNo % uiBlockSizeInSectors);
+                objDataOffSet.m_uiSectorInBlock = p_uiRawSectorNo % uiBlockSizeInSectors;
             }
             catch (Exception objException)
             {
@@ -529,7 +529,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         [MethodImpl(MethodImplOptions.NoInlining)]
         public long ReadOffsetFromBlockAllocationTable(uint p_uiBATIndex)
         {
-            byte[] tmp = new Byte[(int)4];
+            byte[] tmp = new Byte[4];
             Byte[] Buffer = null;
 
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
@@ -600,7 +600,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         tmp[2] = Buffer[1];
                         tmp[1] = Buffer[2];
                         tmp[0] = Buffer[3];
-                        lOffset = (long)(System.BitConverter.ToUInt32(tmp, 0) * (long)SECTOR_SIZE) + SECTOR_SIZE;
+                        lOffset = System.BitConverter.ToUInt32(tmp, 0) * (long)SECTOR_SIZE + SECTOR_SIZE;
                     }
                 }
                 catch (Exception objException)
@@ -713,7 +713,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 objPartitionMetaData.m_PARTITION_TYPE = (VHDCommonStructures.PARTITION_TYPE)tblpartition.m_partition[prim_partition].m_bytPARTITION_TYPE;
                                 objPartitionMetaData.m_uiOffsetInSectors = tblpartition.m_partition[prim_partition].m_uiPartitionOffest;
                                 objPartitionMetaData.m_uiTotalSizeInSectors = tblpartition.m_partition[prim_partition].m_uiPartitionSize;
-                                objPartitionMetaData.m_lOffsetInBytes = (long)((long)objPartitionMetaData.m_uiOffsetInSectors * (long)SECTOR_SIZE);
+                                objPartitionMetaData.m_lOffsetInBytes = objPartitionMetaData.m_uiOffsetInSectors * (long)SECTOR_SIZE;
 
                                 m_DataOffset = getBlockIndex((Convert.ToUInt32(tblpartition.m_partition[prim_partition].m_uiPartitionOffest + p_SectorCountForFirstEBR + p_uiOffsetForExtended)));
                                 p_lOffset = ReadOffsetFromBlockAllocationTable(m_DataOffset.m_uiBlockNumber) + ((Convert.ToInt64(m_DataOffset.m_uiSectorInBlock) * Convert.ToInt64(SECTOR_SIZE)));
@@ -723,10 +723,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 objPartitionMetaData.m_lOffsetInBytes = p_lOffset;
                                 objPartitionMetaData.m_lTotalSizeInBytes = Convert.ToInt64(tblpartition.m_partition[prim_partition].m_uiPartitionSize) * Convert.ToInt64(SECTOR_SIZE);
                                 objPartitionMetaData.m_lActualSizeInBytes = Convert.ToInt64(tblpartition.m_partition[prim_partition].m_uiPartitionSize) * Convert.ToInt64(SECTOR_SIZE);
-                                objPartitionMetaData.m_PARTITION_TYPE = PartitionTypeFinderFromBootSector(p_lOffset, (int)SECTOR_SIZE, objPartitionMetaData.m_PARTITION_TYPE);
+                                objPartitionMetaData.m_PARTITION_TYPE = PartitionTypeFinderFromBootSector(p_lOffset, SECTOR_SIZE, objPartitionMetaData.m_PARTITION_TYPE);
                                 objPartitionMetaData.m_strPartitionName = String.Concat("Partition ", m_iPartitionCnt);
 
-                                m_AllPartitions.Add((object)objPartitionMetaData);
+                                m_AllPartitions.Add(objPartitionMetaData);
                             }
                         }//End of else
                     }//End of For Loop
@@ -818,7 +818,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 GCHandle Hnd = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
                 IntPtr rBuf = Hnd.AddrOfPinnedObject();
                 //Copy buf into  P_FAT32_BOOT_SECTOR
-                Marshal.Copy(p_byteBootSector, 0, rBuf, (int)84);
+                Marshal.Copy(p_byteBootSector, 0, rBuf, 84);
                 objBootSector = (VHDCommonStructures.FAT32_BOOT_SECTOR)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.FAT32_BOOT_SECTOR));
                 Hnd.Free();
                 sTmp = (new ASCIIEncoding()).GetString(objBootSector.VolumeFileSystem);
@@ -836,7 +836,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     Hnd = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
                     rBuf = Hnd.AddrOfPinnedObject();
                     //Copy buf into  P_FAT16_BOOT_SECTOR
-                    Marshal.Copy(p_byteBootSector, 0, rBuf, (int)84);
+                    Marshal.Copy(p_byteBootSector, 0, rBuf, 84);
                     objBootSector16 = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
                     Hnd.Free();
                     sTmp = (new ASCIIEncoding()).GetString(objBootSector16.FileSystemType);
@@ -879,7 +879,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         public bool GetAllPartitions()
         {
             Int64 p_lOffset = 0;
-            byte[] tmp = new byte[(int)SECTOR_SIZE];
+            byte[] tmp = new byte[SECTOR_SIZE];
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
             try
             {
@@ -977,7 +977,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 return false;
             }
-            else if (m_objDIRMapSeqToPath.Contains((object)p_objFILE.m_strParentSeqNo))
+            else if (m_objDIRMapSeqToPath.Contains(p_objFILE.m_strParentSeqNo))
             {
                 DataRowCollection drcUpdater = m_objVHDMgr.m_objFilesTable.Rows;
                 drcUpdater.Add(new object[] 
@@ -1040,10 +1040,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             objNodeData.setNodeData(p_strSeqNo, m_objVHDMgr.m_objFilesTable.TableName, false);
                             objChildTreeNode.Tag = objNodeData;
                             objTreeObject = new TreeObject(p_strParentSeqNo, ref objChildTreeNode);
-                            if (!(m_objDIRMapSeqToPath.Contains((object)(p_strSeqNo))))
+                            if (!(m_objDIRMapSeqToPath.Contains(p_strSeqNo)))
                             {
-                                m_objDIRMapSeqToPath.Add((object)p_strSeqNo, (object)objChildTreeNode);
-                                objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)p_strParentSeqNo];
+                                m_objDIRMapSeqToPath.Add(p_strSeqNo, objChildTreeNode);
+                                objParentNode = (TreeNode)m_objDIRMapSeqToPath[p_strParentSeqNo];
                                 objParentNodeData = (NodeData)objParentNode.Tag;
                                 if (objParentNodeData.m_bisDeleted)
                                 {
@@ -1067,10 +1067,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             objNodeData.setNodeData(String.Concat("$ROOT", m_iRootCount, p_strSeqNo), m_objVHDMgr.m_objFilesTable.TableName, false);
                             objChildTreeNode.Tag = objNodeData;
                             objTreeObject = new TreeObject(p_strParentSeqNo, ref objChildTreeNode);
-                            if (m_objDIRMapSeqToPath.Contains((object)p_strParentSeqNo))
+                            if (m_objDIRMapSeqToPath.Contains(p_strParentSeqNo))
                             {
-                                m_objDIRMapSeqToPath.Add((object)(String.Concat("$ROOT", m_iRootCount, p_strSeqNo)), (object)objChildTreeNode);
-                                objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)p_strParentSeqNo];
+                                m_objDIRMapSeqToPath.Add(String.Concat("$ROOT", m_iRootCount, p_strSeqNo), objChildTreeNode);
+                                objParentNode = (TreeNode)m_objDIRMapSeqToPath[p_strParentSeqNo];
                                 objParentNodeData = (NodeData)objParentNode.Tag;
                                 if (objParentNodeData.m_bisDeleted)
                                 {
@@ -1094,27 +1094,27 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         objChildTreeNode.Tag = objNodeData;
 
                         objTreeObject = new TreeObject(p_strParentSeqNo, ref objChildTreeNode);
-                        if (m_objDIRMapSeqToPath.Contains((object)p_strParentSeqNo))
+                        if (m_objDIRMapSeqToPath.Contains(p_strParentSeqNo))
                         {
-                            if (!(m_objDIRMapSeqToPath.Contains((object)(p_strSeqNo))))
+                            if (!(m_objDIRMapSeqToPath.Contains(p_strSeqNo)))
                             {
-                                m_objDIRMapSeqToPath.Add((object)p_strSeqNo, (object)objChildTreeNode);
+                                m_objDIRMapSeqToPath.Add(p_strSeqNo, objChildTreeNode);
                                 if (m_iRootCount > 1)
                                 {
                                     if (p_strParentSeqNo.Equals("5"))
                                     {
-                                        objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strParentSeqNo))];
+                                        objParentNode = (TreeNode)m_objDIRMapSeqToPath[String.Concat("$ROOT", (m_iRootCount - 1), p_strParentSeqNo)];
                                         objParentNodeData = (NodeData)objParentNode.Tag;
                                     }
                                     else
                                     {
-                                        objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)(p_strParentSeqNo)];
+                                        objParentNode = (TreeNode)m_objDIRMapSeqToPath[p_strParentSeqNo];
                                         objParentNodeData = (NodeData)objParentNode.Tag;
                                     }
                                 }
                                 else
                                 {
-                                    objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)(p_strParentSeqNo)];
+                                    objParentNode = (TreeNode)m_objDIRMapSeqToPath[p_strParentSeqNo];
                                     objParentNodeData = (NodeData)objParentNode.Tag;
                                 }
 
@@ -1131,13 +1131,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             }
                             else
                             {
-                                if (((TreeNode)m_objDIRMapSeqToPath[(object)(p_strSeqNo)]).Name.Equals(p_strFolderName))
+                                if (((TreeNode)m_objDIRMapSeqToPath[p_strSeqNo]).Name.Equals(p_strFolderName))
                                 {
                                     if (m_iRootCount > 1)
                                     {
                                         if (p_strParentSeqNo.Equals("5"))
                                         {
-                                            objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strParentSeqNo))];
+                                            objParentNode = (TreeNode)m_objDIRMapSeqToPath[String.Concat("$ROOT", (m_iRootCount - 1), p_strParentSeqNo)];
                                             objParentNodeData = (NodeData)objParentNode.Tag;
 
                                             objNodeData = new NodeData();
@@ -1145,20 +1145,20 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             objChildTreeNode.Tag = objNodeData;
 
 
-                                            if (!(m_objDIRMapSeqToPath.Contains((object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo)))))
-                                                m_objDIRMapSeqToPath.Add((object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo)), (object)objChildTreeNode);
+                                            if (!(m_objDIRMapSeqToPath.Contains(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo))))
+                                                m_objDIRMapSeqToPath.Add(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo), objChildTreeNode);
                                         }
                                         else
                                         {
-                                            objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strParentSeqNo))];
+                                            objParentNode = (TreeNode)m_objDIRMapSeqToPath[String.Concat("$ROOT", (m_iRootCount - 1), p_strParentSeqNo)];
                                             objParentNodeData = (NodeData)objParentNode.Tag;
 
                                             objNodeData = new NodeData();
                                             objNodeData.setNodeData((String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo)), m_objVHDMgr.m_objFilesTable.TableName, p_bdeletedflag);
                                             objChildTreeNode.Tag = objNodeData;
 
-                                            if (!(m_objDIRMapSeqToPath.Contains((object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo)))))
-                                                m_objDIRMapSeqToPath.Add((object)(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo)), (object)objChildTreeNode);
+                                            if (!(m_objDIRMapSeqToPath.Contains(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo))))
+                                                m_objDIRMapSeqToPath.Add(String.Concat("$ROOT", (m_iRootCount - 1), p_strSeqNo), objChildTreeNode);
                                         }
                                         if (objParentNodeData.m_bisDeleted)
                                         {
@@ -1178,8 +1178,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 }
                                 else
                                 {
-                                    m_objDIRMapSeqToPath[(object)(p_strSeqNo)] = objChildTreeNode;
-                                    objParentNode = (TreeNode)m_objDIRMapSeqToPath[(object)p_strParentSeqNo];
+                                    m_objDIRMapSeqToPath[p_strSeqNo] = objChildTreeNode;
+                                    objParentNode = (TreeNode)m_objDIRMapSeqToPath[p_strParentSeqNo];
                                     objParentNodeData = (NodeData)objParentNode.Tag;
                                     if (objParentNodeData.m_bisDeleted)
                                     {
@@ -1188,7 +1188,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         objChildTreeNode.Tag = objNodeData;
                                     }
 
-                                    ParamsForProgress objParaForProgress = new ParamsForProgress(null, objChildTreeNode, (TreeNode)m_objDIRMapSeqToPath[(object)p_strParentSeqNo]);
+                                    ParamsForProgress objParaForProgress = new ParamsForProgress(null, objChildTreeNode, (TreeNode)m_objDIRMapSeqToPath[p_strParentSeqNo]);
                                     m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
                                 }
                             }
@@ -1242,7 +1242,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 GCHandle Hnd = GCHandle.Alloc(p_bytFileEntry, GCHandleType.Pinned);
                 IntPtr rBuf = Hnd.AddrOfPinnedObject();
                 //Copy p_bytFileEntry into P_NTFS_MFT_FILE
-                Marshal.Copy(p_bytFileEntry, 0, rBuf, (int)84);
+                Marshal.Copy(p_bytFileEntry, 0, rBuf, 84);
                 objMFT = (VHDCommonStructures.NTFS_MFT_FILE)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NTFS_MFT_FILE));
                 Hnd.Free();
 
@@ -1261,7 +1261,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     Hnd = GCHandle.Alloc(p_bytFileEntry, GCHandleType.Pinned);
                     rBuf = Hnd.AddrOfPinnedObject();
                     //Copy p_bytFileEntry into NTFS_ATTRIBUTE objMFT
-                    Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, (int)64);
+                    Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, 64);
                     ATTRIBUTE = (VHDCommonStructures.NTFS_ATTRIBUTE)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NTFS_ATTRIBUTE));
                     Hnd.Free();
 
@@ -1272,7 +1272,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             Hnd = GCHandle.Alloc(p_bytFileEntry, GCHandleType.Pinned);
                             rBuf = Hnd.AddrOfPinnedObject();
                             //Copy p_bytFileEntry into RESIDENT objMFT
-                            Marshal.Copy(p_bytFileEntry, (int)uiOffSet, rBuf, (int)8);
+                            Marshal.Copy(p_bytFileEntry, (int)uiOffSet, rBuf, 8);
                             RESIDENT = (VHDCommonStructures.RESIDENT)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.RESIDENT));
                             Hnd.Free();
                         }
@@ -1288,7 +1288,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             Hnd = GCHandle.Alloc(p_bytFileEntry, GCHandleType.Pinned);
                             rBuf = Hnd.AddrOfPinnedObject();
                             //Copy p_bytFileEntry into NONRESIDENT objMFT
-                            Marshal.Copy(p_bytFileEntry, (int)uiOffSet, rBuf, (int)48);
+                            Marshal.Copy(p_bytFileEntry, (int)uiOffSet, rBuf, 48);
                             NONRESIDENT = (VHDCommonStructures.NONRESIDENT)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NONRESIDENT));
                             Hnd.Free();
 
@@ -1322,7 +1322,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         /// <summary>
                         /// Copies the buf into  P_ATTR_FILENAME objMFT.
                         /// </summary>
-                        Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, (int)(66 + (iTest * 2)));
+                        Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, 66 + (iTest * 2));
                         objATTR_FILENAME = (VHDCommonStructures.ATTR_FILENAME)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.ATTR_FILENAME));
                         Hnd.Free();
 
@@ -1541,7 +1541,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 Queue Temp = new Queue();
                 while (m_objOrphanBufferQueue.Count > 0)
                 {
-                    object objEntry = (object)m_objOrphanBufferQueue.Dequeue();
+                    object objEntry = m_objOrphanBufferQueue.Dequeue();
                     if (objEntry.GetType().ToString().Contains("TreeObject"))
                     {
                         TreeObject treeObject = (TreeObject)objEntry;
@@ -1584,23 +1584,23 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 {
                     break;
                 }
-                object objEntry = (object)m_objOrphanBufferQueue.Dequeue();
+                object objEntry = m_objOrphanBufferQueue.Dequeue();
 
 
                 if (objEntry.GetType().ToString().Contains("TreeObject"))
                 {
                     TreeObject objTreeObject = (TreeObject)objEntry;
-                    if (m_objDIRMapSeqToPath[(object)(objTreeObject.m_strParentSeqNo)] != null)
+                    if (m_objDIRMapSeqToPath[objTreeObject.m_strParentSeqNo] != null)
                     {
-                        TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[(object)(objTreeObject.m_strParentSeqNo)];
+                        TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[objTreeObject.m_strParentSeqNo];
                         NodeData tmpData = (NodeData)objTreeObject.m_objChildTreeNode.Tag;
 
                         ParamsForProgress objParaForProgress = new ParamsForProgress(null, objTreeObject.m_objChildTreeNode, objDestinationTreeNode);
                         m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                        if (!(m_objDIRMapSeqToPath.Contains((object)(tmpData.m_strSeqNo))))
+                        if (!(m_objDIRMapSeqToPath.Contains(tmpData.m_strSeqNo)))
                         {
-                            m_objDIRMapSeqToPath.Add((object)(tmpData.m_strSeqNo), (object)objTreeObject.m_objChildTreeNode);
+                            m_objDIRMapSeqToPath.Add(tmpData.m_strSeqNo, objTreeObject.m_objChildTreeNode);
                         }
                     }
                     else
@@ -1617,18 +1617,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             if ((objTempTreeObject != null) && !(objTempTreeObject.Equals(objOldTreeObject)))
                             {
 
-                                if (m_objDIRMapSeqToPath[(object)(objTempTreeObject.m_strParentSeqNo)] != null)
+                                if (m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo] != null)
                                 {
                                     bFlag = true;
-                                    TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[(object)(objTempTreeObject.m_strParentSeqNo)];
+                                    TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo];
                                     NodeData tmpData = (NodeData)objTempTreeObject.m_objChildTreeNode.Tag;
 
                                     ParamsForProgress objParaForProgress = new ParamsForProgress(null, objTempTreeObject.m_objChildTreeNode, objDestinationTreeNode);
                                     m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                                    if (!(m_objDIRMapSeqToPath.Contains((object)(tmpData.m_strSeqNo))))
+                                    if (!(m_objDIRMapSeqToPath.Contains(tmpData.m_strSeqNo)))
                                     {
-                                        m_objDIRMapSeqToPath.Add((object)(tmpData.m_strSeqNo), (object)objTempTreeObject.m_objChildTreeNode);
+                                        m_objDIRMapSeqToPath.Add(tmpData.m_strSeqNo, objTempTreeObject.m_objChildTreeNode);
                                     }
 
                                     continue;
@@ -1666,7 +1666,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             // The placeholder stands for the topmost missing parent; an ancestor
                             // moved under LostFolders needs none.
-                            if (m_objDIRMapSeqToPath[(object)tempStr] == null)
+                            if (m_objDIRMapSeqToPath[tempStr] == null)
                             {
                                 TreeNode objNode = new TreeNode(String.Concat("Folder", tempStr));
                                 NodeData objNodeData = new NodeData();
@@ -1685,7 +1685,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 {
                     FileMetaData objFileMetaData = (FileMetaData)objEntry;
 
-                    if (m_objDIRMapSeqToPath.Contains((object)(objFileMetaData.m_strParentSeqNo)))
+                    if (m_objDIRMapSeqToPath.Contains(objFileMetaData.m_strParentSeqNo))
                     {
                         DataRowCollection drcUpdater = m_objVHDMgr.m_objFilesTable.Rows;
                         drcUpdater.Add(new object[] 
@@ -1713,17 +1713,17 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             if ((objTempTreeObject != null) && !(objTempTreeObject.Equals(objOldTreeObject)))
                             {
                                 bFlag = true;
-                                if (m_objDIRMapSeqToPath[(object)(objTempTreeObject.m_strParentSeqNo)] != null)
+                                if (m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo] != null)
                                 {
-                                    TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[(object)(objTempTreeObject.m_strParentSeqNo)];
+                                    TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo];
                                     NodeData tmpData = (NodeData)objTempTreeObject.m_objChildTreeNode.Tag;
 
                                     ParamsForProgress objParaForProgress = new ParamsForProgress(null, objTempTreeObject.m_objChildTreeNode, objDestinationTreeNode);
                                     m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                                    if (!(m_objDIRMapSeqToPath.Contains((object)(tmpData.m_strSeqNo))))
+                                    if (!(m_objDIRMapSeqToPath.Contains(tmpData.m_strSeqNo)))
                                     {
-                                        m_objDIRMapSeqToPath.Add((object)(tmpData.m_strSeqNo), (object)objTempTreeObject.m_objChildTreeNode);
+                                        m_objDIRMapSeqToPath.Add(tmpData.m_strSeqNo, objTempTreeObject.m_objChildTreeNode);
                                     }
 
                                     continue;
@@ -1761,7 +1761,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             TreeNode objNode = new TreeNode(String.Concat("Folder", objFileMetaData.m_strParentSeqNo));
                             NodeData objNodeData = new NodeData();
-                            objNodeData.setNodeData((String)(objFileMetaData.m_strParentSeqNo), m_objVHDMgr.m_objFilesTable.TableName, true);
+                            objNodeData.setNodeData(objFileMetaData.m_strParentSeqNo, m_objVHDMgr.m_objFilesTable.TableName, true);
                             objNode.Tag = objNodeData;
 
                             TreeObject objTreeObject = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objNode);

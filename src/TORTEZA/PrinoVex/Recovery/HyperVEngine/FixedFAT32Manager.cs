@@ -34,7 +34,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
             readBootSector();
             //Calculate Cluster Size for fat table Data 
-            m_iCLUSTERSIZE = System.Convert.ToInt32((UInt32)BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0) * (UInt32)m_objFAt32BootSector.SectorsPerCluster);
+            m_iCLUSTERSIZE = System.Convert.ToInt32(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0) * (UInt32)m_objFAt32BootSector.SectorsPerCluster);
             // A quick scan only walks the tree reachable from the root directory. An advanced scan
             // also sweeps the whole partition, looking for directory clusters that the tree no
             // longer reaches.
@@ -243,7 +243,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         pbytResultBuffer[lAddOnOffsetInBytes] == (byte)'0')
                     {
                         // Logic if MFT Entry Has Been Found 
-                        if ((lAddOnOffsetInBytes + (long)MFT_FILE_SIZE) <= iReadReturnValue)
+                        if ((lAddOnOffsetInBytes + MFT_FILE_SIZE) <= iReadReturnValue)
                         {
                             byte[] bytResultBuffer = new byte[MFT_FILE_SIZE];
                             Array.Copy(pbytResultBuffer, bytResultBuffer, MFT_FILE_SIZE);
@@ -425,7 +425,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     // An entry with zero attributes, zero cluster words and zero size ends the
                     // directory.
                     if ((objShrotFileEntry.FileAttributes == 0x00) &&
-                        ((objShrotFileEntry.HighBit[0] == (char)0x00) && (objShrotFileEntry.HighBit[1] == (char)0x00)) && (objShrotFileEntry.Location == (char)0x00) && (objShrotFileEntry.SizeOfFile == (uint)0x00000000))
+                        ((objShrotFileEntry.HighBit[0] == (char)0x00) && (objShrotFileEntry.HighBit[1] == (char)0x00)) && (objShrotFileEntry.Location == (char)0x00) && (objShrotFileEntry.SizeOfFile == 0x00000000))
                     {
                         // No Need of Reading further Entries
                         break;
@@ -455,7 +455,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                    
                     // After the first zero-named entry with zero attributes, every later entry in
                     // this cluster is ignored. The flag is never set back to true.
-                    if ((objShrotFileEntry.FileName[0] == (char)0x00) && objShrotFileEntry.FileAttributes == (byte)0x00)
+                    if ((objShrotFileEntry.FileName[0] == (char)0x00) && objShrotFileEntry.FileAttributes == 0x00)
                     {
                         bisShortNameFlag = false;
                     }
@@ -681,16 +681,16 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             int iLength = abytArrayValueForNextClusterNo.Length;
             // Each FAT32 entry is 4 bytes, so cluster n lives at byte n * 4 of the FAT. For
             // example, cluster 5 is at byte 20.
-            uint uiStartIndexForClusterNumber = (uint)(p_startClusterNumber * 4);
+            uint uiStartIndexForClusterNumber = p_startClusterNumber * 4;
 
             try
             {
                 if (ReadClusterEntryFromFATTable(out bytResultBuffer, ref uiStartIndexForClusterNumber, iLength))
                 {
-                    abytArrayValueForNextClusterNo[0] = (byte)bytResultBuffer[0];
-                    abytArrayValueForNextClusterNo[1] = (byte)bytResultBuffer[1];
-                    abytArrayValueForNextClusterNo[2] = (byte)bytResultBuffer[2];
-                    abytArrayValueForNextClusterNo[3] = (byte)bytResultBuffer[3];
+                    abytArrayValueForNextClusterNo[0] = bytResultBuffer[0];
+                    abytArrayValueForNextClusterNo[1] = bytResultBuffer[1];
+                    abytArrayValueForNextClusterNo[2] = bytResultBuffer[2];
+                    abytArrayValueForNextClusterNo[3] = bytResultBuffer[3];
                 }
                 else
                 {
@@ -819,14 +819,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             p_objExportFile.WriteData(ref abytDirEntry);
                         }
-                        if (usNextClusterNumber != (uint)0xffffffff && usNextClusterNumber != (uint)0x0FFFFFFF)
+                        if (usNextClusterNumber != 0xffffffff && usNextClusterNumber != 0x0FFFFFFF)
                         {
                             
                             uint NextClusterNUmber = CalCulateNextClusterNumberFromFAT(ref usNextClusterNumber);
                             // When the cluster after next ends the chain, the rest of the file is
                             // read from the next cluster. For example, a 6000-byte file with 4096
                             // already written reads 1904 bytes.
-                            if ((NextClusterNUmber == (uint)0xffffffff || NextClusterNUmber == (uint)0x0FFFFFFF))
+                            if ((NextClusterNUmber == 0xffffffff || NextClusterNUmber == 0x0FFFFFFF))
                             {
                                 int fileSize = System.Convert.ToInt32(p_objFileMetaData.m_lAllocationSize - lOffsetInBytes);
                                 lOffset = getOffsetFromClusterNo(usNextClusterNumber, p_objFileMetaData.m_uiRootDIRSectorNo.ToString());
@@ -1020,7 +1020,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             objShrotFileEntry = (VHDCommonStructures.FATShortEntry)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(VHDCommonStructures.FATShortEntry));
                             handle.Free();
                             if ((objShrotFileEntry.FileAttributes == 0x00) && (objShrotFileEntry.FileName[0] == (char)0x00) &&
-                            ((objShrotFileEntry.HighBit[0] == (char)0x00) && (objShrotFileEntry.HighBit[1] == (char)0x00)) && (objShrotFileEntry.Location == (char)0x00) && (objShrotFileEntry.SizeOfFile == (uint)0x00000000))
+                            ((objShrotFileEntry.HighBit[0] == (char)0x00) && (objShrotFileEntry.HighBit[1] == (char)0x00)) && (objShrotFileEntry.Location == (char)0x00) && (objShrotFileEntry.SizeOfFile == 0x00000000))
                             {
                                 break;
                             }
@@ -1032,7 +1032,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 iByteCounter += VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                                 continue;
                             }
-                            if ((objShrotFileEntry.FileName[0] == (char)0x00) && objShrotFileEntry.FileAttributes == (byte)0x00)
+                            if ((objShrotFileEntry.FileName[0] == (char)0x00) && objShrotFileEntry.FileAttributes == 0x00)
                             {
                                 bisShortNameFlag = false;
                             }

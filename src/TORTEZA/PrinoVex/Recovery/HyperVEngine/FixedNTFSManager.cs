@@ -119,7 +119,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 readBootSector();
-                lClusterSize = System.Convert.ToInt32((UInt32)System.BitConverter.ToUInt16(m_BootSector.BytesperSector, 0) * (uint)m_BootSector.SectorsperCluster);
+                lClusterSize = System.Convert.ToInt32(System.BitConverter.ToUInt16(m_BootSector.BytesperSector, 0) * (uint)m_BootSector.SectorsperCluster);
                
                 l_MFTStartOffset = m_objPartitionMetaData.m_lOffsetInBytes + (long)(m_BootSector.MFTStartCluster * (System.Convert.ToUInt64(lClusterSize)));
                 
@@ -128,8 +128,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 HelperBaseClass.m_objLogFile.Error("In FixedNTFSManager : DOWorkQuiCkScannerCLUSTER SIZE -->" + lClusterSize.ToString() + "\nMFTSTART SIZE -->" + l_MFTStartOffset.ToString() + "\n");
                 i_Bytesread = ReadData(out abydataBuffer, ref  l_MFTStartOffset, ref datalenth);
                 // DECODE $MFT file entry
-                abyMFTPart = new byte[(int)MFT_FILE_SIZE];
-                Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, (long)MFT_FILE_SIZE);
+                abyMFTPart = new byte[MFT_FILE_SIZE];
+                Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, MFT_FILE_SIZE);
                  
                 ArrayList objMFTRuns = new ArrayList();
                 ReadSizeOfMFTEntry(ref abyMFTPart,0,ref l_lSizefPartition, objMFTRuns);
@@ -154,7 +154,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     }
 
                     //REACH END OF PARTITION
-                    if (!(loffset < m_objPartitionMetaData.m_lOffsetInBytes + (long)m_objPartitionMetaData.m_lActualSizeInBytes))
+                    if (!(loffset < m_objPartitionMetaData.m_lOffsetInBytes + m_objPartitionMetaData.m_lActualSizeInBytes))
                     { break; }
                     ///REACH END OF A $MFT RUN: GO ON AT THE NEXT RUN, OR END
                     if (!(loffset < lMFTRunEnd))
@@ -180,8 +180,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             //  File entry located here
                             if ((l_lDataCounter + MFT_FILE_SIZE) <= i_Bytesread)
                             {
-                                abyMFTPart = new byte[(int)MFT_FILE_SIZE];
-                                Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, (long)MFT_FILE_SIZE);
+                                abyMFTPart = new byte[MFT_FILE_SIZE];
+                                Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, MFT_FILE_SIZE);
                                 ReadMFTEntry(ref abyMFTPart, loffset);
                             }
                             l_lDataCounter = l_lDataCounter + MFT_FILE_SIZE;
@@ -222,9 +222,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
 
-                if (loffset >= (long)SECTOR_SIZE)
+                if (loffset >= SECTOR_SIZE)
                 {
-                    loffset -=  (long)SECTOR_SIZE;
+                    loffset -= SECTOR_SIZE;
                 }
                 i_Bytesread = ReadData(out abydataBuffer, ref  loffset, ref datalenth);
                 l_lTotalbyteCount = l_lTotalbyteCount + i_Bytesread;
@@ -244,7 +244,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         break;
                     }
                     //REACH END OF PARTITION
-                    if (!(loffset < (long)(m_objPartitionMetaData.m_lActualSizeInBytes + (long)m_objPartitionMetaData.m_lOffsetInBytes)))
+                    if (!(loffset < m_objPartitionMetaData.m_lActualSizeInBytes + m_objPartitionMetaData.m_lOffsetInBytes))
                     { break; }
                     //REACH END OF READ DATA BUFFER, LOAD NEW DATA 
                     if (l_lDataCounter >= i_Bytesread)
@@ -259,7 +259,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         if ((l_lDataCounter + MFT_FILE_SIZE) <= i_Bytesread)
                         {
                             byte[] abyMFTPart = new byte[MFT_FILE_SIZE];
-                            Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, (long)MFT_FILE_SIZE);
+                            Array.Copy(abydataBuffer, l_lDataCounter, abyMFTPart, 0, MFT_FILE_SIZE);
                             ReadMFTEntry(ref abyMFTPart, loffset);
                         }
                         l_lDataCounter = l_lDataCounter + MFT_FILE_SIZE;
@@ -350,7 +350,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 while (true)
                 {
                     // Out of marker..
-                    if (!((uint)(i_uiOffset + 64) <= (uint)MFT_FILE_SIZE))
+                    if (!(i_uiOffset + 64 <= MFT_FILE_SIZE))
                     {
                         break;
                     }
@@ -364,7 +364,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     Marshal.Copy(f_bytDataBuffer, (int)i_uiOffset, pBufferData, 64);
                     objAttrib = (NTFS_ATTRIBUTE)Marshal.PtrToStructure(pBufferData, typeof(NTFS_ATTRIBUTE));
                     gch.Free();
-                    uiOffset = (uint)(i_uiOffset + 16);
+                    uiOffset = i_uiOffset + 16;
                     //attribute resident/nonresident attribute
                     if (objAttrib.bytNonResFlag == 0)
                     {
@@ -514,7 +514,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 while (true)
                 {
                     // Out of marker..
-                    if (!((uint)(i_uiOffset + 64) <= (uint)MFT_FILE_SIZE))
+                    if (!(i_uiOffset + 64 <= MFT_FILE_SIZE))
                     {
                         break;
                     }
@@ -529,7 +529,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     gch.Free();
 
                     uint uiOffset = 0x00;
-                    uiOffset = (uint)(i_uiOffset + 16);
+                    uiOffset = i_uiOffset + 16;
                     //attribute resident/nonresident attribute
                     if (objAttrib.bytNonResFlag == 0)
                     {
@@ -627,14 +627,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     // A run with no offset field is sparse.
                                     DataRun objSparseRun = new DataRun();
-                                    objSparseRun.m_lSizeinBytes = (long)l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
+                                    objSparseRun.m_lSizeinBytes = l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
                                     objSparseRun.m_bSparse = true;
                                     objNTFSMultipleDataRunsentry.Add(objSparseRun);
                                 }
                                 else
                                 {
                                      //Data Offset Attribute value (this is a signed attribute)
-                                    byte[] abyDataRunOffet = new Byte[(int)abyByteFiled2];
+                                    byte[] abyDataRunOffet = new Byte[abyByteFiled2];
                                     uiDataCurrent = 0u;
                                     pBufferData = new System.IntPtr(&uiDataCurrent);
                                     Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(abyByteFiled2), sizeof(uint)));
@@ -657,8 +657,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         uiDataprevious += uiDataCurrent;
                                     }
                                     DataRun objDataRun = new DataRun();
-                                    objDataRun.m_lSizeinBytes = (long)l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
-                                    objDataRun.m_uiOffsetInSectors = ((uint)uiDataprevious) * m_BootSector.SectorsperCluster + (uint)m_objPartitionMetaData.m_uiOffsetInSectors;
+                                    objDataRun.m_lSizeinBytes = l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
+                                    objDataRun.m_uiOffsetInSectors = uiDataprevious * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors;
                                     objNTFSMultipleDataRunsentry.Add(objDataRun);
                                 }
                                 continue;

@@ -161,7 +161,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 NodeData objNode = new NodeData();
                 objNode.setNodeData(System.Environment.MachineName,m_objVHDMgr.m_objFilesTable.TableName,false);
 
-                m_objMachineNode.Tag =(object)objNode;
+                m_objMachineNode.Tag = objNode;
                 ParamsForProgress objProgressParams = new ParamsForProgress(null,m_objMachineNode,m_objMachineNode);
                 m_objVHDMgr.UpdateFolderDetails(objProgressParams);
                 return true;
@@ -211,7 +211,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 objTreeNode.Name =".";
                                 objNode = new NodeData();
                                 objNode.setNodeData(p_strSeqNo, m_objVHDMgr.m_objFilesTable.TableName, false);
-                                objTreeNode.Tag = (object)objNode;
+                                objTreeNode.Tag = objNode;
 
                                 objTreeChildObject = new TreeObject(p_strParentSeqNo, ref objTreeNode);
 
@@ -231,7 +231,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     {
                                         objNodeData = (NodeData)objTreeNode.Tag;
                                         objNodeData.m_bisDeleted = true;
-                                        objTreeNode.Tag = (object)objNodeData;
+                                        objTreeNode.Tag = objNodeData;
                                     }                                    
                                     ParamsForProgress objProgressParams = new ParamsForProgress(null, objTreeNode, m_objMachineNode);
                                     m_objVHDMgr.UpdateFolderDetails(objProgressParams);
@@ -250,7 +250,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 objTreeNode.Name = "$ROOT" + m_iRootCount + p_strSeqNo;
                                 objNode = new NodeData();
                                 objNode.setNodeData("$ROOT" + m_iRootCount + p_strSeqNo, m_objVHDMgr.m_objFilesTable.TableName, false);
-                                objTreeNode.Tag = (object)objNode;
+                                objTreeNode.Tag = objNode;
 
                                 objTreeChildObject = new TreeObject(p_strParentSeqNo, ref objTreeNode);
                                 // A later root is added only when its parent is already mapped.
@@ -265,7 +265,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     {
                                         objNodeData = (NodeData)objTreeNode.Tag;
                                         objNodeData.m_bisDeleted = true;
-                                        objTreeNode.Tag = (object)objNodeData;
+                                        objTreeNode.Tag = objNodeData;
                                     }
                                     ParamsForProgress objProgressParams = new ParamsForProgress(null, objTreeNode, objParentTreeNode);
                                     m_objVHDMgr.UpdateFolderDetails(objProgressParams);
@@ -279,7 +279,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             objTreeNode.Name = p_strFolderName;
                             objNode = new NodeData();
                             objNode.setNodeData(p_strSeqNo, m_objVHDMgr.m_objFilesTable.TableName,p_bdeletedflag);
-                            objTreeNode.Tag = (object)objNode;
+                            objTreeNode.Tag = objNode;
                             objTreeChildObject = new TreeObject(p_strParentSeqNo, ref objTreeNode);
                             // An unknown parent means the folder waits in the queue. GetAllOrphans
                             // attaches it later or moves it under LostFolders.
@@ -319,7 +319,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     {
                                         objNodeData = (NodeData)objTreeNode.Tag;
                                         objNodeData.m_bisDeleted = true;
-                                        objTreeNode.Tag = (object)objNodeData;
+                                        objTreeNode.Tag = objNodeData;
                                     }
                                     ParamsForProgress objProgressParams = new ParamsForProgress(null, objTreeNode, objParentTreeNode);
                                     m_objVHDMgr.UpdateFolderDetails(objProgressParams);
@@ -339,7 +339,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                                 objParentNode = (NodeData)objParentTreeNode.Tag;
                                                 objNode = new NodeData();
                                                 objNode.setNodeData("$ROOT" + (m_iRootCount - 1) + p_strSeqNo, m_objVHDMgr.m_objFilesTable.TableName, p_bdeletedflag);
-                                                objTreeNode.Tag = (object)objNode;
+                                                objTreeNode.Tag = objNode;
 
                                                 if (!(m_objMapSeqToPath.Contains("$ROOT" + (m_iRootCount - 1) + p_strSeqNo)))
                                                 {
@@ -358,7 +358,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                                 objNode = new NodeData();
                                                 objNode.setNodeData("$ROOT"+(m_iRootCount-1)+p_strSeqNo, m_objVHDMgr.m_objFilesTable.TableName, p_bdeletedflag);
                                                 
-                                                objTreeNode.Tag = (object)objNode;
+                                                objTreeNode.Tag = objNode;
                                                 
                                                 if (!(m_objMapSeqToPath.Contains("$ROOT" + (m_iRootCount - 1) + p_strSeqNo)))
                                                 {
@@ -371,7 +371,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             {
                                                 objNodeData = (NodeData)objTreeNode.Tag;
                                                 objNodeData.m_bisDeleted = true;
-                                                objTreeNode.Tag = (object)objNodeData;
+                                                objTreeNode.Tag = objNodeData;
                                             }
                                             ParamsForProgress objProgressParams = new ParamsForProgress(null, objTreeNode, objParentTreeNode);
                                             m_objVHDMgr.UpdateFolderDetails(objProgressParams);
@@ -396,7 +396,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         {
                                             objNodeData = (NodeData)objTreeNode.Tag;
                                             objNodeData.m_bisDeleted = true;
-                                            objTreeNode.Tag = (object)objNodeData;
+                                            objTreeNode.Tag = objNodeData;
                                         }
                                         ParamsForProgress objProgressParams = new ParamsForProgress(null, objTreeNode, objParentTreeNode);
                                         m_objVHDMgr.UpdateFolderDetails(objProgressParams);
@@ -465,7 +465,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 NodeData objNode = new NodeData();
                 objNode.setNodeData("LostFolders", m_objVHDMgr.m_objFilesTable.TableName, false);
 
-                m_objLostFolders.Tag = (object)objNode;
+                m_objLostFolders.Tag = objNode;
                 ParamsForProgress objProgressParams = new ParamsForProgress(null, m_objLostFolders, m_objMachineNode);
                 m_objVHDMgr.UpdateFolderDetails(objProgressParams);
 
@@ -649,7 +649,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 var objTempFolderTreeNode = new TreeNode("Folder" + strParSeqNo);
                                 var objNodeData = new NodeData();
                                 objNodeData.setNodeData(strParSeqNo, m_objVHDMgr.m_objFilesTable.TableName, true);
-                                objTempFolderTreeNode.Tag = (object)objNodeData;
+                                objTempFolderTreeNode.Tag = objNodeData;
 
 
                                 var objTempTreeObject = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objTempFolderTreeNode);
@@ -738,7 +738,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             var objNodeData = new NodeData();
                             objNodeData.setNodeData(objFileMetaData.m_strParentSeqNo, m_objVHDMgr.m_objFilesTable.TableName, true);
-                            objTempFolderTreeNode.Tag = (object)objNodeData;
+                            objTempFolderTreeNode.Tag = objNodeData;
 
                             var objTempTreeObject = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objTempFolderTreeNode);
                             m_BufferedFileFldQueue.Enqueue(objTempTreeObject);
