@@ -500,7 +500,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     // Marshalling one directory entry of 32 bytes.
                     GCHandle ptr = GCHandle.Alloc(p_bytDirectoryTable, GCHandleType.Pinned); 
                     IntPtr dst = ptr.AddrOfPinnedObject();
-                    Marshal.Copy(p_bytDirectoryTable, iDirEntryOffset, dst, 32);
+                    Marshal.Copy(p_bytDirectoryTable, iDirEntryOffset, dst, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                     objFATDirectoryEntry = (FATShortEntry)Marshal.PtrToStructure(dst, typeof(FATShortEntry));
                     ptr.Free();
                     // An entry with zero attributes, zero cluster, zero high word and zero size
@@ -544,7 +544,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         objFATLongDirectoryEntry = new FATLongEntry();
                         ptr = GCHandle.Alloc(p_bytDirectoryTable, GCHandleType.Pinned);
                         dst = ptr.AddrOfPinnedObject();
-                        Marshal.Copy(p_bytDirectoryTable, iDirEntryOffset, dst, 32);
+                        Marshal.Copy(p_bytDirectoryTable, iDirEntryOffset, dst, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                         objFATLongDirectoryEntry = (FATLongEntry)Marshal.PtrToStructure(dst, typeof(FATLongEntry));
                         ptr.Free();
                         // Long-name slots hold UTF-16 text split across three fields. 0xFFFF
@@ -713,7 +713,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     }
                     #endregion
                     //next of  the directory entry
-                    iDirEntryOffset += 32;
+                    iDirEntryOffset += VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                     // At the end of the buffer the FAT chain is followed and the next cluster is
                     // read as the continuation of the same directory. A start cluster of 0, as
                     // used for orphan scans, never follows a chain.
@@ -881,7 +881,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 int iBytesRead = ReadData(out bytBuffer, ref lOffsetInVHD, ref iBytesToRead);
                                 if (iBytesRead > 0)
                                 {
-                                    Array.Copy(bytBuffer, 0, bytRecord, 512, SECTOR_SIZE);
+                                    Array.Copy(bytBuffer, 0, bytRecord, SECTOR_SIZE, SECTOR_SIZE);
                                     ReadMFTFileEntry(ref bytRecord, p_lOffset);
                                 }
                             }
@@ -1249,9 +1249,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool ScanPartition(bool m_bQuickScanSelectedFlag)
+        public bool ScanPartition(bool p_bQuickScanSelectedFlag)
         {
-            if (m_bQuickScanSelectedFlag)
+            if (p_bQuickScanSelectedFlag)
             {
                 QuickScan();
             }

@@ -133,7 +133,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                 if (l_iResult > 0)
                                 {
-                                    Array.Copy(l_bytTempBuffer, 0, p_bytMFTDataBuffer, 512, SECTOR_SIZE);
+                                    Array.Copy(l_bytTempBuffer, 0, p_bytMFTDataBuffer, SECTOR_SIZE, SECTOR_SIZE);
 
                                     ReadMFTFileEntry(ref p_bytMFTDataBuffer, p_lOffset);
                                 }
@@ -291,11 +291,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         /// <returns>bool</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool ScanPartition(bool m_bQuickScanSelectedFlag)
+        public bool ScanPartition(bool p_bQuickScanSelectedFlag)
         {
             try
             {
-                if (m_bQuickScanSelectedFlag == true)
+                if (p_bQuickScanSelectedFlag == true)
                 {
                     QuickScan();
                 }

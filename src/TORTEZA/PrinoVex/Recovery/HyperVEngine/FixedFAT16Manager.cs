@@ -46,7 +46,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         private long f_totalsectorcountInRootDirectory;
         /// <summary>
-        /// Bytes per cluster; set at the start of ScanPatition and used by every read of directory
+        /// Bytes per cluster; set at the start of ScanPartition and used by every read of directory
         /// or file data.
         /// </summary>
         private int m_iCLUSTERSIZE;
@@ -63,7 +63,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         /// 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ScanPatition(bool m_bQuickScanTypeFlag)
+        public void ScanPartition(bool p_bQuickScanTypeFlag)
         {
             // Without partition metadata or an image path there is nothing to read, so the scan
             // does nothing and reports nothing.
@@ -82,13 +82,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             // clusters and never advance, so it stops early.
             if (m_iCLUSTERSIZE <= 0)
             {
-                HelperBaseClass.m_objLogFile.Error("FixedFAT16Manager : ScanPatition() --> Invalid cluster size in boot sector");
+                HelperBaseClass.m_objLogFile.Error("FixedFAT16Manager : ScanPartition() --> Invalid cluster size in boot sector");
                 return;
             }
 
             // The quick scan only walks the tree from the root; the deep scan below also sweeps
             // every sector of the partition for orphaned directory clusters.
-            if (m_bQuickScanTypeFlag)
+            if (p_bQuickScanTypeFlag)
             {
                 if (DoWorkQuickScanner())
                     HelperBaseClass.m_objLogFile.Info("Scanning Completed");
@@ -130,7 +130,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAt32BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.SectorsPerFAT, 0));
                 // Root directory size in bytes: each entry is 32 bytes, so 512 entries give 16384
                 // bytes.
-                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * 32;
+                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                 //Offset For the root Directory...
                 f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
 
@@ -193,7 +193,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                 UInt32 f_ReservedSectors = m_objFAt32BootSector.ReservedSectorCount;
                 UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAt32BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.SectorsPerFAT, 0));
-                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * 32;
+                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                 //Offset For the root Directory...
                 f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
 
@@ -342,9 +342,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 f_lOffset += f_iBytesRead;
                 UInt32 f_ReservedSectors = m_objFAt32BootSector.ReservedSectorCount;
                 UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAt32BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.SectorsPerFAT, 0));
-                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * 32;
+                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                 //Offset For the root Directory...
-                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset + 512) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
+                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset + SECTOR_SIZE) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
 
                 CreateMachineNode();
 
@@ -536,7 +536,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     f_objHandle = GCHandle.Alloc(f_objReadBuffer, System.Runtime.InteropServices.GCHandleType.Pinned);
                     VHDCommonStructures.FATShortEntry f_objShortFileEntry = new VHDCommonStructures.FATShortEntry();
                     f_objIntPtr = f_objHandle.AddrOfPinnedObject();
-                    Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, 32);
+                    Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                     f_objShortFileEntry = (VHDCommonStructures.FATShortEntry)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FATShortEntry));
                     f_objHandle.Free();
 
@@ -561,12 +561,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                         UpdateFolderEntry(ref f_objDirectoryEntry.m_strName, ref f_objDirectoryEntry.m_strSeqNo, ref f_objDirectoryEntry.m_strParentSeqNo, true);
 
-                        f_iDirectoryIndex = f_iDirectoryIndex + 32;
+                        f_iDirectoryIndex = f_iDirectoryIndex + VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                         continue;
                     }
                     else if (f_objShortFileEntry.FileName[0] == '.' && f_objShortFileEntry.FileName[1] == '.')
                     {
-                        f_iDirectoryIndex = f_iDirectoryIndex + 32;
+                        f_iDirectoryIndex = f_iDirectoryIndex + VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                         continue;
                     }
                     else if (f_objShortFileEntry.FileName[0] == '\0' && f_objShortFileEntry.FileAttributes == '\0')
@@ -701,7 +701,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         f_objHandle = GCHandle.Alloc(f_objReadBuffer, System.Runtime.InteropServices.GCHandleType.Pinned);
                         f_objIntPtr = f_objHandle.AddrOfPinnedObject();
                         VHDCommonStructures.FATLongEntry f_objLongFileEntry = new VHDCommonStructures.FATLongEntry();
-                        Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, 32);
+                        Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                         f_objLongFileEntry = (VHDCommonStructures.FATLongEntry)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FATLongEntry));
                         f_objHandle.Free();
                         f_bHasChildtEntry = true;
@@ -711,7 +711,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         string f_strLongFileName = Encoding.Unicode.GetString(StringToByteArray(BitConverter.ToString(f_objLongFileEntry.FileNameFirstPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameSecondPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameThirdPart).Replace("-", ""))).Replace("\uFFFF", "").Replace("\0", "");
                         f_strLongFileNameNew = f_strLongFileName + f_strLongFileNameNew;
                     }
-                    f_iDirectoryIndex = f_iDirectoryIndex + 32;
+                    f_iDirectoryIndex = f_iDirectoryIndex + VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                     // When the cluster is used up and the folder has a start cluster, the next
                     // cluster of the chain is listed by a recursive call.
                     if (f_iDirectoryIndex >= f_LengthOfBuffer && p_startClusterNumber != 0 && !bRootArea)
@@ -1076,7 +1076,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         System.Runtime.InteropServices.GCHandle f_objHandle = GCHandle.Alloc(f_objReadBuffer, System.Runtime.InteropServices.GCHandleType.Pinned);
                         VHDCommonStructures.FATShortEntry f_objShortFileEntry = new VHDCommonStructures.FATShortEntry();
                         IntPtr f_objIntPtr = f_objHandle.AddrOfPinnedObject();
-                        Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, 32);
+                        Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                         f_objShortFileEntry = (VHDCommonStructures.FATShortEntry)Marshal.PtrToStructure(f_objHandle.AddrOfPinnedObject(), typeof(VHDCommonStructures.FATShortEntry));
                         f_objHandle.Free();
 
@@ -1086,7 +1086,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         // Both "." and ".." are skipped; the folder itself is already in the tree.
                         if (f_objShortFileEntry.FileName[0] == '.')
                         {
-                            f_iDirectoryIndex = f_iDirectoryIndex + 32;
+                            f_iDirectoryIndex = f_iDirectoryIndex + VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                             continue;
                         }
                         else if (f_objShortFileEntry.FileName[0] == '\0' && f_objShortFileEntry.FileAttributes == '\0')
@@ -1205,7 +1205,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             f_objHandle = GCHandle.Alloc(f_objReadBuffer, System.Runtime.InteropServices.GCHandleType.Pinned);
                             f_objIntPtr = f_objHandle.AddrOfPinnedObject();
                             VHDCommonStructures.FATLongEntry f_objLongFileEntry = new VHDCommonStructures.FATLongEntry();
-                            Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, 32);
+                            Marshal.Copy(f_objReadBuffer, f_iDirectoryIndex, f_objIntPtr, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                             f_objLongFileEntry = (VHDCommonStructures.FATLongEntry)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FATLongEntry));
                             f_objHandle.Free();
                             f_bHasChildtEntry = true;
@@ -1214,7 +1214,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             string f_strLongFileName = Encoding.Unicode.GetString(StringToByteArray(BitConverter.ToString(f_objLongFileEntry.FileNameFirstPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameSecondPart).Replace("-", "") + BitConverter.ToString(f_objLongFileEntry.FileNameThirdPart).Replace("-", ""))).Replace("\uFFFF", "").Replace("\0", "");
                             f_strLongFileNameNew = f_strLongFileName + f_strLongFileNameNew;
                         }
-                        f_iDirectoryIndex = f_iDirectoryIndex + 32;
+                        f_iDirectoryIndex = f_iDirectoryIndex + VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                         // When the first cluster is used up, the folder's chain is followed from
                         // its start cluster.
                         if (f_iDirectoryIndex >= iCLUSTERSIZE && f_objDirectoryEntry.m_uiClusterNo != 0)
@@ -1536,7 +1536,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 VHDCommonStructures.FATShortEntry f_objShortFileEntry = new VHDCommonStructures.FATShortEntry();
                 IntPtr f_objIntPtr = f_objHandle.AddrOfPinnedObject();
                 // The first 32 bytes of the buffer are the "." entry.
-                Marshal.Copy(f_bytDataBuffer, i, f_objIntPtr, 32);
+                Marshal.Copy(f_bytDataBuffer, i, f_objIntPtr, VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE);
                 f_objShortFileEntry = (VHDCommonStructures.FATShortEntry)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FATShortEntry));
                 f_objHandle.Free();
                 if (!(f_objShortFileEntry.HighBit[0] == 0 && f_objShortFileEntry.HighBit[1] == 0))

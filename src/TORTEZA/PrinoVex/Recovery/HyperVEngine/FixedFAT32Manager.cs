@@ -24,7 +24,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void ScanPatition(bool m_bQuickScanTypeFlag)
+        public void ScanPartition(bool p_bQuickScanTypeFlag)
         {
             // A scan needs both partition metadata and a VHD path. Without them the method returns
             // without reading the boot sector or touching the tree.
@@ -38,7 +38,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             // A quick scan only walks the tree reachable from the root directory. An advanced scan
             // also sweeps the whole partition, looking for directory clusters that the tree no
             // longer reaches.
-            if (m_bQuickScanTypeFlag)
+            if (p_bQuickScanTypeFlag)
             {
                 if (DoWorkQuickScanner())
                 {
@@ -164,9 +164,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 ulong RootDirectorySector = (System.BitConverter.ToUInt32(m_objFAt32BootSector.RootDirectoryCluster, 0) - 2) * m_objFAt32BootSector.SectorsPerCluster;
                 long lOffsetForData = (long)(ReservedSector) + (long)TotalSectorsForFAT + (long)RootDirectorySector;
 
-                // This matches the quick-scan root offset. The +512 undoes the one-sector step
-                // back taken above.
-                lOffsetInBytes = System.Convert.ToInt64(lOffset + 512) + System.Convert.ToInt64(lOffsetForData) * System.Convert.ToInt64(usBytesPerSector);
+                // This matches the quick-scan root offset. The added sector undoes the one-sector
+                // step back taken above.
+                lOffsetInBytes = System.Convert.ToInt64(lOffset + SECTOR_SIZE) + System.Convert.ToInt64(lOffsetForData) * System.Convert.ToInt64(usBytesPerSector);
                 CreateMachineNode();
                 UpdateProgress(3);
                 // Scans the first Entry ie., "." of Root directory entry
@@ -341,7 +341,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 }
 
                 // Exactly one cluster is read. m_iCLUSTERSIZE is passed by ref, so it must already
-                // have been set in ScanPatition.
+                // have been set in ScanPartition.
                 ReadData(out bytDataBuffer, ref p_lOffset, ref m_iCLUSTERSIZE);
                 // The folder whose entries this cluster holds: itself, or for a continuation
                 // cluster the folder p_oldParentSeqNo names.

@@ -68,7 +68,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public  void ScanPartition(bool m_bQuickScanTypeFlag)
+        public  void ScanPartition(bool p_bQuickScanTypeFlag)
         {
             try
             {
@@ -77,7 +77,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 {
 
                     readBootSector();
-                    if (m_bQuickScanTypeFlag)
+                    if (p_bQuickScanTypeFlag)
                     {
                         if (DoWorkQuickScanner())
                             HelperBaseClass.m_objLogFile.Info("Scanning Completed");
@@ -97,7 +97,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             catch (Exception ex)
             {
                  
-                HelperBaseClass.m_objLogFile.Error("In FixedNTFSMAnager : ScanPartition(BOOL m_bQuickScanTypeFlag)-->" + ex.Message);
+                HelperBaseClass.m_objLogFile.Error("In FixedNTFSMAnager : ScanPartition(BOOL p_bQuickScanTypeFlag)-->" + ex.Message);
             }
         }
         #region QUICK SCAN

@@ -219,7 +219,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             long lTotalFileSize = GetFileSize();
             byte[] pByteFullHDDChunk = null;
             int iReadSize = 0;
-            int j = 16 * 1024;
+            int iChunkSize = 16 * 1024;
             long lTotalTraversalInBytes = 0;
             long lCurTraversalSizeInBytes = 0;
             int totalPartitionCount = 1;
@@ -230,7 +230,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             VHDCommonStructures.NTFS_BOOT_SETCOR pCurPartitionInfo;
             VHDCommonStructures.FAT32_BOOT_SECTOR pFAT32MetaData;
             VHDCommonStructures.FAT16_BOOT_SECTOR pFAT16MetaData;
-            PartitionMetaData p_curPartitionMetaData = null;
+            PartitionMetaData objCurPartitionMetaData = null;
 
             // A dynamic image needs m_objDynamicVHD, which is built only by InitForDeepScan or
             // Init for a type-3 image. It must exist before this call when the flag is false.
@@ -241,10 +241,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             p_objPartitionList = new ArrayList();
             VHDCommonStructures.PARTITION_TYPE tempType = VHDCommonStructures.PARTITION_TYPE.NUL;
 
-            // j is the chunk size (16 KB) and is passed by ref, so ReadData may change it. The
-            // first read also fixes whether the loop runs at all: zero bytes read only logs an
-            // error.
-            iReadSize = ReadData(out pByteFullHDDChunk, ref f_loffset, ref j);
+            // The chunk size (16 KB) is passed by ref, so ReadData may change it. The first read
+            // also fixes whether the loop runs at all: zero bytes read only logs an error.
+            iReadSize = ReadData(out pByteFullHDDChunk, ref f_loffset, ref iChunkSize);
             lTotalTraversalInBytes += iReadSize;
            
             try
@@ -270,7 +269,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             lTotalTraversalInBytes = f_loffset;
                             lCurTraversalSizeInBytes = 0;
-                            iReadSize = ReadData(out pByteFullHDDChunk, ref f_loffset, ref j);
+                            iReadSize = ReadData(out pByteFullHDDChunk, ref f_loffset, ref iChunkSize);
                             lTotalTraversalInBytes += iReadSize;
                             if (eUpdateProgressInDriveList != null)
                             {
@@ -286,7 +285,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             //Partition Header check
                             if ((pByteFullHDDChunk[lCurTraversalSizeInBytes + 0x1fe] == 0x55) && (pByteFullHDDChunk[lCurTraversalSizeInBytes + 0x1ff] == 0xAA))
                             {
-                                Byte[] byteBootSector = new byte[512];
+                                Byte[] byteBootSector = new byte[SECTOR_SIZE];
                                 Array.Copy(pByteFullHDDChunk, lCurTraversalSizeInBytes, byteBootSector, 0, SECTOR_SIZE);
                                 if ((byteBootSector[510] == 0x55) && (byteBootSector[511] == 0xAA))
                                 {
@@ -299,25 +298,25 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         pCurPartitionInfo = (VHDCommonStructures.NTFS_BOOT_SETCOR)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.NTFS_BOOT_SETCOR));
                                         handle.Free();
 
-                                        p_curPartitionMetaData = new PartitionMetaData();
-                                        p_curPartitionMetaData.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
-                                        p_curPartitionMetaData.m_lOffsetInBytes = f_loffset;
+                                        objCurPartitionMetaData = new PartitionMetaData();
+                                        objCurPartitionMetaData.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
+                                        objCurPartitionMetaData.m_lOffsetInBytes = f_loffset;
                                         // The sector offset uses the volume's own bytes-per-sector
                                         // field from the boot sector, not SECTOR_SIZE. A sector
                                         // with a zero there is no volume and is stepped over.
-                                        p_curPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pCurPartitionInfo.BytesperSector, 0));
-                                        p_curPartitionMetaData.m_uiTotalSizeInSectors = (uint)pCurPartitionInfo.TotalSectors;
+                                        objCurPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pCurPartitionInfo.BytesperSector, 0));
+                                        objCurPartitionMetaData.m_uiTotalSizeInSectors = (uint)pCurPartitionInfo.TotalSectors;
                                         // TotalSectors is widened to long before the multiply so
                                         // that volumes of 4 GB or more do not wrap. For example,
                                         // 8388608 sectors * 512 = 4294967296.
-                                        p_curPartitionMetaData.m_lTotalSizeInBytes = (long)pCurPartitionInfo.TotalSectors * System.BitConverter.ToUInt16(pCurPartitionInfo.BytesperSector, 0);
-                                        p_curPartitionMetaData.m_lActualSizeInBytes = (long)pCurPartitionInfo.TotalSectors * System.BitConverter.ToUInt16(pCurPartitionInfo.BytesperSector, 0);
-                                        p_curPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount;
+                                        objCurPartitionMetaData.m_lTotalSizeInBytes = (long)pCurPartitionInfo.TotalSectors * System.BitConverter.ToUInt16(pCurPartitionInfo.BytesperSector, 0);
+                                        objCurPartitionMetaData.m_lActualSizeInBytes = (long)pCurPartitionInfo.TotalSectors * System.BitConverter.ToUInt16(pCurPartitionInfo.BytesperSector, 0);
+                                        objCurPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount;
                                         // Every partition found by deep scan is tagged "FIXEDVHD",
                                         // even on dynamic images. Later code reads it as a flat
                                         // image (see AdvanceScanForPartitionList).
-                                        p_curPartitionMetaData.m_strFileType = "FIXEDVHD";
-                                        partitionType = p_curPartitionMetaData.m_PARTITION_TYPE.ToString();
+                                        objCurPartitionMetaData.m_strFileType = "FIXEDVHD";
+                                        partitionType = objCurPartitionMetaData.m_PARTITION_TYPE.ToString();
                                         // On a fixed image the partition is contiguous, so the
                                         // scan jumps past its whole body plus one sector rather
                                         // than re-reading its contents. For example, 204800
@@ -326,9 +325,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         if (p_bFixedVHDFileFlag)
                                         {
                                             totalPartitionCount = totalPartitionCount + 1;
-                                            p_objPartitionList.Add(p_curPartitionMetaData);
-                                            f_loffset = f_loffset + p_curPartitionMetaData.m_lTotalSizeInBytes + 512;
-                                            lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + p_curPartitionMetaData.m_lTotalSizeInBytes + 512;
+                                            p_objPartitionList.Add(objCurPartitionMetaData);
+                                            f_loffset = f_loffset + objCurPartitionMetaData.m_lTotalSizeInBytes + SECTOR_SIZE;
+                                            lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + objCurPartitionMetaData.m_lTotalSizeInBytes + SECTOR_SIZE;
                                             eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                         }
                                         else
@@ -342,7 +341,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             if (!bSkip)
                                             {
                                                 totalPartitionCount = totalPartitionCount + 1;
-                                                p_objPartitionList.Add(p_curPartitionMetaData);
+                                                p_objPartitionList.Add(objCurPartitionMetaData);
                                                 bSkip = true;
                                                 eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                             }
@@ -373,22 +372,22 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             pFAT32MetaData = (VHDCommonStructures.FAT32_BOOT_SECTOR)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.FAT32_BOOT_SECTOR));
                                             handle.Free();
 
-                                            p_curPartitionMetaData = new PartitionMetaData();
-                                            p_curPartitionMetaData.m_PARTITION_TYPE = tempType;
-                                            p_curPartitionMetaData.m_lOffsetInBytes = f_loffset;
-                                            p_curPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT32MetaData.BytesPerSector, 0));
+                                            objCurPartitionMetaData = new PartitionMetaData();
+                                            objCurPartitionMetaData.m_PARTITION_TYPE = tempType;
+                                            objCurPartitionMetaData.m_lOffsetInBytes = f_loffset;
+                                            objCurPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT32MetaData.BytesPerSector, 0));
                                             // The FAT32 size comes from TotalSectors times the
                                             // volume's own bytes-per-sector value.
-                                            p_curPartitionMetaData.m_lTotalSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
-                                            p_curPartitionMetaData.m_uiTotalSizeInSectors = pFAT32MetaData.TotalSectors;
+                                            objCurPartitionMetaData.m_lTotalSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
+                                            objCurPartitionMetaData.m_uiTotalSizeInSectors = pFAT32MetaData.TotalSectors;
                                             // The post-increment names this partition with the
                                             // current count and bumps the count for the next one,
                                             // so names run Partition1, Partition2, and so on.
-                                            p_curPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount++;
-                                            p_curPartitionMetaData.m_strFileType = "FIXEDVHD";
-                                            p_curPartitionMetaData.m_lActualSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
-                                            p_objPartitionList.Add(p_curPartitionMetaData);
-                                            partitionType = p_curPartitionMetaData.m_PARTITION_TYPE.ToString();
+                                            objCurPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount++;
+                                            objCurPartitionMetaData.m_strFileType = "FIXEDVHD";
+                                            objCurPartitionMetaData.m_lActualSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
+                                            p_objPartitionList.Add(objCurPartitionMetaData);
+                                            partitionType = objCurPartitionMetaData.m_PARTITION_TYPE.ToString();
                                             eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                             // A FAT32 hit on a fixed image skips the whole volume,
                                             // whose sector count takes in every sector of it, so a
@@ -398,8 +397,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             // area are not matched again.
                                             if (p_bFixedVHDFileFlag)
                                             {
-                                                f_loffset = f_loffset + p_curPartitionMetaData.m_lTotalSizeInBytes;
-                                                lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + p_curPartitionMetaData.m_lTotalSizeInBytes;
+                                                f_loffset = f_loffset + objCurPartitionMetaData.m_lTotalSizeInBytes;
+                                                lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + objCurPartitionMetaData.m_lTotalSizeInBytes;
                                             }
                                             else
                                             {
@@ -417,30 +416,30 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             pFAT16MetaData = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
                                             handle.Free();
 
-                                            p_curPartitionMetaData = new PartitionMetaData();
-                                            p_curPartitionMetaData.m_PARTITION_TYPE = tempType;
-                                            p_curPartitionMetaData.m_lOffsetInBytes = f_loffset;
-                                            p_curPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT16MetaData.BytesPerSector, 0));
+                                            objCurPartitionMetaData = new PartitionMetaData();
+                                            objCurPartitionMetaData.m_PARTITION_TYPE = tempType;
+                                            objCurPartitionMetaData.m_lOffsetInBytes = f_loffset;
+                                            objCurPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT16MetaData.BytesPerSector, 0));
                                             // The 16-bit sector count is zero when the volume is
                                             // too large for it. In that case the 32-bit count is
                                             // used instead, so a 16-bit value of 0 paired with
                                             // 131072 in the 32-bit field gives 131072 sectors.
                                             totalSectors = System.BitConverter.ToUInt16(pFAT16MetaData.TotalSectors, 0) == 0 ? pFAT16MetaData.fat32TotalSectors : System.BitConverter.ToUInt16(pFAT16MetaData.TotalSectors, 0);
-                                            p_curPartitionMetaData.m_lTotalSizeInBytes = (long)totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
-                                            p_curPartitionMetaData.m_uiTotalSizeInSectors = totalSectors;
-                                            p_curPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount++;
-                                            p_curPartitionMetaData.m_strFileType = "FIXEDVHD";
-                                            p_curPartitionMetaData.m_lActualSizeInBytes = (long)totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
-                                            p_objPartitionList.Add(p_curPartitionMetaData);
-                                            partitionType = p_curPartitionMetaData.m_PARTITION_TYPE.ToString();
+                                            objCurPartitionMetaData.m_lTotalSizeInBytes = (long)totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
+                                            objCurPartitionMetaData.m_uiTotalSizeInSectors = totalSectors;
+                                            objCurPartitionMetaData.m_strPartitionName = "Partition" + totalPartitionCount++;
+                                            objCurPartitionMetaData.m_strFileType = "FIXEDVHD";
+                                            objCurPartitionMetaData.m_lActualSizeInBytes = (long)totalSectors * System.BitConverter.ToUInt16(pFAT16MetaData.BytesPerSector, 0);
+                                            p_objPartitionList.Add(objCurPartitionMetaData);
+                                            partitionType = objCurPartitionMetaData.m_PARTITION_TYPE.ToString();
                                             eUpdateProgressInDriveList?.Invoke(iPercentageCount, totalPartitionCount, partitionType);
                                             // Unlike the NTFS and FAT32 paths, a fixed-image
                                             // FAT16/FAT12 hit skips exactly the volume size with
                                             // no extra sector.
                                             if (p_bFixedVHDFileFlag)
                                             {
-                                                f_loffset = f_loffset + p_curPartitionMetaData.m_lTotalSizeInBytes;
-                                                lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + p_curPartitionMetaData.m_lTotalSizeInBytes;
+                                                f_loffset = f_loffset + objCurPartitionMetaData.m_lTotalSizeInBytes;
+                                                lCurTraversalSizeInBytes = lCurTraversalSizeInBytes + objCurPartitionMetaData.m_lTotalSizeInBytes;
                                             }
                                             else
                                             {
@@ -478,7 +477,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         //Partition Type Finder for FAT
         public VHDCommonStructures.PARTITION_TYPE FATPartitionTypeFinder(ref byte[] p_byteBootSector, VHDCommonStructures.PARTITION_TYPE p_FATOldPartitionType)
         {
-            VHDCommonStructures.PARTITION_TYPE p_curPartitionType = p_FATOldPartitionType;
+            VHDCommonStructures.PARTITION_TYPE curPartitionType = p_FATOldPartitionType;
             string strFileSystem = String.Empty;
             try
             {
@@ -494,7 +493,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 strFileSystem = strFileSystem.Trim();
                 if (strFileSystem.Equals("FAT32"))
                 {
-                    p_curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
+                    curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
                 }
                 else
                 {
@@ -509,11 +508,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     strFileSystem = strFileSystem.Trim();
                     if (strFileSystem.Equals("FAT16"))
                     {
-                        p_curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA;
+                        curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA;
                     }
                     else
                     {
-                        p_curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT12_WITH_LBA;
+                        curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT12_WITH_LBA;
                     }
                 }
             }
@@ -521,41 +520,41 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 m_objLogFile.Error("In PartitionManager : FATPartitionTypeFinder " + ex.Message + ex.StackTrace);
             }
-            return p_curPartitionType;
+            return curPartitionType;
         }
 
         //To Identify the VHD File Type
         public UInt16 CheckVHDFileType()
         {
-            byte[] ftype = new byte[4];
-            UInt16 val = 0;
-            int bandwidth = 0;
-            int p_iReadBlockSize = SECTOR_SIZE;
-            byte[] p_bytBuffer = new byte[p_iReadBlockSize];
+            byte[] bytDiskType = new byte[4];
+            UInt16 usDiskType = 0;
+            int iBytesRead = 0;
+            int iReadBlockSize = SECTOR_SIZE;
+            byte[] bytBuffer = new byte[iReadBlockSize];
             // The footer normally occupies the last 512 bytes of the file.
             long llCurrentReadLocation = GetFileSize() - SECTOR_SIZE;
 
             try
             {
-                bandwidth = ReadData(out p_bytBuffer, ref llCurrentReadLocation, ref p_iReadBlockSize);
-                if (bandwidth > 0)
+                iBytesRead = ReadData(out bytBuffer, ref llCurrentReadLocation, ref iReadBlockSize);
+                if (iBytesRead > 0)
                 {
                     this.m_VHDFooter = new VHDCommonStructures.VHD_FOOTER();
-                    GCHandle handle = GCHandle.Alloc(p_bytBuffer, GCHandleType.Pinned);
+                    GCHandle handle = GCHandle.Alloc(bytBuffer, GCHandleType.Pinned);
                     IntPtr iPtr = handle.AddrOfPinnedObject();
                     this.m_VHDFooter = (VHDCommonStructures.VHD_FOOTER)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.VHD_FOOTER));
                     handle.Free();
                     // When the end of the file has no valid footer, the copy at offset 0 is tried
                     // before the image is rejected.
-                    if (!System.Text.Encoding.ASCII.GetString(m_VHDFooter.COOKIE).Equals("conectix"))
+                    if (!System.Text.Encoding.ASCII.GetString(m_VHDFooter.COOKIE).Equals(VHDCommonStructures.COOKIE))
                     {
                         llCurrentReadLocation = 0;
-                        bandwidth = ReadData(out p_bytBuffer, ref llCurrentReadLocation, ref p_iReadBlockSize);
-                        handle = GCHandle.Alloc(p_bytBuffer, GCHandleType.Pinned);
+                        iBytesRead = ReadData(out bytBuffer, ref llCurrentReadLocation, ref iReadBlockSize);
+                        handle = GCHandle.Alloc(bytBuffer, GCHandleType.Pinned);
                         iPtr = handle.AddrOfPinnedObject();
                         this.m_VHDFooter = (VHDCommonStructures.VHD_FOOTER)Marshal.PtrToStructure(iPtr, typeof(VHDCommonStructures.VHD_FOOTER));
                         handle.Free();
-                        if (!System.Text.Encoding.ASCII.GetString(m_VHDFooter.COOKIE).Equals("conectix"))
+                        if (!System.Text.Encoding.ASCII.GetString(m_VHDFooter.COOKIE).Equals(VHDCommonStructures.COOKIE))
                         {
                             return (0);
                         }
@@ -563,18 +562,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     // The disk type is stored big-endian, so its four bytes are reversed before
                     // BitConverter reads them. For example, 00 00 00 03 becomes 03 00 00 00, which
                     // reads as 3. Only the low 16 bits are kept.
-                    ftype[3] = m_VHDFooter.DISK_TYPE[0];
-                    ftype[2] = m_VHDFooter.DISK_TYPE[1];
-                    ftype[1] = m_VHDFooter.DISK_TYPE[2];
-                    ftype[0] = m_VHDFooter.DISK_TYPE[3];
-                    val = System.BitConverter.ToUInt16(ftype, 0);
+                    bytDiskType[3] = m_VHDFooter.DISK_TYPE[0];
+                    bytDiskType[2] = m_VHDFooter.DISK_TYPE[1];
+                    bytDiskType[1] = m_VHDFooter.DISK_TYPE[2];
+                    bytDiskType[0] = m_VHDFooter.DISK_TYPE[3];
+                    usDiskType = System.BitConverter.ToUInt16(bytDiskType, 0);
                 }
                 else
                 {
                     return (0);
                 }
 
-                switch (val)
+                switch (usDiskType)
                 {
                     case 2:
                         return (2);
@@ -603,32 +602,30 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         public UInt16 InitForDeepScan()
         {
-            UInt16 ui16Val = 0;
-            ui16Val = CheckVHDFileType();
-            if (ui16Val == 2)
+            UInt16 usFileType = CheckVHDFileType();
+            if (usFileType == (UInt16)VHDCommonStructures.FILE_TYPE.FixedVHD)
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.FixedVHD.ToString();
                 m_objFixedVHD = new FixedVHD(this, m_strVHDFilePath, ref m_objCMemoryMappedFile);
             }
-            else if (ui16Val == 3)
+            else if (usFileType == (UInt16)VHDCommonStructures.FILE_TYPE.DynamicVHD)
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.DynamicVHD.ToString();
                 m_objDynamicVHD = new DynamicVHD(this, ref m_VHDFooter, ref m_strVHDFilePath, ref m_objCMemoryMappedFile);
             }
-            else if (ui16Val == 4)
+            else if (usFileType == (UInt16)VHDCommonStructures.FILE_TYPE.DifferencingVHD)
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.DifferencingVHD.ToString();
             }
 
-            return ui16Val;
+            return usFileType;
         }
 
         //Init the VHD File 
         public bool Init()
         {
-            UInt16 ui16Val = 0;
-            ui16Val = CheckVHDFileType();
-            if (ui16Val == 2)
+            UInt16 usFileType = CheckVHDFileType();
+            if (usFileType == (UInt16)VHDCommonStructures.FILE_TYPE.FixedVHD)
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.FixedVHD.ToString();
                 m_objFixedVHD = new FixedVHD(this, m_strVHDFilePath, ref m_objCMemoryMappedFile);
@@ -638,7 +635,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 }
                 return true;
             }
-            else if (ui16Val == 3)
+            else if (usFileType == (UInt16)VHDCommonStructures.FILE_TYPE.DynamicVHD)
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.DynamicVHD.ToString();
                 m_objDynamicVHD = new DynamicVHD(this, ref m_VHDFooter, ref m_strVHDFilePath, ref m_objCMemoryMappedFile);
@@ -648,7 +645,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 }
                 return true;
             }
-            else if (ui16Val == 4)
+            else if (usFileType == (UInt16)VHDCommonStructures.FILE_TYPE.DifferencingVHD)
             {
                 m_strFileType = VHDCommonStructures.FILE_TYPE.DifferencingVHD.ToString();
                 return true;
@@ -740,11 +737,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         }
 
         //Scan Method
-        public bool Scan(ref PartitionMetaData p_objPartitionInfo,bool m_bQuickScanSelectedFlag)
+        public bool Scan(ref PartitionMetaData p_objPartitionInfo,bool p_bQuickScanSelectedFlag)
         {
             try
             {
-                if (m_bQuickScanSelectedFlag)
+                if (p_bQuickScanSelectedFlag)
                 {
                     // The dynamic reader is checked first, so when both readers exist the
                     // partition is scanned through the dynamic one.
@@ -753,13 +750,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         if (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.NTFS)
                         {
                             m_objDynamicNTFSmgr = new DynamicNTFSManager(ref p_objPartitionInfo, ref m_objDynamicVHD);
-                            m_objDynamicNTFSmgr.ScanPartition(m_bQuickScanSelectedFlag);
+                            m_objDynamicNTFSmgr.ScanPartition(p_bQuickScanSelectedFlag);
                         }
                         else if ((p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS) ||
                             (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32X_WITH_LBA))
                         {
                             m_objDynamicFAT32mgr = new DynamicFat32Manager(ref p_objPartitionInfo, ref m_objDynamicVHD);
-                            m_objDynamicFAT32mgr.ScanPartition(m_bQuickScanSelectedFlag);
+                            m_objDynamicFAT32mgr.ScanPartition(p_bQuickScanSelectedFlag);
                         }
                         else if ((p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_CHS) ||
                             (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA))
@@ -772,19 +769,19 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         if (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.NTFS)
                         {
                             m_objFixedNTFSMgr = new FixedNTFSManager(ref p_objPartitionInfo, ref m_objFixedVHD);
-                            m_objFixedNTFSMgr.ScanPartition(m_bQuickScanSelectedFlag);
+                            m_objFixedNTFSMgr.ScanPartition(p_bQuickScanSelectedFlag);
                         }
                         else if ((p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS) ||
                             (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32X_WITH_LBA))
                         {
                             m_objFixedFAT32Mgr = new FixedFAT32Manager(ref p_objPartitionInfo, ref m_objFixedVHD);
-                            m_objFixedFAT32Mgr.ScanPatition(m_bQuickScanSelectedFlag);
+                            m_objFixedFAT32Mgr.ScanPartition(p_bQuickScanSelectedFlag);
                         }
                         else if ((p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA) ||
                             (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_CHS))
                         {
                             m_objFixedFAT16Mgr = new FixedFAT16Manager(ref p_objPartitionInfo, ref m_objFixedVHD);
-                            m_objFixedFAT16Mgr.ScanPatition(m_bQuickScanSelectedFlag);
+                            m_objFixedFAT16Mgr.ScanPartition(p_bQuickScanSelectedFlag);
                         }
                         return true;
                     }
@@ -797,13 +794,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     if (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.NTFS)
                     {
                         m_objDynamicNTFSmgr = new DynamicNTFSManager(ref p_objPartitionInfo, ref m_objDynamicVHD);
-                        m_objDynamicNTFSmgr.ScanPartition(m_bQuickScanSelectedFlag);
+                        m_objDynamicNTFSmgr.ScanPartition(p_bQuickScanSelectedFlag);
                     }
                     else if ((p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS) ||
                              (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32X_WITH_LBA))
                     {
                         m_objDynamicFAT32mgr = new DynamicFat32Manager(ref p_objPartitionInfo, ref m_objDynamicVHD);
-                        m_objDynamicFAT32mgr.ScanPartition(m_bQuickScanSelectedFlag);
+                        m_objDynamicFAT32mgr.ScanPartition(p_bQuickScanSelectedFlag);
                     }
                     return true;
                 }
@@ -812,18 +809,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     if (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.NTFS)
                     {
                         m_objFixedNTFSMgr = new FixedNTFSManager(ref p_objPartitionInfo, ref m_objFixedVHD);
-                        m_objFixedNTFSMgr.ScanPartition(m_bQuickScanSelectedFlag);
+                        m_objFixedNTFSMgr.ScanPartition(p_bQuickScanSelectedFlag);
                     }
                     else if ((p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS) ||
                     (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT32X_WITH_LBA))
                     {
                         m_objFixedFAT32Mgr = new FixedFAT32Manager(ref p_objPartitionInfo, ref m_objFixedVHD);
-                        m_objFixedFAT32Mgr.ScanPatition(m_bQuickScanSelectedFlag);
+                        m_objFixedFAT32Mgr.ScanPartition(p_bQuickScanSelectedFlag);
                     }
                     else if (p_objPartitionInfo.m_PARTITION_TYPE == VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA)
                     {
                         m_objFixedFAT16Mgr = new FixedFAT16Manager(ref p_objPartitionInfo, ref m_objFixedVHD);
-                        m_objFixedFAT16Mgr.ScanPatition(m_bQuickScanSelectedFlag);
+                        m_objFixedFAT16Mgr.ScanPartition(p_bQuickScanSelectedFlag);
                     }
                     return true;
                 }
