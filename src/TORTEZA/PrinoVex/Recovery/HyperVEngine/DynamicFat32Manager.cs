@@ -810,7 +810,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool GetDirectoryTableEntry(ref byte[] p_bytDataBuffer, long p_lOffset, ref string p_strBlockNo)
         {
-            uint uiItrator = 0;//Iterator
+            uint uiBufferOffset = 0;
             int iLength = p_bytDataBuffer.Length;
             uint uiRECORDCOUNTER = 0;
             // This null check comes after Length is already read, so a null buffer throws before
@@ -822,7 +822,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 // For Iterating Through the entire buffer.
-                while (uiItrator < iLength)
+                while (uiBufferOffset < iLength)
                 {
                     UpdateTime();
                     if (!IsScan())
@@ -830,21 +830,21 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         break;
                     }
                     // Check for Directory Table Entry.
-                    if (p_bytDataBuffer[uiItrator] == 0x2E && p_bytDataBuffer[uiItrator + 32] == 0x2E && p_bytDataBuffer[uiItrator + 33] == 0x2E)
+                    if (p_bytDataBuffer[uiBufferOffset] == 0x2E && p_bytDataBuffer[uiBufferOffset + 32] == 0x2E && p_bytDataBuffer[uiBufferOffset + 33] == 0x2E)
                     {
                         // If it is a directory.
                         byte[] bytRecord = null;
                         // At most one cluster is taken as the table. Near the end of the buffer,
                         // only what remains is used.
-                        if (uiItrator + this.m_uiCLUSTER_SIZE <= iLength)
+                        if (uiBufferOffset + this.m_uiCLUSTER_SIZE <= iLength)
                         {
                             bytRecord = new byte[this.m_uiCLUSTER_SIZE];
-                            Array.Copy(p_bytDataBuffer, uiItrator, bytRecord, 0, m_uiCLUSTER_SIZE);
+                            Array.Copy(p_bytDataBuffer, uiBufferOffset, bytRecord, 0, m_uiCLUSTER_SIZE);
                         }
                         else
                         {
-                            bytRecord = new byte[iLength - uiItrator];
-                            Array.Copy(p_bytDataBuffer, uiItrator, bytRecord, 0, iLength - uiItrator);
+                            bytRecord = new byte[iLength - uiBufferOffset];
+                            Array.Copy(p_bytDataBuffer, uiBufferOffset, bytRecord, 0, iLength - uiBufferOffset);
                         }
                         // The table's sector in its block: the buffer may start past the block
                         // start, whose data follows the block's bitmap sector.
@@ -856,21 +856,21 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     }
                     // Check for MFT Entry.
-                    else if (p_bytDataBuffer[uiItrator] == 0x46 && p_bytDataBuffer[uiItrator + 1] == 0x49 && p_bytDataBuffer[uiItrator + 2] == 0x4C && p_bytDataBuffer[uiItrator + 3] == 0x45 && p_bytDataBuffer[uiItrator + 4] == 0x30)
+                    else if (p_bytDataBuffer[uiBufferOffset] == 0x46 && p_bytDataBuffer[uiBufferOffset + 1] == 0x49 && p_bytDataBuffer[uiBufferOffset + 2] == 0x4C && p_bytDataBuffer[uiBufferOffset + 3] == 0x45 && p_bytDataBuffer[uiBufferOffset + 4] == 0x30)
                     {
                         // If its a MFT SIGNATURE.
                         byte[] bytRecord = null;
-                        if (uiItrator + MFT_FILE_SIZE <= iLength)
+                        if (uiBufferOffset + MFT_FILE_SIZE <= iLength)
                         {
                             bytRecord = new byte[MFT_FILE_SIZE];
-                            Array.Copy(p_bytDataBuffer, uiItrator, bytRecord, 0, MFT_FILE_SIZE);
+                            Array.Copy(p_bytDataBuffer, uiBufferOffset, bytRecord, 0, MFT_FILE_SIZE);
                             ReadMFTFileEntry(ref bytRecord, p_lOffset);
                         }
-                        else if (uiItrator + SECTOR_SIZE <= iLength)
+                        else if (uiBufferOffset + SECTOR_SIZE <= iLength)
                         {
                             // To read the Second Record of Huge Cluster Files.
                             bytRecord = new byte[MFT_FILE_SIZE];
-                            Array.Copy(p_bytDataBuffer, uiItrator, bytRecord, 0, SECTOR_SIZE);
+                            Array.Copy(p_bytDataBuffer, uiBufferOffset, bytRecord, 0, SECTOR_SIZE);
                             // Calculating the fixup index Values.
                             string strBlockAddrTableOffset = (Convert.ToUInt32(p_strBlockNo) + 1).ToString();
                             if (m_objBlockAllocationTable.Contains(strBlockAddrTableOffset))//Block Address Table Key.
@@ -888,10 +888,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         // After a record, the scan advances by the record size, with the sector
                         // added below.
-                        uiItrator += (uint)(MFT_FILE_SIZE - SECTOR_SIZE);
+                        uiBufferOffset += (uint)(MFT_FILE_SIZE - SECTOR_SIZE);
                         p_lOffset += MFT_FILE_SIZE - SECTOR_SIZE;
                     }
-                    uiItrator += SECTOR_SIZE;
+                    uiBufferOffset += SECTOR_SIZE;
                     p_lOffset += SECTOR_SIZE;
                 }
             }
@@ -1059,7 +1059,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             int iNoOfBytesToRead = -1;
             int iLenOfDataRead = -1;
             uint uiNoOfSectInPartition = 0;
-            uint uiVaue = 0;
+            uint uiSectorInBlock = 0;
             long lOffsetInVHD = -1;
             byte[] bytDirectoryTable = null;
             string strBlockNo = null;
@@ -1097,11 +1097,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     iLenOfDataRead = ReadData(out bytDirectoryTable, ref lOffsetInVHD, ref iNoOfBytesToRead);
                     if (iLenOfDataRead > 0)
                     {
-                        uiVaue = m_DataOffset.m_uiSectorInBlock;
+                        uiSectorInBlock = m_DataOffset.m_uiSectorInBlock;
                         // The root is read as cluster 2, the usual FAT32 root, under the name ".",
                         // and not as deleted. Its own sector is then the cluster-2 base.
-                        string strRootSeqNo = GetDIRRawSectorNo(ref strBlockNo, ref uiVaue);
-                        ReadDirectoryTable(ref bytDirectoryTable, ref lOffsetInVHD, strRootSeqNo, ref strBlockNo, ref uiVaue, ".", null, 2, false);
+                        string strRootSeqNo = GetDIRRawSectorNo(ref strBlockNo, ref uiSectorInBlock);
+                        ReadDirectoryTable(ref bytDirectoryTable, ref lOffsetInVHD, strRootSeqNo, ref strBlockNo, ref uiSectorInBlock, ".", null, 2, false);
                         // The volume-label entry gives the root its folder. A root without one
                         // gets it here, and what it holds is placed under it with the orphans.
                         if (!m_objDIRMapSeqToPath.Contains(strRootSeqNo))
@@ -1185,7 +1185,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             bool bIsFirstBlock = true;
             long lOffset = -1;
             int iProgress = 0;
-            int iDone = 0;
+            int iBlocksDone = 0;
             CreateMachineNode();
             if (ReadBootSector())
             {
@@ -1207,7 +1207,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 break;
                             }
                             #endregion
-                            iDone++;
+                            iBlocksDone++;
                             if (bIsFirstBlock)
                             {
                                 //only for first partition start
@@ -1228,7 +1228,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             #region To Update The Progress Bar.
                             // Progress is kept strictly between 3 and 99 here. 100 is reported
                             // only after orphans are collected.
-                            iProgress = (iDone * 100) / m_objBlockAllocationTable.Count;
+                            iProgress = (iBlocksDone * 100) / m_objBlockAllocationTable.Count;
                             if (iProgress > 3 && iProgress < 99)
                             {
                                 UpdateProgress(iProgress);

@@ -550,9 +550,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             byte b_offset = 0;
 
-                            byte b_tmp_bytes_to_follow_1 = 0;
+                            byte bytLengthFieldSize = 0;
 
-                            byte b_tmp_bytes_to_follow_2 = 0;
+                            byte bytOffsetFieldSize = 0;
 
                             ArrayList l_bytDataRun = new ArrayList();
 
@@ -566,11 +566,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             while ((b_offset = l_buffer[l_ulAttributeOffset++]) != 0x00)
                             {
                                 // get the number of bytes used by the run-length and run-offset integers
-                                b_tmp_bytes_to_follow_1 = Convert.ToByte(b_offset & 0xf);
+                                bytLengthFieldSize = Convert.ToByte(b_offset & 0xf);
 
-                                b_tmp_bytes_to_follow_2 = Convert.ToByte((b_offset & 0xf0) >> 4);
+                                bytOffsetFieldSize = Convert.ToByte((b_offset & 0xf0) >> 4);
 
-                                if (b_tmp_bytes_to_follow_1 > sizeof(Int64) || b_tmp_bytes_to_follow_2 > sizeof(Int64))
+                                if (bytLengthFieldSize > sizeof(Int64) || bytOffsetFieldSize > sizeof(Int64))
                                 {
                                     break;
                                 }
@@ -582,22 +582,22 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     ptr = new IntPtr(&l_iTempLength);
                                 }
-                                System.Runtime.InteropServices.Marshal.Copy(l_buffer, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32( b_tmp_bytes_to_follow_1));
+                                System.Runtime.InteropServices.Marshal.Copy(l_buffer, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32( bytLengthFieldSize));
                                 
                                 p_TotSizeOfMFT = p_TotSizeOfMFT + l_iTempLength;
 
                                 // The offset field is signed and counts from the previous run;
                                 // each run is kept, so that a fragmented $MFT is read whole.
-                                l_lRunCluster += ReadDataRunOffset(l_buffer, l_ulAttributeOffset + b_tmp_bytes_to_follow_1, b_tmp_bytes_to_follow_2);
+                                l_lRunCluster += ReadDataRunOffset(l_buffer, l_ulAttributeOffset + bytLengthFieldSize, bytOffsetFieldSize);
                                 DataRun l_objMFTRun = new DataRun();
                                 l_objMFTRun.m_lSizeinBytes = l_iTempLength * m_BootSector.SectorsperCluster * Convert.ToInt64(SECTOR_SIZE);
                                 l_objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);
                                 p_objMFTRuns.Add(l_objMFTRun);
                                 
                                 //calculate the starting address of the next range of bytes to process/read
-                                l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_1;
+                                l_ulAttributeOffset = l_ulAttributeOffset + bytLengthFieldSize;
 
-                                l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_2;
+                                l_ulAttributeOffset = l_ulAttributeOffset + bytOffsetFieldSize;
                             }
                         }
 
@@ -909,9 +909,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             byte b_offset = 0;
 
-                            byte b_tmp_bytes_to_follow_1 = 0;
+                            byte bytLengthFieldSize = 0;
 
-                            byte b_tmp_bytes_to_follow_2 = 0;
+                            byte bytOffsetFieldSize = 0;
 
                             ArrayList l_bytDataRun = new ArrayList();
 
@@ -928,11 +928,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             {
 
                                 // get the number of bytes used by the run-length and run-offset integers
-                                b_tmp_bytes_to_follow_1 = Convert.ToByte(b_offset & 0xf);
+                                bytLengthFieldSize = Convert.ToByte(b_offset & 0xf);
 
-                                b_tmp_bytes_to_follow_2 = Convert.ToByte((b_offset & 0xf0) >> 4);
+                                bytOffsetFieldSize = Convert.ToByte((b_offset & 0xf0) >> 4);
 
-                                if (b_tmp_bytes_to_follow_1 > sizeof(Int64) || b_tmp_bytes_to_follow_2 > sizeof(Int64))
+                                if (bytLengthFieldSize > sizeof(Int64) || bytOffsetFieldSize > sizeof(Int64))
                                 {
                                     break;
                                 }
@@ -944,12 +944,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     ptr = new IntPtr(&l_iTempLength);
                                 }
-                                System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32(b_tmp_bytes_to_follow_1));
+                                System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32(bytLengthFieldSize));
 
                                 //calculate the starting address of the next range of bytes to process/read
-                                l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_1;
+                                l_ulAttributeOffset = l_ulAttributeOffset + bytLengthFieldSize;
 
-                                if (b_tmp_bytes_to_follow_2 == 0)
+                                if (bytOffsetFieldSize == 0)
                                 {
                                     // A run with no offset field is sparse.
                                     DataRun l_objSparseRun = new DataRun();
@@ -960,30 +960,30 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 else
                                 {
                                     // read  the run-offset integer
-                                    byte[] temp = new byte[b_tmp_bytes_to_follow_2];
+                                    byte[] abyDataRunOffset = new byte[bytOffsetFieldSize];
 
                                     uint offsetread = 0;
                                     unsafe
                                     {
                                         ptr = new IntPtr(&offsetread);
                                     }
-                                    System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Math.Min(Convert.ToInt32(b_tmp_bytes_to_follow_2), sizeof(uint)));
+                                    System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Math.Min(Convert.ToInt32(bytOffsetFieldSize), sizeof(uint)));
 
                                     unsafe
                                     {
-                                        fixed (byte* fixedLoc = temp)
+                                        fixed (byte* fixedLoc = abyDataRunOffset)
                                         {
                                             ptr = new IntPtr(fixedLoc);
-                                            System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32(b_tmp_bytes_to_follow_2));
+                                            System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32(bytOffsetFieldSize));
                                         }
                                     }                                    
 
                                     //calculate the starting address of the next range of bytes to process
-                                    l_ulAttributeOffset = l_ulAttributeOffset + b_tmp_bytes_to_follow_2;
+                                    l_ulAttributeOffset = l_ulAttributeOffset + bytOffsetFieldSize;
 
-                                    if (temp[b_tmp_bytes_to_follow_2 - 1] > 0x7F)
+                                    if (abyDataRunOffset[bytOffsetFieldSize - 1] > 0x7F)
                                     {
-                                        CalculateNegDataRunOffset(ref temp, ref offsetread);
+                                        CalculateNegDataRunOffset(ref abyDataRunOffset, ref offsetread);
                                         l_lTempOffset = l_lTempOffset - offsetread;
 
                                     }

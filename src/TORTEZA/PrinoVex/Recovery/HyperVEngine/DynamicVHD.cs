@@ -291,16 +291,16 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         protected bool GetBlockSizeInBytes(out uint p_uiBlockSizeInBytes)
         {
             p_uiBlockSizeInBytes = 0;
-            byte[] tmp = new byte[4];
+            byte[] bytBlockSize = new byte[4];
 
-            tmp[3] = m_DynamicDiskHeader.BLOCK_SIZE[0];
-            tmp[2] = m_DynamicDiskHeader.BLOCK_SIZE[1];
-            tmp[1] = m_DynamicDiskHeader.BLOCK_SIZE[2];
-            tmp[0] = m_DynamicDiskHeader.BLOCK_SIZE[3];
+            bytBlockSize[3] = m_DynamicDiskHeader.BLOCK_SIZE[0];
+            bytBlockSize[2] = m_DynamicDiskHeader.BLOCK_SIZE[1];
+            bytBlockSize[1] = m_DynamicDiskHeader.BLOCK_SIZE[2];
+            bytBlockSize[0] = m_DynamicDiskHeader.BLOCK_SIZE[3];
             try
             {
 
-                p_uiBlockSizeInBytes = System.BitConverter.ToUInt32(tmp, 0);
+                p_uiBlockSizeInBytes = System.BitConverter.ToUInt32(bytBlockSize, 0);
             }
             catch (Exception objException)
             {
@@ -529,11 +529,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         [MethodImpl(MethodImplOptions.NoInlining)]
         public long ReadOffsetFromBlockAllocationTable(uint p_uiBATIndex)
         {
-            byte[] tmp = new Byte[4];
+            byte[] bytBATEntry = new Byte[4];
             Byte[] Buffer = null;
 
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
-            Int32 iTest = 0;
+            Int32 iBytesRead = 0;
 
             byte[] bytTemp = new byte[8];
             long lOffset = -1;
@@ -593,14 +593,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 /// </summary>
                 try
                 {
-                    iTest = ReadData(out Buffer, ref lOffset, ref iSize);
-                    if (iTest > 0)
+                    iBytesRead = ReadData(out Buffer, ref lOffset, ref iSize);
+                    if (iBytesRead > 0)
                     {
-                        tmp[3] = Buffer[0];
-                        tmp[2] = Buffer[1];
-                        tmp[1] = Buffer[2];
-                        tmp[0] = Buffer[3];
-                        lOffset = System.BitConverter.ToUInt32(tmp, 0) * (long)SECTOR_SIZE + SECTOR_SIZE;
+                        bytBATEntry[3] = Buffer[0];
+                        bytBATEntry[2] = Buffer[1];
+                        bytBATEntry[1] = Buffer[2];
+                        bytBATEntry[0] = Buffer[3];
+                        lOffset = System.BitConverter.ToUInt32(bytBATEntry, 0) * (long)SECTOR_SIZE + SECTOR_SIZE;
                     }
                 }
                 catch (Exception objException)
@@ -645,8 +645,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 /// <summary>
                 /// Read the Data from the Offset value of the Sector Size.Check whether the reading is not error if so return false.
                 /// </summary>
-                int iTest = ReadData(out Buffer, ref p_lOffset, ref iSize);
-                if (iTest > 0)
+                int iBytesRead = ReadData(out Buffer, ref p_lOffset, ref iSize);
+                if (iBytesRead > 0)
                 {
                     VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL tblpartition = new VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL();
 
@@ -811,7 +811,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             VHDCommonStructures.FAT32_BOOT_SECTOR objBootSector;
             VHDCommonStructures.FAT16_BOOT_SECTOR objBootSector16;
             VHDCommonStructures.PARTITION_TYPE newPartitionType = p_FATOldPartitionType;
-            String sTmp = String.Empty;
+            String strFileSystem = String.Empty;
             try
             {
                 objBootSector = new VHDCommonStructures.FAT32_BOOT_SECTOR();
@@ -821,12 +821,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 Marshal.Copy(p_byteBootSector, 0, rBuf, 84);
                 objBootSector = (VHDCommonStructures.FAT32_BOOT_SECTOR)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.FAT32_BOOT_SECTOR));
                 Hnd.Free();
-                sTmp = (new ASCIIEncoding()).GetString(objBootSector.VolumeFileSystem);
-                sTmp = sTmp.Trim();
+                strFileSystem = (new ASCIIEncoding()).GetString(objBootSector.VolumeFileSystem);
+                strFileSystem = strFileSystem.Trim();
                 /// <summary>
                 /// Check whether the partition is of type FAT32 with CHS parameters.
                 /// </summary>
-                if (sTmp.Equals("FAT32"))
+                if (strFileSystem.Equals("FAT32"))
                 {
                     newPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
                 }
@@ -839,12 +839,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     Marshal.Copy(p_byteBootSector, 0, rBuf, 84);
                     objBootSector16 = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
                     Hnd.Free();
-                    sTmp = (new ASCIIEncoding()).GetString(objBootSector16.FileSystemType);
-                    sTmp = sTmp.Trim();
+                    strFileSystem = (new ASCIIEncoding()).GetString(objBootSector16.FileSystemType);
+                    strFileSystem = strFileSystem.Trim();
                     /// <summary>
                     /// Check whether the partition is of type FAT16 with LBA parameters.
                     /// </summary>
-                    if (sTmp.Equals("FAT16"))
+                    if (strFileSystem.Equals("FAT16"))
                     {
                         newPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA;
                     }
@@ -879,7 +879,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         public bool GetAllPartitions()
         {
             Int64 p_lOffset = 0;
-            byte[] tmp = new byte[SECTOR_SIZE];
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
             try
             {
@@ -1229,7 +1228,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 String sFolderName = null, sParentSeqNo = null;
-                String sTempString = string.Empty;
+                String sSeqNo = string.Empty;
                 UInt16 usFileAttributeCount = 0;
                 Boolean bMFTFileEntryIsDeleted;
                 uint uiAttrOffset = 0;
@@ -1314,7 +1313,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         ///                           >more fields for the directory see the help for the directory<***>
                         /// </summary>
                         uiAttrOffset += 24;
-                        int iTest = p_bytFileEntry[uiAttrOffset + 64];
+                        int iFileNameLength = p_bytFileEntry[uiAttrOffset + 64];
 
                         Hnd = GCHandle.Alloc(p_bytFileEntry, GCHandleType.Pinned);
                         rBuf = Hnd.AddrOfPinnedObject();
@@ -1322,7 +1321,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         /// <summary>
                         /// Copies the buf into  P_ATTR_FILENAME objMFT.
                         /// </summary>
-                        Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, 66 + (iTest * 2));
+                        Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, 66 + (iFileNameLength * 2));
                         objATTR_FILENAME = (VHDCommonStructures.ATTR_FILENAME)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.ATTR_FILENAME));
                         Hnd.Free();
 
@@ -1337,11 +1336,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     break;
                                 }
 
-                                sFolderName = unicode2ascii(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
-                                sTempString = objMFT.uiMFTRecNumber.ToString();
+                                sFolderName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
+                                sSeqNo = objMFT.uiMFTRecNumber.ToString();
                                 sParentSeqNo = objATTR_FILENAME.uiMftParentDir.ToString();
 
-                                UpdateFolderEntry(ref sFolderName, ref sTempString, ref sParentSeqNo, ref bMFTFileEntryIsDeleted);
+                                UpdateFolderEntry(ref sFolderName, ref sSeqNo, ref sParentSeqNo, ref bMFTFileEntryIsDeleted);
                                 return true;
                             }
                             else
@@ -1353,12 +1352,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         break;
                                     }
 
-                                    sFolderName = unicode2ascii(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
+                                    sFolderName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
 
-                                    sTempString = objMFT.uiMFTRecNumber.ToString();
+                                    sSeqNo = objMFT.uiMFTRecNumber.ToString();
                                     sParentSeqNo = objATTR_FILENAME.uiMftParentDir.ToString();
 
-                                    UpdateFolderEntry(ref sFolderName, ref sTempString, ref sParentSeqNo, ref bMFTFileEntryIsDeleted);
+                                    UpdateFolderEntry(ref sFolderName, ref sSeqNo, ref sParentSeqNo, ref bMFTFileEntryIsDeleted);
                                     return true;
                                 }
                             }
@@ -1377,7 +1376,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 if (!bFolderInfo)
                                 {
                                     FILE = new FileMetaData();
-                                    FILE.m_strName = unicode2ascii(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
+                                    FILE.m_strName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
                                     /// <summary>
                                     /// Remove the invalid characters from the file name..
                                     /// </summary>
@@ -1427,7 +1426,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     }
 
                                     FILE = new FileMetaData();
-                                    FILE.m_strName = unicode2ascii(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
+                                    FILE.m_strName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
 
                                     /// <summary>
                                     /// Remove the invalid characters from the file name..
@@ -1593,42 +1592,42 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     if (m_objDIRMapSeqToPath[objTreeObject.m_strParentSeqNo] != null)
                     {
                         TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[objTreeObject.m_strParentSeqNo];
-                        NodeData tmpData = (NodeData)objTreeObject.m_objChildTreeNode.Tag;
+                        NodeData objNodeData = (NodeData)objTreeObject.m_objChildTreeNode.Tag;
 
                         ParamsForProgress objParaForProgress = new ParamsForProgress(null, objTreeObject.m_objChildTreeNode, objDestinationTreeNode);
                         m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                        if (!(m_objDIRMapSeqToPath.Contains(tmpData.m_strSeqNo)))
+                        if (!(m_objDIRMapSeqToPath.Contains(objNodeData.m_strSeqNo)))
                         {
-                            m_objDIRMapSeqToPath.Add(tmpData.m_strSeqNo, objTreeObject.m_objChildTreeNode);
+                            m_objDIRMapSeqToPath.Add(objNodeData.m_strSeqNo, objTreeObject.m_objChildTreeNode);
                         }
                     }
                     else
                     {
-                        bool bFlag = false;
+                        bool bParentCheckFlag = false;
                         TreeObject objOldTreeObject = null;
                         TreeObject objTempTreeObject = null;
                         Stack objRemovedParents = new Stack();
-                        String tempStr = objTreeObject.m_strParentSeqNo;
+                        String strParSeqNo = objTreeObject.m_strParentSeqNo;
 
                         while (true)
                         {
-                            objTempTreeObject = RemoveParentFromQueue(ref tempStr);
+                            objTempTreeObject = RemoveParentFromQueue(ref strParSeqNo);
                             if ((objTempTreeObject != null) && !(objTempTreeObject.Equals(objOldTreeObject)))
                             {
 
                                 if (m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo] != null)
                                 {
-                                    bFlag = true;
+                                    bParentCheckFlag = true;
                                     TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo];
-                                    NodeData tmpData = (NodeData)objTempTreeObject.m_objChildTreeNode.Tag;
+                                    NodeData objNodeData = (NodeData)objTempTreeObject.m_objChildTreeNode.Tag;
 
                                     ParamsForProgress objParaForProgress = new ParamsForProgress(null, objTempTreeObject.m_objChildTreeNode, objDestinationTreeNode);
                                     m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                                    if (!(m_objDIRMapSeqToPath.Contains(tmpData.m_strSeqNo)))
+                                    if (!(m_objDIRMapSeqToPath.Contains(objNodeData.m_strSeqNo)))
                                     {
-                                        m_objDIRMapSeqToPath.Add(tmpData.m_strSeqNo, objTempTreeObject.m_objChildTreeNode);
+                                        m_objDIRMapSeqToPath.Add(objNodeData.m_strSeqNo, objTempTreeObject.m_objChildTreeNode);
                                     }
 
                                     continue;
@@ -1641,7 +1640,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     }
                                     objRemovedParents.Push(objTempTreeObject);
                                     objOldTreeObject = objTempTreeObject;
-                                    tempStr = objTempTreeObject.m_strParentSeqNo;
+                                    strParSeqNo = objTempTreeObject.m_strParentSeqNo;
                                     continue;
                                 }
                             }
@@ -1658,7 +1657,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             m_objOrphanBufferQueue.Enqueue(objRemovedParents.Pop());
                         }
 
-                        if (bFlag)
+                        if (bParentCheckFlag)
                         {
                             m_objOrphanBufferQueue.Enqueue(objTreeObject);
                         }
@@ -1666,11 +1665,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             // The placeholder stands for the topmost missing parent; an ancestor
                             // moved under LostFolders needs none.
-                            if (m_objDIRMapSeqToPath[tempStr] == null)
+                            if (m_objDIRMapSeqToPath[strParSeqNo] == null)
                             {
-                                TreeNode objNode = new TreeNode(String.Concat("Folder", tempStr));
+                                TreeNode objNode = new TreeNode(String.Concat("Folder", strParSeqNo));
                                 NodeData objNodeData = new NodeData();
-                                objNodeData.setNodeData(tempStr, m_objVHDMgr.m_objFilesTable.TableName, true);
+                                objNodeData.setNodeData(strParSeqNo, m_objVHDMgr.m_objFilesTable.TableName, true);
                                 objNode.Tag = objNodeData;
 
                                 TreeObject objTreeObjectForParent = new TreeObject(((NodeData)m_objLostFolders.Tag).m_strSeqNo, ref objNode);
@@ -1701,29 +1700,29 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     }
                     else
                     {
-                        bool bFlag = false;
+                        bool bParentCheckFlag = false;
                         TreeObject objOldTreeObject = null;
                         TreeObject objTempTreeObject = null;
                         Stack objRemovedParents = new Stack();
-                        String tempStr = objFileMetaData.m_strParentSeqNo;
+                        String strParSeqNo = objFileMetaData.m_strParentSeqNo;
 
                         while (true)
                         {
-                            objTempTreeObject = RemoveParentFromQueue(ref tempStr);
+                            objTempTreeObject = RemoveParentFromQueue(ref strParSeqNo);
                             if ((objTempTreeObject != null) && !(objTempTreeObject.Equals(objOldTreeObject)))
                             {
-                                bFlag = true;
+                                bParentCheckFlag = true;
                                 if (m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo] != null)
                                 {
                                     TreeNode objDestinationTreeNode = (TreeNode)m_objDIRMapSeqToPath[objTempTreeObject.m_strParentSeqNo];
-                                    NodeData tmpData = (NodeData)objTempTreeObject.m_objChildTreeNode.Tag;
+                                    NodeData objNodeData = (NodeData)objTempTreeObject.m_objChildTreeNode.Tag;
 
                                     ParamsForProgress objParaForProgress = new ParamsForProgress(null, objTempTreeObject.m_objChildTreeNode, objDestinationTreeNode);
                                     m_objVHDMgr.UpdateFolderDetails(objParaForProgress);
 
-                                    if (!(m_objDIRMapSeqToPath.Contains(tmpData.m_strSeqNo)))
+                                    if (!(m_objDIRMapSeqToPath.Contains(objNodeData.m_strSeqNo)))
                                     {
-                                        m_objDIRMapSeqToPath.Add(tmpData.m_strSeqNo, objTempTreeObject.m_objChildTreeNode);
+                                        m_objDIRMapSeqToPath.Add(objNodeData.m_strSeqNo, objTempTreeObject.m_objChildTreeNode);
                                     }
 
                                     continue;
@@ -1736,7 +1735,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     }
                                     objRemovedParents.Push(objTempTreeObject);
                                     objOldTreeObject = objTempTreeObject;
-                                    tempStr = objTempTreeObject.m_strParentSeqNo;
+                                    strParSeqNo = objTempTreeObject.m_strParentSeqNo;
                                     continue;
                                 }
                             }
@@ -1753,7 +1752,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             m_objOrphanBufferQueue.Enqueue(objRemovedParents.Pop());
                         }
 
-                        if (bFlag)
+                        if (bParentCheckFlag)
                         {
                             m_objOrphanBufferQueue.Enqueue(objFileMetaData);
                         }

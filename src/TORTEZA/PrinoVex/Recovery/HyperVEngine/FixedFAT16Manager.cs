@@ -1175,10 +1175,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             }
                             else
                             {
-                                string tempStr = Encoding.ASCII.GetString(StringToByteArray(BitConverter.ToString(f_objShortFileEntry.FileName, 0, 8).Replace("-", "")));
-                                tempStr = tempStr.Trim();
-                                tempStr = tempStr + "." + Encoding.ASCII.GetString(StringToByteArray(BitConverter.ToString(f_objShortFileEntry.FileExtension, 0, 3).Replace("-", "")));
-                                f_FileName = tempStr;
+                                string f_strShortName = Encoding.ASCII.GetString(StringToByteArray(BitConverter.ToString(f_objShortFileEntry.FileName, 0, 8).Replace("-", "")));
+                                f_strShortName = f_strShortName.Trim();
+                                f_strShortName = f_strShortName + "." + Encoding.ASCII.GetString(StringToByteArray(BitConverter.ToString(f_objShortFileEntry.FileExtension, 0, 3).Replace("-", "")));
+                                f_FileName = f_strShortName;
                             }
                             f_FileName = f_FileName.Trim();
                             //CHECK IF THE FILE IS DELETED
@@ -1480,21 +1480,21 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             UInt32 f_uiStartCluster = 0;
             #region << Local Variables >>
 
-            byte[] startC;
-            startC = BitConverter.GetBytes(p_StartCluster);
+            byte[] f_bytLowCluster;
+            f_bytLowCluster = BitConverter.GetBytes(p_StartCluster);
             #endregion
             try
             {
-                f_bytetoConvert = new byte[(startC.Length) + 2];
-                for (int i = 0; i < startC.Length; i++)
-                    f_bytetoConvert[i] = startC[i];
-                f_bytetoConvert[startC.Length] = p_HighByte[0];
+                f_bytetoConvert = new byte[(f_bytLowCluster.Length) + 2];
+                for (int i = 0; i < f_bytLowCluster.Length; i++)
+                    f_bytetoConvert[i] = f_bytLowCluster[i];
+                f_bytetoConvert[f_bytLowCluster.Length] = p_HighByte[0];
                 // The second high byte is only copied when both high bytes are nonzero; otherwise
                 // it stays 0.
                 if (!(p_HighByte[0] == 0 || p_HighByte[1] == 0))
-                    f_bytetoConvert[startC.Length + 1] = p_HighByte[1];
+                    f_bytetoConvert[f_bytLowCluster.Length + 1] = p_HighByte[1];
                 else if (!(p_HighByte[0] == 0))
-                    f_bytetoConvert[startC.Length + 1] = 0;
+                    f_bytetoConvert[f_bytLowCluster.Length + 1] = 0;
                 f_uiStartCluster = BitConverter.ToUInt32(f_bytetoConvert, 0);
             }
             catch (Exception obe)

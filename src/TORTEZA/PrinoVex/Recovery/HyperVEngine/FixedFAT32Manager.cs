@@ -1489,18 +1489,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             ulong usBytePerSector = System.BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0);
             ulong iSectorPerBoundary = System.Convert.ToUInt16(m_objFAt32BootSector.SectorsPerCluster);
             
-            long lreturn=0;
+            long lRootDirectoryOffset=0;
             if(p_clusterNoOfDotEntry.Equals("0"))
             {
-                lreturn=System.Convert.ToInt64(p_clusterNoOfDotEntry);
+                lRootDirectoryOffset=System.Convert.ToInt64(p_clusterNoOfDotEntry);
             }
             else
             {
                 // Base = offset of the "." cluster minus (cluster - 2) clusters. For example,
                 // 1,052,672 - 3 * 4096 = 1,040,384. Cluster "0" returns 0.
-                lreturn= System.Convert.ToInt64(p_offsetOfDotEntry) - ((System.Convert.ToInt64(p_clusterNoOfDotEntry) - 2) * System.Convert.ToInt64(usBytePerSector * iSectorPerBoundary));
+                lRootDirectoryOffset= System.Convert.ToInt64(p_offsetOfDotEntry) - ((System.Convert.ToInt64(p_clusterNoOfDotEntry) - 2) * System.Convert.ToInt64(usBytePerSector * iSectorPerBoundary));
             }
-            return lreturn;
+            return lRootDirectoryOffset;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void readBootSector()

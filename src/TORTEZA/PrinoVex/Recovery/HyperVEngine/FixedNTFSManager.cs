@@ -40,14 +40,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         private void readBootSector()
         {
 
-            int ret_val = 0;
+            int iBytesRead = 0;
             int datalenth = SECTOR_SIZE;
             byte[] abydataBuffer = new byte[datalenth];
             try
             {
                 
-                ret_val = ReadData(out abydataBuffer, ref  m_objPartitionMetaData.m_lOffsetInBytes, ref datalenth);
-                if (ret_val >= 0)
+                iBytesRead = ReadData(out abydataBuffer, ref  m_objPartitionMetaData.m_lOffsetInBytes, ref datalenth);
+                if (iBytesRead >= 0)
                 {
                     System.Runtime.InteropServices.GCHandle gch;
                     System.IntPtr pBufferData;
@@ -420,8 +420,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         else
                         {
                             byte abyExt = 0;
-                            byte abyLenFild = 0;
-                            byte abyByteFiled2 = 0;
+                            byte bytLengthFieldSize = 0;
+                            byte bytOffsetFieldSize = 0;
                             ArrayList objNTFSMultipleDataRunsentry = new ArrayList();
                             long lEntryLength = 0;
 
@@ -436,24 +436,24 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     break;
                                 }
-                                abyLenFild = Convert.ToByte(abyExt & 0xF);
-                                abyByteFiled2 = Convert.ToByte((abyExt & 0xF0) >> 4);
+                                bytLengthFieldSize = Convert.ToByte(abyExt & 0xF);
+                                bytOffsetFieldSize = Convert.ToByte((abyExt & 0xF0) >> 4);
 
                                 //Data Length Attribute field value.
                                 lEntryLength = 0;
                                 pBufferData = new System.IntPtr(&lEntryLength);
-                                Marshal.Copy(f_bytDataBuffer, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(abyLenFild), sizeof(long)));
+                                Marshal.Copy(f_bytDataBuffer, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(bytLengthFieldSize), sizeof(long)));
                                 l_lTotal += lEntryLength;
                                 // The offset field is signed and counts from the previous run;
                                 // each run is kept, so that a fragmented $MFT is read whole.
-                                l_lRunCluster += ReadDataRunOffset(f_bytDataBuffer, i_uiOffset + abyLenFild, abyByteFiled2);
+                                l_lRunCluster += ReadDataRunOffset(f_bytDataBuffer, i_uiOffset + bytLengthFieldSize, bytOffsetFieldSize);
                                 DataRun objMFTRun = new DataRun();
                                 objMFTRun.m_lSizeinBytes = lEntryLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0)) * m_BootSector.SectorsperCluster;
                                 objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);
                                 p_objMFTRuns.Add(objMFTRun);
                                 // Skip the length and offset fields
-                                i_uiOffset += abyLenFild;
-                                i_uiOffset += abyByteFiled2;
+                                i_uiOffset += bytLengthFieldSize;
+                                i_uiOffset += bytOffsetFieldSize;
                                 continue;
                             }
                             // The offset has moved past the runs, so the walk ends at the $DATA
@@ -597,8 +597,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         else
                         {
                             byte abyExt = 0;
-                            byte abyLenFild = 0;
-                            byte abyByteFiled2 = 0;
+                            byte bytLengthFieldSize = 0;
+                            byte bytOffsetFieldSize = 0;
                             ArrayList objNTFSMultipleDataRunsentry = new ArrayList();
                             Int64 l_lRunLength = 0;
                             UInt32 uiDataCurrent = 0u;
@@ -614,16 +614,16 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     break;
                                 }
-                                abyLenFild = Convert.ToByte(abyExt & 0xF);
-                                abyByteFiled2 = Convert.ToByte((abyExt & 0xF0) >> 4);
+                                bytLengthFieldSize = Convert.ToByte(abyExt & 0xF);
+                                bytOffsetFieldSize = Convert.ToByte((abyExt & 0xF0) >> 4);
 
                                 //Data Length Attribute field value.
                                 l_lRunLength = 0;
                                 pBufferData = new System.IntPtr(&l_lRunLength);
-                                Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(abyLenFild), sizeof(long)));
+                                Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(bytLengthFieldSize), sizeof(long)));
                                 // Move past the length field
-                                i_uiOffset += abyLenFild;
-                                if (abyByteFiled2 == 0)
+                                i_uiOffset += bytLengthFieldSize;
+                                if (bytOffsetFieldSize == 0)
                                 {
                                     // A run with no offset field is sparse.
                                     DataRun objSparseRun = new DataRun();
@@ -634,22 +634,22 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 else
                                 {
                                      //Data Offset Attribute value (this is a signed attribute)
-                                    byte[] abyDataRunOffet = new Byte[abyByteFiled2];
+                                    byte[] abyDataRunOffset = new Byte[bytOffsetFieldSize];
                                     uiDataCurrent = 0u;
                                     pBufferData = new System.IntPtr(&uiDataCurrent);
-                                    Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(abyByteFiled2), sizeof(uint)));
+                                    Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), pBufferData, Math.Min(Convert.ToInt32(bytOffsetFieldSize), sizeof(uint)));
 
                                     // store partially read attribute field 2
-                                    fixed (byte* p = &abyDataRunOffet[0])
+                                    fixed (byte* p = &abyDataRunOffset[0])
                                     {
                                         System.IntPtr ptr = new System.IntPtr(p);
-                                        System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), ptr, Convert.ToInt32(abyByteFiled2));
+                                        System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(i_uiOffset), ptr, Convert.ToInt32(bytOffsetFieldSize));
                                     }
                                     //Modify read offset for byte FILED 2 
-                                    i_uiOffset += abyByteFiled2;
-                                    if (abyDataRunOffet[abyByteFiled2 - 1] > 0x7f)
+                                    i_uiOffset += bytOffsetFieldSize;
+                                    if (abyDataRunOffset[bytOffsetFieldSize - 1] > 0x7f)
                                     {
-                                        CalculateNegDataRunOffset(ref abyDataRunOffet, ref uiDataCurrent);
+                                        CalculateNegDataRunOffset(ref abyDataRunOffset, ref uiDataCurrent);
                                         uiDataprevious -= uiDataCurrent;
                                     }
                                     else
@@ -665,13 +665,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             }
                             if (objNTFSMultipleDataRunsentry.Count > 0)
                             {
-                                Int64 total = 0;
+                                Int64 lEarlierRunsSize = 0;
                                 for (int i = 0; i < objNTFSMultipleDataRunsentry.Count - 1; i++)
                                 {
-                                    total += ((DataRun)objNTFSMultipleDataRunsentry[i]).m_lSizeinBytes;
+                                    lEarlierRunsSize += ((DataRun)objNTFSMultipleDataRunsentry[i]).m_lSizeinBytes;
                                 }
-                                Int64 formaxe = p_objFileMetaData.m_lRealSize - total;
-                                ((DataRun)objNTFSMultipleDataRunsentry[objNTFSMultipleDataRunsentry.Count - 1]).m_lSizeinBytes = formaxe;
+                                Int64 lLastRunSize = p_objFileMetaData.m_lRealSize - lEarlierRunsSize;
+                                ((DataRun)objNTFSMultipleDataRunsentry[objNTFSMultipleDataRunsentry.Count - 1]).m_lSizeinBytes = lLastRunSize;
                             }
                             //Load file 
                             if (!WriteFileData(ref p_strTargetFilePath, ref p_objFileMetaData, 
@@ -709,7 +709,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             long l_lBytetToRead = -1;
             uint uiOffset = 0x0;
             int iCurrentSizeToRead = 0;
-            int iret = -1;
+            int iBytesRead = -1;
             byte[] abydataBuffer = null;
             long l_lStartOffset = 0;
             long lwrite = 0;
@@ -746,20 +746,20 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         if (objCurrentDataRun.m_bSparse)
                         {
                             abydataBuffer = new byte[iCurrentSizeToRead];
-                            iret = iCurrentSizeToRead;
+                            iBytesRead = iCurrentSizeToRead;
                         }
                         else
                         {
                             //Flush the cluster data to Disk File
-                            iret = ReadData(out abydataBuffer, ref  l_lCurrentOffset, ref iCurrentSizeToRead);
+                            iBytesRead = ReadData(out abydataBuffer, ref  l_lCurrentOffset, ref iCurrentSizeToRead);
                         }
-                        if (iret <= 0)
+                        if (iBytesRead <= 0)
                         {
                             break;
                         }
                         p_objExportFile.WriteData(ref abydataBuffer);
-                        l_lCurrentOffset += iret;
-                        l_lBytetToRead -= iret;
+                        l_lCurrentOffset += iBytesRead;
+                        l_lBytetToRead -= iBytesRead;
                     }
                 }
                 p_objExportFile.CloseFile();

@@ -946,7 +946,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // name and it is used whatever its namespace.
                             if (f_bytDataBuffer[uiOutOfBoundStep] != 0x30)//out of bound
                             {
-                                var strTempName = unicode2ascii(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
+                                var strTempName = UnicodeToString(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
                                 var strSeqNo = Convert.ToString(lMFTEntry.uiMFTRecNumber);
                                 var strParentSeqNo = fileName.uiMftParentDir.ToString();
                                 removeInvalidChar(ref strTempName);
@@ -957,7 +957,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             // more $FILE_NAME attributes follow.
                             if (fileName.bytFileNameType != 2)
                             {
-                                var strTempName = unicode2ascii(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
+                                var strTempName = UnicodeToString(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
                                 var strSeqNo = Convert.ToString(lMFTEntry.uiMFTRecNumber);
                                 var strParentSeqNo = fileName.uiMftParentDir.ToString();
                                 removeInvalidChar(ref strTempName);
@@ -979,7 +979,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         break;
                                     }
                                     objFILE = new FileMetaData();
-                                    objFILE.m_strName = unicode2ascii(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
+                                    objFILE.m_strName = UnicodeToString(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
                                     removeInvalidChar(ref objFILE.m_strName);
 
                                     var iDotPos = objFILE.m_strName.LastIndexOf(".");
@@ -1025,7 +1025,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     break;
                                 }
                                 objFILE = new FileMetaData();
-                                objFILE.m_strName = unicode2ascii(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
+                                objFILE.m_strName = UnicodeToString(ref fileName.bytFilename, fileName.bytFileNameLength * 2);
                                 removeInvalidChar(ref objFILE.m_strName);
 
                                 var iDotPos = objFILE.m_strName.LastIndexOf(".");

@@ -201,9 +201,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         protected int ReadData(out byte[] p_bytDataBuffer, ref long p_lOffset, ref int p_iSize)
         {
             long lFileOffset = 0;
-            int readSize = 0;
-            readSize = m_objCMemoryMappedFile.ReadData(out p_bytDataBuffer, p_lOffset, p_iSize, out lFileOffset);
-            return readSize;
+            return m_objCMemoryMappedFile.ReadData(out p_bytDataBuffer, p_lOffset, p_iSize, out lFileOffset);
         }
 
         /// <summary>
@@ -223,7 +221,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// Decodes UTF-16LE, two bytes per character: a length of 10 yields 5 characters. A length
         /// larger than the buffer gives an empty string, not an error.
         /// </summary>
-        protected string unicode2ascii(ref byte[] p_bytBuffer, int p_ilength)
+        protected string UnicodeToString(ref byte[] p_bytBuffer, int p_ilength)
         {
             try
             {
@@ -236,7 +234,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             }
             catch (Exception exObj)
             {
-                m_objLogFile.Error("HelperBaseClass : unicode2ascii() -> " + exObj.Message);
+                m_objLogFile.Error("HelperBaseClass : UnicodeToString() -> " + exObj.Message);
             }
             return "";
         }
@@ -249,9 +247,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         {
             try
             {
-                bool blnFlag = true;
+                bool bFirstPass = true;
                 char[] invalidPathChars = System.IO.Path.GetInvalidPathChars();
-                char IinvalidPathChars = '?';
+                char chQuestionMark = '?';
 
                 foreach (char ch in invalidPathChars)
                 {
@@ -259,10 +257,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     // The flag makes the '?' replacement run only once, on the first pass of the
                     // loop.
-                    if (blnFlag)
+                    if (bFirstPass)
                     {
-                        blnFlag = false;
-                        p_FileName = p_FileName.Replace(IinvalidPathChars, '_');
+                        bFirstPass = false;
+                        p_FileName = p_FileName.Replace(chQuestionMark, '_');
                     }
                 }
 
@@ -350,7 +348,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         protected bool CalculateNegDataRunOffset(ref byte[] p_bOffset, ref UInt32 p_uiOffset)
         {
-            byte[] bytToConver = new byte[8];
+            byte[] bytMask = new byte[8];
             try
             {
                 //2's Complement conversion
@@ -358,7 +356,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 //Step 1: left pad the byte data from input with 0
                 for (int iCount = 0; iCount < 8; iCount++)
                 {
-                    bytToConver[iCount] = 0x00;
+                    bytMask[iCount] = 0x00;
                 }
 
                 //invert the input value using bit inversion
@@ -367,12 +365,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 for (int iCounter = 0; iCounter < p_bOffset.Length; iCounter++)
                 {
                     //mask bytes set to FF for the length of the input
-                    bytToConver[iCounter] = 0xFF;
+                    bytMask[iCounter] = 0xFF;
                 }
 
                 // Only the first four mask bytes are read, so inputs longer than four bytes are
                 // masked to 32 bits.
-                p_uiOffset = p_uiOffset & BitConverter.ToUInt32(bytToConver, 0);
+                p_uiOffset = p_uiOffset & BitConverter.ToUInt32(bytMask, 0);
                 return true;
             }
             catch (Exception exObj)

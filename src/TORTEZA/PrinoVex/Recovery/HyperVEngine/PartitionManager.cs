@@ -200,13 +200,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         public VHDCommonStructures.PARTITION_TYPE PartitionTypeFinderFromBootSector(long p_loffset, int p_Size, VHDCommonStructures.PARTITION_TYPE p_oldPartitionType)
         {
             byte[] p_byteBootSector = null;
-            int int_readbyte = 0;
+            int iBytesRead = 0;
             VHDCommonStructures.PARTITION_TYPE p_PartitionType = p_oldPartitionType;
             try
             {
-                int_readbyte = ReadData(out p_byteBootSector, ref p_loffset, ref p_Size);
+                iBytesRead = ReadData(out p_byteBootSector, ref p_loffset, ref p_Size);
 
-                if (int_readbyte > 0)
+                if (iBytesRead > 0)
                 {
                     if ((p_byteBootSector[3] == 0x4E) && (p_byteBootSector[4] == 0x54) && (p_byteBootSector[5] == 0x46) && (p_byteBootSector[6] == 0x53))
                     {
