@@ -88,30 +88,30 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     // Check If It Is MFT File Entry, OR Not.
                     if ((p_bytDataBuffer[l_iCounter] == 'F') && (p_bytDataBuffer[l_iCounter + 1] == 'I') && (p_bytDataBuffer[l_iCounter + 2] == 'L') && (p_bytDataBuffer[l_iCounter + 3] == 'E') && (p_bytDataBuffer[l_iCounter + 4] == 0x30))
                     {
-                        byte[] p_bytMFTDataBuffer = null;
+                        byte[] bytMFTDataBuffer = null;
 
                         if (l_iCounter + MFT_FILE_SIZE <= l_iLength)
                         {
-                            p_bytMFTDataBuffer = new byte[MFT_FILE_SIZE];
+                            bytMFTDataBuffer = new byte[MFT_FILE_SIZE];
 
-                            Array.Copy(p_bytDataBuffer, l_iCounter, p_bytMFTDataBuffer, 0, MFT_FILE_SIZE);
+                            Array.Copy(p_bytDataBuffer, l_iCounter, bytMFTDataBuffer, 0, MFT_FILE_SIZE);
 
                             m_objLogFile.Error("DynamicNTFSManager : GetMFTFileEntry() -> COPING THE BYTEARRAY SUCCESSFULY");
 
-                            m_objLogFile.Error("DynamicNTFSManager : GetMFTFileEntry() -> " + p_bytMFTDataBuffer.ToString());
+                            m_objLogFile.Error("DynamicNTFSManager : GetMFTFileEntry() -> " + bytMFTDataBuffer.ToString());
 
                             m_objLogFile.Error("DynamicNTFSManager : GetMFTFileEntry() -> Reading From The Byte Array\n");
 
-                            ReadMFTFileEntry(ref p_bytMFTDataBuffer, p_lOffset);
+                            ReadMFTFileEntry(ref bytMFTDataBuffer, p_lOffset);
                         }
 
                         //Partial File Entry Found
                         else if (l_iCounter + SECTOR_SIZE <= l_iLength)
                         {
-                            p_bytMFTDataBuffer = new byte[MFT_FILE_SIZE];
+                            bytMFTDataBuffer = new byte[MFT_FILE_SIZE];
 
                             //Copy The Present MFT File Entry With Sector Size
-                            Array.Copy(p_bytDataBuffer, l_iCounter, p_bytMFTDataBuffer, 0, SECTOR_SIZE);
+                            Array.Copy(p_bytDataBuffer, l_iCounter, bytMFTDataBuffer, 0, SECTOR_SIZE);
 
                             //Get The NextBlock Number In BlockAllocationTable
                             string l_strNextBlockNo = (Convert.ToUInt32(p_strBlockNo) + 1).ToString();
@@ -133,9 +133,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                 if (l_iResult > 0)
                                 {
-                                    Array.Copy(l_bytTempBuffer, 0, p_bytMFTDataBuffer, SECTOR_SIZE, SECTOR_SIZE);
+                                    Array.Copy(l_bytTempBuffer, 0, bytMFTDataBuffer, SECTOR_SIZE, SECTOR_SIZE);
 
-                                    ReadMFTFileEntry(ref p_bytMFTDataBuffer, p_lOffset);
+                                    ReadMFTFileEntry(ref bytMFTDataBuffer, p_lOffset);
                                 }
                             }
                         }

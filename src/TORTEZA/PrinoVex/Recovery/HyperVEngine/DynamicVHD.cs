@@ -878,7 +878,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetAllPartitions()
         {
-            Int64 p_lOffset = 0;
+            Int64 lOffset = 0;
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
             try
             {
@@ -909,13 +909,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             /// </summary>
             if (ReadDynamicDiskHeader())
             {
-                if ((p_lOffset = ReadOffsetFromBlockAllocationTable(0)) != -1)
+                if ((lOffset = ReadOffsetFromBlockAllocationTable(0)) != -1)
                 {
                     /// <summary>
                     /// Get the First Partition from the block allocation table.
                     /// </summary>
                     m_objVisitedPartitionTableOffsets = new Hashtable();
-                    ReadAllPartitions(p_lOffset, false, 0, 0);
+                    ReadAllPartitions(lOffset, false, 0, 0);
                 }
                 return true;
             }
@@ -931,8 +931,6 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ReadDynamicDiskHeaderForDeepScan()
         {
-            Byte[] Buffer = new Byte[SECTOR_SIZE];
-            Int32 Size = Convert.ToInt32(SECTOR_SIZE);
             try
             {
                 if (!((m_VHDFooter.DISK_TYPE[3] == 0x3) && (m_VHDFooter.DISK_TYPE[2] == 0x0) && (m_VHDFooter.DISK_TYPE[1] == 0x0) && (m_VHDFooter.DISK_TYPE[0] == 0x0)))
@@ -1234,7 +1232,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 uint uiAttrOffset = 0;
                 uint uiFileNameAttrOffset;
                 Boolean bFolderInfo = false;
-                FileMetaData FILE = null;
+                FileMetaData objFILE = null;
                 VHDCommonStructures.NTFS_MFT_FILE objMFT;
 
                 objMFT = new VHDCommonStructures.NTFS_MFT_FILE();
@@ -1250,9 +1248,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 while (uiAttrOffset + 64 <= MFT_FILE_SIZE)
                 {
                     m_objLogFile.Error("DynamicVHD : ReadMFTFileEntry() -> READING THE FILE NTFS_ATTRIBUTE");
-                    VHDCommonStructures.NTFS_ATTRIBUTE ATTRIBUTE = new VHDCommonStructures.NTFS_ATTRIBUTE();
-                    VHDCommonStructures.RESIDENT RESIDENT = new VHDCommonStructures.RESIDENT();
-                    VHDCommonStructures.NONRESIDENT NONRESIDENT = new VHDCommonStructures.NONRESIDENT();
+                    VHDCommonStructures.NTFS_ATTRIBUTE objAttrib = new VHDCommonStructures.NTFS_ATTRIBUTE();
+                    VHDCommonStructures.RESIDENT objResident = new VHDCommonStructures.RESIDENT();
+                    VHDCommonStructures.NONRESIDENT objNonResident = new VHDCommonStructures.NONRESIDENT();
 
                     uint uiOffSet = 0;
                     uiOffSet = uiAttrOffset + 16;
@@ -1261,10 +1259,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     rBuf = Hnd.AddrOfPinnedObject();
                     //Copy p_bytFileEntry into NTFS_ATTRIBUTE objMFT
                     Marshal.Copy(p_bytFileEntry, (int)uiAttrOffset, rBuf, 64);
-                    ATTRIBUTE = (VHDCommonStructures.NTFS_ATTRIBUTE)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NTFS_ATTRIBUTE));
+                    objAttrib = (VHDCommonStructures.NTFS_ATTRIBUTE)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NTFS_ATTRIBUTE));
                     Hnd.Free();
 
-                    if (ATTRIBUTE.bytNonResFlag == 0)
+                    if (objAttrib.bytNonResFlag == 0)
                     {
                         try
                         {
@@ -1272,7 +1270,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             rBuf = Hnd.AddrOfPinnedObject();
                             //Copy p_bytFileEntry into RESIDENT objMFT
                             Marshal.Copy(p_bytFileEntry, (int)uiOffSet, rBuf, 8);
-                            RESIDENT = (VHDCommonStructures.RESIDENT)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.RESIDENT));
+                            objResident = (VHDCommonStructures.RESIDENT)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.RESIDENT));
                             Hnd.Free();
                         }
                         catch (Exception objException)
@@ -1288,7 +1286,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             rBuf = Hnd.AddrOfPinnedObject();
                             //Copy p_bytFileEntry into NONRESIDENT objMFT
                             Marshal.Copy(p_bytFileEntry, (int)uiOffSet, rBuf, 48);
-                            NONRESIDENT = (VHDCommonStructures.NONRESIDENT)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NONRESIDENT));
+                            objNonResident = (VHDCommonStructures.NONRESIDENT)Marshal.PtrToStructure(rBuf, typeof(VHDCommonStructures.NONRESIDENT));
                             Hnd.Free();
 
                         }
@@ -1298,12 +1296,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                     }
                     m_objLogFile.Error("DynamicVHD : ReadMFTFileEntry() -> READING THE FILE NTFS_ATTRIBUTE SUCCESSFULLY");
-                    if ((ATTRIBUTE.uiType >= 0x400) || (ATTRIBUTE.uiFullLength >= 0x400))
+                    if ((objAttrib.uiType >= 0x400) || (objAttrib.uiFullLength >= 0x400))
                     {
                         break;
                     }
                     //Semantic code..Attribute code for the file has value for 48 for the file name..
-                    if (ATTRIBUTE.uiType == 0x30)
+                    if (objAttrib.uiType == 0x30)
                     {
                         uiFileNameAttrOffset = uiAttrOffset;
                         VHDCommonStructures.ATTR_FILENAME objATTR_FILENAME = new VHDCommonStructures.ATTR_FILENAME();
@@ -1327,7 +1325,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                         if (Convert.ToBoolean((objATTR_FILENAME.uiFlags) & 0x10000000))
                         {
-                            uiFileNameAttrOffset += ATTRIBUTE.uiFullLength;
+                            uiFileNameAttrOffset += objAttrib.uiFullLength;
 
                             if (p_bytFileEntry[uiFileNameAttrOffset] != 0x30)
                             {
@@ -1364,7 +1362,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         else
                         {
-                            uiFileNameAttrOffset += ATTRIBUTE.uiFullLength;
+                            uiFileNameAttrOffset += objAttrib.uiFullLength;
 
                             if (objATTR_FILENAME.bytFileNameLength == 0)
                             {
@@ -1375,44 +1373,44 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                 if (!bFolderInfo)
                                 {
-                                    FILE = new FileMetaData();
-                                    FILE.m_strName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
+                                    objFILE = new FileMetaData();
+                                    objFILE.m_strName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
                                     /// <summary>
                                     /// Remove the invalid characters from the file name..
                                     /// </summary>
-                                    removeInvalidChar(ref FILE.m_strName);
+                                    removeInvalidChar(ref objFILE.m_strName);
 
-                                    Int32 iIndex = FILE.m_strName.LastIndexOf('.');
+                                    Int32 iIndex = objFILE.m_strName.LastIndexOf('.');
                                     if (iIndex != -1)
                                     {
                                         try
                                         {
-                                            FILE.m_strType = FILE.m_strName.Substring(iIndex + 1, FILE.m_strName.Length - iIndex - 1);
+                                            objFILE.m_strType = objFILE.m_strName.Substring(iIndex + 1, objFILE.m_strName.Length - iIndex - 1);
 
                                         }
                                         catch (Exception objException)
                                         {
                                             m_objLogFile.Error("DynamicVHD : ReadMFTFileEntry() -> " + objException.Message);
-                                            FILE.m_strType = "";
+                                            objFILE.m_strType = "";
                                         }
                                     }
                                     else
                                     {
-                                        FILE.m_strType = "";
+                                        objFILE.m_strType = "";
                                     }
 
-                                    FILE.m_strSeqNo = objMFT.uiMFTRecNumber.ToString();
-                                    FILE.m_strParentSeqNo = objATTR_FILENAME.uiMftParentDir.ToString();
-                                    FILE.m_bIsDeleted = bMFTFileEntryIsDeleted;
+                                    objFILE.m_strSeqNo = objMFT.uiMFTRecNumber.ToString();
+                                    objFILE.m_strParentSeqNo = objATTR_FILENAME.uiMftParentDir.ToString();
+                                    objFILE.m_bIsDeleted = bMFTFileEntryIsDeleted;
 
-                                    FILE.m_FILEFLAG = (VHDCommonStructures.FILE_FLAGS)(Int32)objATTR_FILENAME.uiFlags;
+                                    objFILE.m_FILEFLAG = (VHDCommonStructures.FILE_FLAGS)(Int32)objATTR_FILENAME.uiFlags;
 
-                                    FILE.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
+                                    objFILE.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
 
-                                    FILE.m_Accessed = DateTime.FromFileTime(objATTR_FILENAME.lAccess);
-                                    FILE.m_Created = DateTime.FromFileTime(objATTR_FILENAME.lCreate);
-                                    FILE.m_Modified = DateTime.FromFileTime(objATTR_FILENAME.lModify);
-                                    FILE.m_lFileEntryOffsetOrClusterNo = p_lFileEntryOffset;
+                                    objFILE.m_Accessed = DateTime.FromFileTime(objATTR_FILENAME.lAccess);
+                                    objFILE.m_Created = DateTime.FromFileTime(objATTR_FILENAME.lCreate);
+                                    objFILE.m_Modified = DateTime.FromFileTime(objATTR_FILENAME.lModify);
+                                    objFILE.m_lFileEntryOffsetOrClusterNo = p_lFileEntryOffset;
                                 }
                             }
                             else
@@ -1425,45 +1423,45 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         break;
                                     }
 
-                                    FILE = new FileMetaData();
-                                    FILE.m_strName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
+                                    objFILE = new FileMetaData();
+                                    objFILE.m_strName = UnicodeToString(ref objATTR_FILENAME.bytFilename, (byte)(objATTR_FILENAME.bytFileNameLength * 2));
 
                                     /// <summary>
                                     /// Remove the invalid characters from the file name..
                                     /// </summary>
-                                    removeInvalidChar(ref FILE.m_strName);
+                                    removeInvalidChar(ref objFILE.m_strName);
 
-                                    Int32 iIndex = FILE.m_strName.LastIndexOf('.');
+                                    Int32 iIndex = objFILE.m_strName.LastIndexOf('.');
                                     if (iIndex != -1)
                                     {
                                         try
                                         {
-                                            FILE.m_strType = FILE.m_strName.Substring(iIndex + 1, FILE.m_strName.Length - iIndex - 1);
+                                            objFILE.m_strType = objFILE.m_strName.Substring(iIndex + 1, objFILE.m_strName.Length - iIndex - 1);
 
                                         }
                                         catch (Exception objException)
                                         {
                                             m_objLogFile.Error("DynamicVHD : ReadMFTFileEntry() -> " + objException.Message);
-                                            FILE.m_strType = "";
+                                            objFILE.m_strType = "";
                                         }
                                     }
                                     else
                                     {
-                                        FILE.m_strType = "";
+                                        objFILE.m_strType = "";
                                     }
 
-                                    FILE.m_strSeqNo = objMFT.uiMFTRecNumber.ToString();
-                                    FILE.m_strParentSeqNo = objATTR_FILENAME.uiMftParentDir.ToString();
-                                    FILE.m_bIsDeleted = bMFTFileEntryIsDeleted;
+                                    objFILE.m_strSeqNo = objMFT.uiMFTRecNumber.ToString();
+                                    objFILE.m_strParentSeqNo = objATTR_FILENAME.uiMftParentDir.ToString();
+                                    objFILE.m_bIsDeleted = bMFTFileEntryIsDeleted;
 
-                                    FILE.m_FILEFLAG = (VHDCommonStructures.FILE_FLAGS)(Int32)objATTR_FILENAME.uiFlags;
+                                    objFILE.m_FILEFLAG = (VHDCommonStructures.FILE_FLAGS)(Int32)objATTR_FILENAME.uiFlags;
 
-                                    FILE.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
+                                    objFILE.m_PARTITION_TYPE = VHDCommonStructures.PARTITION_TYPE.NTFS;
 
-                                    FILE.m_Accessed = DateTime.FromFileTime(objATTR_FILENAME.lAccess);
-                                    FILE.m_Created = DateTime.FromFileTime(objATTR_FILENAME.lCreate);
-                                    FILE.m_Modified = DateTime.FromFileTime(objATTR_FILENAME.lModify);
-                                    FILE.m_lFileEntryOffsetOrClusterNo = p_lFileEntryOffset;
+                                    objFILE.m_Accessed = DateTime.FromFileTime(objATTR_FILENAME.lAccess);
+                                    objFILE.m_Created = DateTime.FromFileTime(objATTR_FILENAME.lCreate);
+                                    objFILE.m_Modified = DateTime.FromFileTime(objATTR_FILENAME.lModify);
+                                    objFILE.m_lFileEntryOffsetOrClusterNo = p_lFileEntryOffset;
 
                                     bFolderInfo = true;
                                 }
@@ -1474,44 +1472,44 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     /// <summary>
                     /// Type value of 128 indicates the Data Flag.
                     /// </summary>
-                    else if (ATTRIBUTE.uiType == 0x80)
+                    else if (objAttrib.uiType == 0x80)
                     {
-                        if (FILE != null)
+                        if (objFILE != null)
                         {
-                            if (ATTRIBUTE.bytNonResFlag == 0)
+                            if (objAttrib.bytNonResFlag == 0)
                             {
-                                FILE.m_lRealSize = RESIDENT.uiLength;
-                                FILE.m_lAllocationSize = RESIDENT.uiLength;
+                                objFILE.m_lRealSize = objResident.uiLength;
+                                objFILE.m_lAllocationSize = objResident.uiLength;
                             }
                             else
                             {
                                 try
                                 {
-                                    FILE.m_lRealSize = Convert.ToInt64(NONRESIDENT.ulRealSize);
+                                    objFILE.m_lRealSize = Convert.ToInt64(objNonResident.ulRealSize);
                                 }
                                 catch (Exception objException)
                                 {
                                     m_objLogFile.Error("DynamicVHD : ReadMFTFileEntry() ->" + objException.Message + "\n" + objException.StackTrace);
-                                    FILE.m_lRealSize = -1;
+                                    objFILE.m_lRealSize = -1;
                                 }
                                 try
                                 {
-                                    FILE.m_lAllocationSize = Convert.ToInt64(NONRESIDENT.ulAllocSize);
+                                    objFILE.m_lAllocationSize = Convert.ToInt64(objNonResident.ulAllocSize);
                                 }
                                 catch (Exception objException)
                                 {
                                     m_objLogFile.Error("DynamicVHD : ReadMFTFileEntry() ->" + objException.Message + "\n" + objException.StackTrace);
-                                    FILE.m_lAllocationSize = -1;
+                                    objFILE.m_lAllocationSize = -1;
                                 }
                             }
-                            if (FILE != null)
+                            if (objFILE != null)
                             {
-                                UpdateFileEntry(ref FILE);
+                                UpdateFileEntry(ref objFILE);
                                 return true;
                             }
                         }
                     }
-                    uiAttrOffset += ATTRIBUTE.uiFullLength;
+                    uiAttrOffset += objAttrib.uiFullLength;
                     usFileAttributeCount++;
 
                     if (usFileAttributeCount > 15)
@@ -1537,7 +1535,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 TreeObject objTreeObject = null;
-                Queue Temp = new Queue();
+                Queue objTempQueue = new Queue();
                 while (m_objOrphanBufferQueue.Count > 0)
                 {
                     object objEntry = m_objOrphanBufferQueue.Dequeue();
@@ -1550,17 +1548,17 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         else
                         {
-                            Temp.Enqueue(objEntry);
+                            objTempQueue.Enqueue(objEntry);
                         }
                     }
                     else if (objEntry.GetType().ToString().Contains("FileMetaData"))
                     {
-                        Temp.Enqueue(objEntry);
+                        objTempQueue.Enqueue(objEntry);
                     }
                 }
 
-                m_objOrphanBufferQueue = Temp;
-                Temp = null;
+                m_objOrphanBufferQueue = objTempQueue;
+                objTempQueue = null;
 
                 return objTreeObject;
             }

@@ -474,7 +474,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             System.Runtime.InteropServices.GCHandle f_objHandle;
             IntPtr f_objIntPtr;
             DirectoryEntry f_objDirectoryEntry = null;
-            bool p_IsDeleted = false;
+            bool f_bIsDeleted = false;
             #endregion
 
             try
@@ -630,18 +630,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         //CHECK IF THE FOLDER IS DELETED
                         if (f_objShortFileEntry.FileName[0] == 0xE5)
                         {
-                            p_IsDeleted = true;
+                            f_bIsDeleted = true;
                         }
                         CalculateFolderInfo(ref f_ulSeqNo, ref f_ulparentSeqNo, ref filenameNew, ref f_objShortFileEntry, p_offsetforRootDirectory, p_lOffset, ref f_objDirectoryEntry, p_oldParentSeqNo);
                         //Check if folder is marked as deleted.
                         if (f_objDirectoryEntry.m_bisDeleted)
                         {
-                            p_IsDeleted = f_objDirectoryEntry.m_bisDeleted;
+                            f_bIsDeleted = f_objDirectoryEntry.m_bisDeleted;
                         }
-                        f_objDirectoryEntry.m_bisDeleted = p_IsDeleted;
-                        UpdateFolderEntry(ref f_objDirectoryEntry.m_strName, ref f_objDirectoryEntry.m_strSeqNo, ref f_objDirectoryEntry.m_strParentSeqNo, p_IsDeleted);
+                        f_objDirectoryEntry.m_bisDeleted = f_bIsDeleted;
+                        UpdateFolderEntry(ref f_objDirectoryEntry.m_strName, ref f_objDirectoryEntry.m_strSeqNo, ref f_objDirectoryEntry.m_strParentSeqNo, f_bIsDeleted);
                         // Reset so the deleted state does not leak into the next entry.
-                        p_IsDeleted = false;
+                        f_bIsDeleted = false;
                         // Queued subfolders are listed by traverseforsubdirectories once this
                         // cluster and its chain are done.
                         m_objSubDirectories.Enqueue(f_objDirectoryEntry);
@@ -679,20 +679,20 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         //CHECK IF THE FILE IS DELETED
                         if (f_objShortFileEntry.FileName[0] == 0xE5)
                         {
-                            p_IsDeleted = true;
+                            f_bIsDeleted = true;
                         }
                         FileMetaData f_objFileMetaData = CalCulateFileInformation(ref f_objShortFileEntry, p_offsetforRootDirectory, Convert.ToInt64(strFolderSeqNo) * SECTOR_SIZE, ref filenameNew);
                         //Check if file is marked as deleted.
                         if (f_objFileMetaData.m_bIsDeleted)
                         {
-                            p_IsDeleted = f_objFileMetaData.m_bIsDeleted;
+                            f_bIsDeleted = f_objFileMetaData.m_bIsDeleted;
                         }
                         else
                         {
-                            f_objFileMetaData.m_bIsDeleted = p_IsDeleted;
+                            f_objFileMetaData.m_bIsDeleted = f_bIsDeleted;
                         }
                         UpdateFileEntry(ref f_objFileMetaData);
-                        p_IsDeleted = false;
+                        f_bIsDeleted = false;
                     }
                     else if (isFirstTimeScan && f_objShortFileEntry.FileAttributes == 0x0f)
                     {
@@ -1027,7 +1027,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             UInt16 f_NoOfBytesInOne_ROOT_FAT_ENTRY = 0;
             long f_lNextByteOffsetForRootDirectory = 0;
             long f_lOffsetForDirectoryEntries = 0;
-            bool p_IsDeleted = false;
+            bool f_bIsDeleted = false;
 
             #endregion
             UpdateTime();
@@ -1135,7 +1135,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             //CHECK IF THE FOLDER IS DELETED
                             if (f_objShortFileEntry.FileName[0] == 0xE5)
                             {
-                                p_IsDeleted = true;
+                                f_bIsDeleted = true;
                             }
                             // The entry is placed under the queued folder, using its root offset
                             // and start offset.
@@ -1143,11 +1143,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             //Check if folder is marked as deleted.
                             if (f_objDirectoryEntryNew.m_bisDeleted)
                             {
-                                p_IsDeleted = f_objDirectoryEntryNew.m_bisDeleted;
+                                f_bIsDeleted = f_objDirectoryEntryNew.m_bisDeleted;
                             }
-                            f_objDirectoryEntryNew.m_bisDeleted = p_IsDeleted;
-                            UpdateFolderEntry(ref f_objDirectoryEntryNew.m_strName, ref f_objDirectoryEntryNew.m_strSeqNo, ref f_objDirectoryEntryNew.m_strParentSeqNo, p_IsDeleted);
-                            p_IsDeleted = false;
+                            f_objDirectoryEntryNew.m_bisDeleted = f_bIsDeleted;
+                            UpdateFolderEntry(ref f_objDirectoryEntryNew.m_strName, ref f_objDirectoryEntryNew.m_strSeqNo, ref f_objDirectoryEntryNew.m_strParentSeqNo, f_bIsDeleted);
+                            f_bIsDeleted = false;
 
                             // Queued after the current folder, so the tree is listed level by
                             // level.
@@ -1184,20 +1184,20 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             //CHECK IF THE FILE IS DELETED
                             if (f_objShortFileEntry.FileName[0] == 0xE5)
                             {
-                                p_IsDeleted = true;
+                                f_bIsDeleted = true;
                             }
                             FileMetaData f_objFileMetaData = CalCulateFileInformation(ref f_objShortFileEntry, f_objDirectoryEntry.m_lRootDIROffset, f_objDirectoryEntry.m_lStartOffsetInBytes, ref f_FileName);
                             //Check if file is marked as deleted.
                             if (f_objFileMetaData.m_bIsDeleted)
                             {
-                                p_IsDeleted = f_objFileMetaData.m_bIsDeleted;
+                                f_bIsDeleted = f_objFileMetaData.m_bIsDeleted;
                             }
                             else
                             {
-                                f_objFileMetaData.m_bIsDeleted = p_IsDeleted;
+                                f_objFileMetaData.m_bIsDeleted = f_bIsDeleted;
                             }
                             UpdateFileEntry(ref f_objFileMetaData);
-                            p_IsDeleted = false;
+                            f_bIsDeleted = false;
 
                         }
                         else if (f_isFirstTime && f_objShortFileEntry.FileAttributes == 0x0f)

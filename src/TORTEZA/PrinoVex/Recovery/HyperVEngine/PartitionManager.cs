@@ -199,31 +199,31 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// </summary>
         public VHDCommonStructures.PARTITION_TYPE PartitionTypeFinderFromBootSector(long p_loffset, int p_Size, VHDCommonStructures.PARTITION_TYPE p_oldPartitionType)
         {
-            byte[] p_byteBootSector = null;
+            byte[] byteBootSector = null;
             int iBytesRead = 0;
-            VHDCommonStructures.PARTITION_TYPE p_PartitionType = p_oldPartitionType;
+            VHDCommonStructures.PARTITION_TYPE curPartitionType = p_oldPartitionType;
             try
             {
-                iBytesRead = ReadData(out p_byteBootSector, ref p_loffset, ref p_Size);
+                iBytesRead = ReadData(out byteBootSector, ref p_loffset, ref p_Size);
 
                 if (iBytesRead > 0)
                 {
-                    if ((p_byteBootSector[3] == 0x4E) && (p_byteBootSector[4] == 0x54) && (p_byteBootSector[5] == 0x46) && (p_byteBootSector[6] == 0x53))
+                    if ((byteBootSector[3] == 0x4E) && (byteBootSector[4] == 0x54) && (byteBootSector[5] == 0x46) && (byteBootSector[6] == 0x53))
                     {
-                        p_PartitionType = VHDCommonStructures.PARTITION_TYPE.NTFS;
+                        curPartitionType = VHDCommonStructures.PARTITION_TYPE.NTFS;
                     }
                     else if
                       (
                         //FAT32 xp
-                        (p_byteBootSector[3] == 0x4D) && (p_byteBootSector[4] == 0x53) && (p_byteBootSector[5] == 0x44) && (p_byteBootSector[6] == 0x4F) && (p_byteBootSector[7] == 0x53) && (p_byteBootSector[8] == 0x35) && (p_byteBootSector[9] == 0x2E) && (p_byteBootSector[10] == 0x30) && (p_byteBootSector[11] == 0x00)
+                        (byteBootSector[3] == 0x4D) && (byteBootSector[4] == 0x53) && (byteBootSector[5] == 0x44) && (byteBootSector[6] == 0x4F) && (byteBootSector[7] == 0x53) && (byteBootSector[8] == 0x35) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x30) && (byteBootSector[11] == 0x00)
                         //FAT32 windows 7
-                        || (p_byteBootSector[3] == 0x50) && (p_byteBootSector[4] == 0x4B) && (p_byteBootSector[5] == 0x57) && (p_byteBootSector[6] == 0x49) && (p_byteBootSector[7] == 0x4E) && (p_byteBootSector[8] == 0x34) && (p_byteBootSector[9] == 0x2E) && (p_byteBootSector[10] == 0x31) && (p_byteBootSector[11] == 0x00)
+                        || (byteBootSector[3] == 0x50) && (byteBootSector[4] == 0x4B) && (byteBootSector[5] == 0x57) && (byteBootSector[6] == 0x49) && (byteBootSector[7] == 0x4E) && (byteBootSector[8] == 0x34) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x31) && (byteBootSector[11] == 0x00)
                         //FAT32 window Vista
-                        || (p_byteBootSector[3] == 0x4D) && (p_byteBootSector[4] == 0x53) && (p_byteBootSector[5] == 0x57) && (p_byteBootSector[6] == 0x49) && (p_byteBootSector[7] == 0x4E) && (p_byteBootSector[8] == 0x34) && (p_byteBootSector[9] == 0x2E) && (p_byteBootSector[10] == 0x31) && (p_byteBootSector[11] == 0x00)
+                        || (byteBootSector[3] == 0x4D) && (byteBootSector[4] == 0x53) && (byteBootSector[5] == 0x57) && (byteBootSector[6] == 0x49) && (byteBootSector[7] == 0x4E) && (byteBootSector[8] == 0x34) && (byteBootSector[9] == 0x2E) && (byteBootSector[10] == 0x31) && (byteBootSector[11] == 0x00)
                       )
                     {
-                        p_PartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
-                        p_PartitionType = FATPartitionTypeFinder(ref p_byteBootSector, p_PartitionType);
+                        curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
+                        curPartitionType = FATPartitionTypeFinder(ref byteBootSector, curPartitionType);
                     }
                 }
                 else
@@ -231,15 +231,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     m_objLogFile.Error("InSide PartitionManager : PartitionTypeFinderFromBootSector()   Error In Reading The Boot Sector");
                     return p_oldPartitionType;
                 }
-                // Both branches give the same result, so the method returns p_PartitionType either
+                // Both branches give the same result, so the method returns curPartitionType either
                 // way.
-                if (p_PartitionType == p_oldPartitionType)
+                if (curPartitionType == p_oldPartitionType)
                 {
-                    p_PartitionType = p_oldPartitionType;
+                    curPartitionType = p_oldPartitionType;
                 }
                 else
                 {
-                    return p_PartitionType;
+                    return curPartitionType;
                 }
 
             }
@@ -247,7 +247,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 m_objLogFile.Error("Inside PartitionManager : PartitionTypeFinderFromBootSector()" + objException.Message + objException.StackTrace);
             }
-            return p_PartitionType;
+            return curPartitionType;
         }
 
         /// <summary>
@@ -258,58 +258,58 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// <returns></returns>
         public VHDCommonStructures.PARTITION_TYPE FATPartitionTypeFinder(ref byte[] p_byteBootSector, VHDCommonStructures.PARTITION_TYPE p_FATOldPartitionType)
         {
-            VHDCommonStructures.FAT32_BOOT_SECTOR m_VolInfo;
-            VHDCommonStructures.FAT16_BOOT_SECTOR m_FAT16;
+            VHDCommonStructures.FAT32_BOOT_SECTOR pFAT32MetaData;
+            VHDCommonStructures.FAT16_BOOT_SECTOR pFAT16MetaData;
 
-            VHDCommonStructures.PARTITION_TYPE p_endPartition = p_FATOldPartitionType;
+            VHDCommonStructures.PARTITION_TYPE curPartitionType = p_FATOldPartitionType;
             string strFileSysType = string.Empty;
             try
             {
-                m_VolInfo = new VHDCommonStructures.FAT32_BOOT_SECTOR();
+                pFAT32MetaData = new VHDCommonStructures.FAT32_BOOT_SECTOR();
 
-                GCHandle Result = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
-                IntPtr Tempptr = Result.AddrOfPinnedObject();
+                GCHandle handle = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
+                IntPtr iPtr = handle.AddrOfPinnedObject();
                 // The copy goes onto the buffer itself, so the bytes are unchanged; the
                 // marshalling then reads the first 84 bytes as the struct.
-                Marshal.Copy(p_byteBootSector, 0, Tempptr, 84);
+                Marshal.Copy(p_byteBootSector, 0, iPtr, 84);
 
-                m_VolInfo = (VHDCommonStructures.FAT32_BOOT_SECTOR)Marshal.PtrToStructure(Tempptr,
+                pFAT32MetaData = (VHDCommonStructures.FAT32_BOOT_SECTOR)Marshal.PtrToStructure(iPtr,
                 (typeof(VHDCommonStructures.FAT32_BOOT_SECTOR)));
 
-                Result.Free();
+                handle.Free();
 
-                strFileSysType = new System.Text.ASCIIEncoding().GetString(m_VolInfo.VolumeFileSystem);
+                strFileSysType = new System.Text.ASCIIEncoding().GetString(pFAT32MetaData.VolumeFileSystem);
                 strFileSysType = strFileSysType.Trim();
 
                 if (strFileSysType.Equals("FAT32"))
                 {
-                    p_endPartition = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
+                    curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS;
                 }
                 else
                 {
                     //Find out if special type fs is there
-                    m_FAT16 = new VHDCommonStructures.FAT16_BOOT_SECTOR();
+                    pFAT16MetaData = new VHDCommonStructures.FAT16_BOOT_SECTOR();
 
                     //Copy from Buffer to Structure
-                    Result = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
-                    Tempptr = Result.AddrOfPinnedObject();
-                    Marshal.Copy(p_byteBootSector, 0, Tempptr, 84);
+                    handle = GCHandle.Alloc(p_byteBootSector, GCHandleType.Pinned);
+                    iPtr = handle.AddrOfPinnedObject();
+                    Marshal.Copy(p_byteBootSector, 0, iPtr, 84);
 
-                    m_FAT16 = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(Tempptr,
+                    pFAT16MetaData = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(iPtr,
                                                         (typeof(VHDCommonStructures.FAT16_BOOT_SECTOR)));
 
-                    Result.Free();
+                    handle.Free();
 
-                    strFileSysType = new System.Text.ASCIIEncoding().GetString(m_FAT16.FileSystemType);
+                    strFileSysType = new System.Text.ASCIIEncoding().GetString(pFAT16MetaData.FileSystemType);
                     strFileSysType = strFileSysType.Trim();
 
                     if (strFileSysType.Equals("FAT16"))
                     {
-                        p_endPartition = VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA;
+                        curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA;
                     }
                     else
                     {
-                        p_endPartition = VHDCommonStructures.PARTITION_TYPE.FAT12_WITH_LBA;
+                        curPartitionType = VHDCommonStructures.PARTITION_TYPE.FAT12_WITH_LBA;
                     }
                 }
             }
@@ -318,7 +318,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 m_objLogFile.Error("In PartitionManager : FATPartitionTypeFinder " + exObj.Message + exObj.StackTrace);
             }
 
-            return p_endPartition;
+            return curPartitionType;
         }
 
         #endregion
