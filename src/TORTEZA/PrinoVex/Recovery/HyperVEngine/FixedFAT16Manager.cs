@@ -19,7 +19,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         /// Filled only by readBootSector; every size and offset below is derived from its fields,
         /// so it must be read before any scan or export.
         /// </summary>
-        private VHDCommonStructures.FAT16_BOOT_SECTOR m_objFAt32BootSector = new VHDCommonStructures.FAT16_BOOT_SECTOR();
+        private VHDCommonStructures.FAT16_BOOT_SECTOR m_objFAT16BootSector = new VHDCommonStructures.FAT16_BOOT_SECTOR();
         /// <summary>
         /// Folders waiting to be listed, consumed first in first out by traverseNextSubDirectory,
         /// which makes the listing breadth first.
@@ -41,10 +41,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         private bool m_bNextParentClusterNoSetterFlag = false;
 
         /// <summary>
-        /// Holds the root directory size in bytes (entries times 32), not a sector count; it is
-        /// added to byte offsets to skip past the fixed root area.
+        /// The root directory size in bytes (entries times 32); it is added to byte offsets to skip
+        /// past the fixed root area.
         /// </summary>
-        private long f_totalsectorcountInRootDirectory;
+        private long f_lRootDirectorySizeInBytes;
         /// <summary>
         /// Bytes per cluster; set at the start of ScanPartition and used by every read of directory
         /// or file data.
@@ -76,7 +76,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             readBootSector();
 
             // To initialize the cluster Size
-            m_iCLUSTERSIZE = Convert.ToInt32(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0) * m_objFAt32BootSector.SectorsPerCluster);
+            m_iCLUSTERSIZE = Convert.ToInt32(BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0) * m_objFAT16BootSector.SectorsPerCluster);
 
             // A zeroed or unreadable boot sector gives 0 here; scanning would then read empty
             // clusters and never advance, so it stops early.
@@ -124,15 +124,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             try
             {
                 f_lOffset += f_iBytesRead;
-                UInt32 f_ReservedSectors = m_objFAt32BootSector.ReservedSectorCount;
+                UInt32 f_ReservedSectors = m_objFAT16BootSector.ReservedSectorCount;
 
                 // Sectors taken by all FAT copies, e.g. 2 FATs of 200 sectors each = 400 sectors.
-                UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAt32BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.SectorsPerFAT, 0));
+                UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAT16BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.SectorsPerFAT, 0));
                 // Root directory size in bytes: each entry is 32 bytes, so 512 entries give 16384
                 // bytes.
-                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
+                this.f_lRootDirectorySizeInBytes = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                 //Offset For the root Directory...
-                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
+                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0)));    // root
 
                 // The machine node must exist before any folder or file entry is added under it.
                 CreateMachineNode();
@@ -191,11 +191,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 f_lOffset += f_iBytesRead;
                 UpdateProgress(3);
 
-                UInt32 f_ReservedSectors = m_objFAt32BootSector.ReservedSectorCount;
-                UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAt32BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.SectorsPerFAT, 0));
-                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
+                UInt32 f_ReservedSectors = m_objFAT16BootSector.ReservedSectorCount;
+                UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAT16BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.SectorsPerFAT, 0));
+                this.f_lRootDirectorySizeInBytes = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                 //Offset For the root Directory...
-                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
+                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0)));    // root
 
                 CreateMachineNode();
                 // The normal tree is built first so the sweep can skip directory clusters it has
@@ -340,11 +340,11 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 UpdateTime();
 
                 f_lOffset += f_iBytesRead;
-                UInt32 f_ReservedSectors = m_objFAt32BootSector.ReservedSectorCount;
-                UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAt32BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.SectorsPerFAT, 0));
-                this.f_totalsectorcountInRootDirectory = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
+                UInt32 f_ReservedSectors = m_objFAT16BootSector.ReservedSectorCount;
+                UInt32 f_uiTotalSectorOccupiedByTwoFats = (UInt32)m_objFAT16BootSector.NumberOfFATS * Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.SectorsPerFAT, 0));
+                this.f_lRootDirectorySizeInBytes = (Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.RootEntryCount, 0))) * VHDCommonStructures.FAT32_SHORT_ENTRY_SIZE;
                 //Offset For the root Directory...
-                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset + SECTOR_SIZE) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0)));    // root
+                f_ByteOffsetForRootDirectory = Convert.ToInt64(f_lPartitionStartOffset + SECTOR_SIZE) + Convert.ToInt64((f_ReservedSectors + f_uiTotalSectorOccupiedByTwoFats) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0)));    // root
 
                 CreateMachineNode();
 
@@ -493,7 +493,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // The folder whose entries this cluster holds: itself, or for a continuation
                 // cluster the folder p_oldParentSeqNo names.
                 string strFolderSeqNo = m_bNextParentClusterNoSetterFlag ? p_oldParentSeqNo : Convert.ToInt32(p_lOffset / SECTOR_SIZE).ToString();
-                int iSizeToRead = bRootArea ? Convert.ToInt32(f_totalsectorcountInRootDirectory) : m_iCLUSTERSIZE;
+                int iSizeToRead = bRootArea ? Convert.ToInt32(f_lRootDirectorySizeInBytes) : m_iCLUSTERSIZE;
                 ReadData(out f_objReadBuffer, ref p_lOffset, ref iSizeToRead);
 
                 int f_LengthOfBuffer = f_objReadBuffer.Length;
@@ -814,7 +814,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // The first FAT starts right after the reserved sectors of the partition, e.g.
                 // partition at sector 128 with 1 reserved sector and 512-byte sectors gives (128 +
                 // 1) * 512 = 66048.
-                f_lStartOffsetForCluster = Convert.ToInt64(m_objPartitionMetaData.m_uiOffsetInSectors + m_objFAt32BootSector.ReservedSectorCount) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0));
+                f_lStartOffsetForCluster = Convert.ToInt64(m_objPartitionMetaData.m_uiOffsetInSectors + m_objFAT16BootSector.ReservedSectorCount) * Convert.ToInt64(BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0));
                 f_lStartOffsetForCluster = f_lStartOffsetForCluster + p_uiStartIndexForClusterNumber;
             }
             catch (Exception obe)
@@ -1055,9 +1055,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             if (!m_objAllDirectoryRead.Contains(f_lOffsetForDirectoryEntries))
             {
                 m_objAllDirectoryRead.Add(f_lOffsetForDirectoryEntries);
-                f_NoOfBytesInOne_ROOT_FAT_ENTRY = BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0);
+                f_NoOfBytesInOne_ROOT_FAT_ENTRY = BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0);
                 // One cluster, e.g. 512 * 4 = 2048 bytes.
-                int iCLUSTERSIZE = f_NoOfBytesInOne_ROOT_FAT_ENTRY * Convert.ToUInt16(m_objFAt32BootSector.SectorsPerCluster);
+                int iCLUSTERSIZE = f_NoOfBytesInOne_ROOT_FAT_ENTRY * Convert.ToUInt16(m_objFAT16BootSector.SectorsPerCluster);
 
                 if (Convert.ToBoolean(ReadData(out f_objReadBuffer, ref f_lOffsetForDirectoryEntries, ref iCLUSTERSIZE)))
                 {
@@ -1264,14 +1264,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             #region << Local Variables >>
 
             long f_ByteOffsetForCurrentSector = 0;
-            long iSectorSize = Convert.ToUInt16(BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0));
-            long f_iSectorPerCluster = Convert.ToUInt16(m_objFAt32BootSector.SectorsPerCluster);
+            long iSectorSize = Convert.ToUInt16(BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0));
+            long f_iSectorPerCluster = Convert.ToUInt16(m_objFAT16BootSector.SectorsPerCluster);
 
             #endregion
             // Data area starts after the root directory, and cluster 2 is its first cluster.
             // Example: root at 205312, root size 16384, cluster 5, 4 sectors of 512 bytes: 205312
             // + 16384 + 3 * 2048 = 227840.
-            f_ByteOffsetForCurrentSector = Convert.ToInt64(p_offsetForRootDirectoryEntry) + f_totalsectorcountInRootDirectory + ((p_ClusterNo - 2) * f_iSectorPerCluster * iSectorSize);
+            f_ByteOffsetForCurrentSector = Convert.ToInt64(p_offsetForRootDirectoryEntry) + f_lRootDirectorySizeInBytes + ((p_ClusterNo - 2) * f_iSectorPerCluster * iSectorSize);
             long f_ByteOffsetForCurrentSector1 = f_ByteOffsetForCurrentSector;
             return f_ByteOffsetForCurrentSector1;
         }
@@ -1328,7 +1328,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 {
                     f_objFileMetaData.m_bIsDeleted = false;
                 }
-                f_objFileMetaData.m_lFileEntryOffsetOrClusterNo = (p_offsetforRootDirectory + f_totalsectorcountInRootDirectory) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAt32BootSector.SectorsPerCluster * BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0));
+                f_objFileMetaData.m_lFileEntryOffsetOrClusterNo = (p_offsetforRootDirectory + f_lRootDirectorySizeInBytes) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAT16BootSector.SectorsPerCluster * BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0));
 
                 f_objFileMetaData.m_strSeqNo = Convert.ToString(f_longOffsetForCurrentSector / SECTOR_SIZE);
                 // The parent sequence number is the sector of the listing cluster, e.g. offset
@@ -1412,14 +1412,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     p_parentSeqNo = Convert.ToUInt32(p_loffset / SECTOR_SIZE);
                     // The folder's sector is the data area start plus (cluster - 2) clusters, e.g.
                     // (205312 + 16384) / 512 = 433, plus 3 * 4 = 445 for cluster 5.
-                    p_lseqNo = Convert.ToUInt32((p_offsetforRootDirectory + f_totalsectorcountInRootDirectory) / SECTOR_SIZE) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAt32BootSector.SectorsPerCluster);
+                    p_lseqNo = Convert.ToUInt32((p_offsetforRootDirectory + f_lRootDirectorySizeInBytes) / SECTOR_SIZE) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAT16BootSector.SectorsPerCluster);
                 }
                 else
                 {
                     // Inside a continuation cluster, the parent stays the sector number passed in,
                     // i.e. that of the folder owning the chain.
                     p_parentSeqNo = Convert.ToUInt32(p_oldParentSeqNo);
-                    p_lseqNo = Convert.ToUInt32((p_offsetforRootDirectory + f_totalsectorcountInRootDirectory) / SECTOR_SIZE) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAt32BootSector.SectorsPerCluster);
+                    p_lseqNo = Convert.ToUInt32((p_offsetforRootDirectory + f_lRootDirectorySizeInBytes) / SECTOR_SIZE) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAT16BootSector.SectorsPerCluster);
                 }
             }
             // Offset for the rootDIRECTORY + SectorCount for the Root Entries 
@@ -1434,7 +1434,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             else
             {
                 // The same position as in getOffsetFromClusterNo, e.g. 227840 for cluster 5.
-                p_objDirectoryEntry.m_lStartOffsetInBytes = (p_offsetforRootDirectory + f_totalsectorcountInRootDirectory) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAt32BootSector.SectorsPerCluster * BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0));
+                p_objDirectoryEntry.m_lStartOffsetInBytes = (p_offsetforRootDirectory + f_lRootDirectorySizeInBytes) + ((Convert.ToUInt32(f_strStartCluster) - 2) * m_objFAT16BootSector.SectorsPerCluster * BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0));
             }
             // Next we store the cluster no in the offset to calculate the sequence on the click
             // of the exporter method
@@ -1575,8 +1575,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         {
             #region << Local Variables >>
 
-            UInt64 f_nSectorSize = BitConverter.ToUInt16(m_objFAt32BootSector.BytesPerSector, 0);
-            UInt64 f_nClusterSize = Convert.ToUInt16(m_objFAt32BootSector.SectorsPerCluster);
+            UInt64 f_nSectorSize = BitConverter.ToUInt16(m_objFAT16BootSector.BytesPerSector, 0);
+            UInt64 f_nClusterSize = Convert.ToUInt16(m_objFAT16BootSector.SectorsPerCluster);
             long f_ByteOffsetForRootDirectory = 0;
 
             #endregion
@@ -1591,7 +1591,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 // Example: offset 227840, cluster 5, 2048-byte clusters, root size 16384: 227840 -
                 // (3 * 2048 + 16384) = 205312.
-                f_ByteOffsetForRootDirectory = Convert.ToInt64(p_offsetOfDotEntry) - (((Convert.ToInt64(p_clusterNoOfDotEntry) - 2) * (Convert.ToInt64(f_nSectorSize * f_nClusterSize)) + f_totalsectorcountInRootDirectory));
+                f_ByteOffsetForRootDirectory = Convert.ToInt64(p_offsetOfDotEntry) - (((Convert.ToInt64(p_clusterNoOfDotEntry) - 2) * (Convert.ToInt64(f_nSectorSize * f_nClusterSize)) + f_lRootDirectorySizeInBytes));
             }
             return f_ByteOffsetForRootDirectory;
         }
@@ -1614,14 +1614,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 // the buffer holds.
                 if (f_Returned >= 0)
                 {
-                    m_objFAt32BootSector = new VHDCommonStructures.FAT16_BOOT_SECTOR();
+                    m_objFAT16BootSector = new VHDCommonStructures.FAT16_BOOT_SECTOR();
 
                     System.Runtime.InteropServices.GCHandle f_objHandle = GCHandle.Alloc(readBuffer, System.Runtime.InteropServices.GCHandleType.Pinned);
                     IntPtr f_objIntPtr = f_objHandle.AddrOfPinnedObject();
                     // Only the first 54 bytes, the boot sector fields the structure covers, are
                     // copied into the pinned buffer before mapping.
                     Marshal.Copy(readBuffer, 0, f_objIntPtr, 54);
-                    m_objFAt32BootSector = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
+                    m_objFAT16BootSector = (VHDCommonStructures.FAT16_BOOT_SECTOR)Marshal.PtrToStructure(f_objIntPtr, typeof(VHDCommonStructures.FAT16_BOOT_SECTOR));
                     f_objHandle.Free();
                 }
             }

@@ -37,7 +37,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         DynamicFat32Manager m_objDynamicFAT32mgr;
         DynamicNTFSManager m_objDynamicNTFSmgr;
 
-        //This Variable is used to Hold the File Path
+        //This Variable is used to Hold the VHD File Type
         public string m_strFileType;
 
         // This Variable is used to Store the File Data
