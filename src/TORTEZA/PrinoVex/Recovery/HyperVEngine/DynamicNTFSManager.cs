@@ -548,7 +548,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         else
                         {
 
-                            byte b_offset = 0;
+                            byte bytRunHeader = 0;
 
                             byte bytLengthFieldSize = 0;
 
@@ -556,19 +556,19 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             ArrayList l_bytDataRun = new ArrayList();
 
-                            Int64 l_iTempLength = 0;
+                            Int64 l_lRunLength = 0;
 
                             // the datarun is stored as a compact integer list of 
                             // runlength / runoffset pairs cascaded one after another.
 
                             l_ulAttributeOffset = l_ulAttributeOffset + l_objNonResident.usDatarunOffset;
 
-                            while ((b_offset = l_buffer[l_ulAttributeOffset++]) != 0x00)
+                            while ((bytRunHeader = l_buffer[l_ulAttributeOffset++]) != 0x00)
                             {
                                 // get the number of bytes used by the run-length and run-offset integers
-                                bytLengthFieldSize = Convert.ToByte(b_offset & 0xf);
+                                bytLengthFieldSize = Convert.ToByte(bytRunHeader & 0xf);
 
-                                bytOffsetFieldSize = Convert.ToByte((b_offset & 0xf0) >> 4);
+                                bytOffsetFieldSize = Convert.ToByte((bytRunHeader & 0xf0) >> 4);
 
                                 if (bytLengthFieldSize > sizeof(Int64) || bytOffsetFieldSize > sizeof(Int64))
                                 {
@@ -577,20 +577,20 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                 IntPtr ptr ;
                                 // read the run-length integer
-                                l_iTempLength = 0;
+                                l_lRunLength = 0;
                                 unsafe
                                 {
-                                    ptr = new IntPtr(&l_iTempLength);
+                                    ptr = new IntPtr(&l_lRunLength);
                                 }
                                 System.Runtime.InteropServices.Marshal.Copy(l_buffer, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32( bytLengthFieldSize));
                                 
-                                p_TotSizeOfMFT = p_TotSizeOfMFT + l_iTempLength;
+                                p_TotSizeOfMFT = p_TotSizeOfMFT + l_lRunLength;
 
                                 // The offset field is signed and counts from the previous run;
                                 // each run is kept, so that a fragmented $MFT is read whole.
                                 l_lRunCluster += ReadDataRunOffset(l_buffer, l_ulAttributeOffset + bytLengthFieldSize, bytOffsetFieldSize);
                                 DataRun l_objMFTRun = new DataRun();
-                                l_objMFTRun.m_lSizeinBytes = l_iTempLength * m_BootSector.SectorsperCluster * Convert.ToInt64(SECTOR_SIZE);
+                                l_objMFTRun.m_lSizeinBytes = l_lRunLength * m_BootSector.SectorsperCluster * Convert.ToInt64(SECTOR_SIZE);
                                 l_objMFTRun.m_uiOffsetInSectors = (uint)(l_lRunCluster * m_BootSector.SectorsperCluster + m_objPartitionMetaData.m_uiOffsetInSectors);
                                 p_objMFTRuns.Add(l_objMFTRun);
                                 
@@ -907,7 +907,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 }
                             }
 
-                            byte b_offset = 0;
+                            byte bytRunHeader = 0;
 
                             byte bytLengthFieldSize = 0;
 
@@ -915,22 +915,22 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             ArrayList l_bytDataRun = new ArrayList();
 
-                            Int64 l_iTempLength = 0;
+                            Int64 l_lRunLength = 0;
 
                             // the datarun is stored as a compact integer list of 
                             // runlength / runoffset pairs cascaded one after another.
 
-                            UInt32 l_lTempOffset = 0;
+                            UInt32 l_uiRunCluster = 0;
 
                             l_ulAttributeOffset = l_ulAttributeOffset + l_objNonResident.usDatarunOffset;
 
-                            while ((b_offset = p_bytFileEntry[l_ulAttributeOffset++]) != 0x00)
+                            while ((bytRunHeader = p_bytFileEntry[l_ulAttributeOffset++]) != 0x00)
                             {
 
                                 // get the number of bytes used by the run-length and run-offset integers
-                                bytLengthFieldSize = Convert.ToByte(b_offset & 0xf);
+                                bytLengthFieldSize = Convert.ToByte(bytRunHeader & 0xf);
 
-                                bytOffsetFieldSize = Convert.ToByte((b_offset & 0xf0) >> 4);
+                                bytOffsetFieldSize = Convert.ToByte((bytRunHeader & 0xf0) >> 4);
 
                                 if (bytLengthFieldSize > sizeof(Int64) || bytOffsetFieldSize > sizeof(Int64))
                                 {
@@ -939,10 +939,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                 IntPtr ptr;
                                 // read the run-length integer
-                                l_iTempLength = 0;
+                                l_lRunLength = 0;
                                 unsafe
                                 {
-                                    ptr = new IntPtr(&l_iTempLength);
+                                    ptr = new IntPtr(&l_lRunLength);
                                 }
                                 System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Convert.ToInt32(bytLengthFieldSize));
 
@@ -953,7 +953,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                 {
                                     // A run with no offset field is sparse.
                                     DataRun l_objSparseRun = new DataRun();
-                                    l_objSparseRun.m_lSizeinBytes = (l_iTempLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0))) * m_BootSector.SectorsperCluster;
+                                    l_objSparseRun.m_lSizeinBytes = (l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0))) * m_BootSector.SectorsperCluster;
                                     l_objSparseRun.m_bSparse = true;
                                     l_objDataRuns.Add(l_objSparseRun);
                                 }
@@ -962,10 +962,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                     // read  the run-offset integer
                                     byte[] abyDataRunOffset = new byte[bytOffsetFieldSize];
 
-                                    uint offsetread = 0;
+                                    uint uiRunOffset = 0;
                                     unsafe
                                     {
-                                        ptr = new IntPtr(&offsetread);
+                                        ptr = new IntPtr(&uiRunOffset);
                                     }
                                     System.Runtime.InteropServices.Marshal.Copy(p_bytFileEntry, Convert.ToInt32(l_ulAttributeOffset), ptr, Math.Min(Convert.ToInt32(bytOffsetFieldSize), sizeof(uint)));
 
@@ -983,22 +983,22 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                                     if (abyDataRunOffset[bytOffsetFieldSize - 1] > 0x7F)
                                     {
-                                        CalculateNegDataRunOffset(ref abyDataRunOffset, ref offsetread);
-                                        l_lTempOffset = l_lTempOffset - offsetread;
+                                        CalculateNegDataRunOffset(ref abyDataRunOffset, ref uiRunOffset);
+                                        l_uiRunCluster = l_uiRunCluster - uiRunOffset;
 
                                     }
 
                                     else
                                     {
-                                        l_lTempOffset = l_lTempOffset + offsetread;
+                                        l_uiRunCluster = l_uiRunCluster + uiRunOffset;
                                     }
 
 
                                     DataRun l_objDataRun = new DataRun();
 
-                                    l_objDataRun.m_lSizeinBytes = (l_iTempLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0))) * m_BootSector.SectorsperCluster;
+                                    l_objDataRun.m_lSizeinBytes = (l_lRunLength * Convert.ToInt64(BitConverter.ToUInt16(m_BootSector.BytesperSector, 0))) * m_BootSector.SectorsperCluster;
 
-                                    l_objDataRun.m_uiOffsetInSectors = (l_lTempOffset * m_BootSector.SectorsperCluster) + m_objPartitionMetaData.m_uiOffsetInSectors;
+                                    l_objDataRun.m_uiOffsetInSectors = (l_uiRunCluster * m_BootSector.SectorsperCluster) + m_objPartitionMetaData.m_uiOffsetInSectors;
 
                                     l_objDataRuns.Add(l_objDataRun);
                                 }
@@ -1051,7 +1051,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             int l_iSize = -1;
             UInt32 l_uiBlockIndex = 0;
             Int64 l_lPosition = -1;
-            Int64 l_lTemp = -1;
+            Int64 l_lRunSize = -1;
 
             UInt32 l_uiBlockSize = 0;
 
@@ -1091,12 +1091,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                     DataRun l_objDataRun = (DataRun) p_objNTFSMultipleDataRuns[v_Counter];
 
-                    l_lTemp = l_objDataRun.m_lSizeinBytes;
+                    l_lRunSize = l_objDataRun.m_lSizeinBytes;
 
                     // A sparse run holds no clusters and is written as zeros.
                     if (l_objDataRun.m_bSparse)
                     {
-                        for (Int64 l_lLeft = l_lTemp; l_lLeft > 0; l_lLeft -= BUFFER_SIZE)
+                        for (Int64 l_lLeft = l_lRunSize; l_lLeft > 0; l_lLeft -= BUFFER_SIZE)
                         {
                             l_bytData = new byte[Math.Min(l_lLeft, BUFFER_SIZE)];
                             p_objExportFile.WriteData(ref l_bytData);
@@ -1119,13 +1119,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                     l_iTotalSize = 0;
 
                     //Complete Block To Read From Device Stream...
-                    if ((l_iAblPos + l_uiBlockSize) >= (l_iRelPos + l_lTemp))
+                    if ((l_iAblPos + l_uiBlockSize) >= (l_iRelPos + l_lRunSize))
                     {
 
-                        if (l_lTemp <= BUFFER_SIZE)
+                        if (l_lRunSize <= BUFFER_SIZE)
                         {
 
-                            l_iReadSize = Convert.ToInt32(l_lTemp);
+                            l_iReadSize = Convert.ToInt32(l_lRunSize);
 
 
 
@@ -1146,9 +1146,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         else
                         {
                             // A run larger than the buffer is read a buffer at a time.
-                            while (l_iTotalSize < l_lTemp && l_iRelPos <= GetFileSize())
+                            while (l_iTotalSize < l_lRunSize && l_iRelPos <= GetFileSize())
                             {
-                                l_iReadSize = Convert.ToInt32(Math.Min(l_lTemp - l_iTotalSize, BUFFER_SIZE));
+                                l_iReadSize = Convert.ToInt32(Math.Min(l_lRunSize - l_iTotalSize, BUFFER_SIZE));
 
                                 l_iResult = ReadData(out l_bytData, ref l_iRelPos, ref l_iReadSize);
 
@@ -1188,7 +1188,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             l_iTotalSize += l_iResult;
 
-                            if (l_iTotalSize >= l_lTemp)
+                            if (l_iTotalSize >= l_lRunSize)
                             {
 
                                 break;
@@ -1206,7 +1206,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             l_iRelPos = l_iAblPos;
 
-                            l_iSize = Convert.ToInt32(l_lTemp - l_iTotalSize);
+                            l_iSize = Convert.ToInt32(l_lRunSize - l_iTotalSize);
 
                             if (l_iSize <= l_uiBlockSize)
                             {
@@ -1230,13 +1230,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             }
 
                         }
-                        while (l_iTotalSize < l_lTemp);
+                        while (l_iTotalSize < l_lRunSize);
 
-                        if (l_iTotalSize > l_lTemp)
+                        if (l_iTotalSize > l_lRunSize)
                         {
                             l_iTotalSize = l_iTotalSize - l_iResult;
 
-                            l_iSize = Convert.ToInt32(l_lTemp - l_iTotalSize);
+                            l_iSize = Convert.ToInt32(l_lRunSize - l_iTotalSize);
 
                             l_iResult = ReadData(out l_bytData, ref l_iRelPos, ref l_iSize);
 

@@ -240,7 +240,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ReadDynamicDiskHeader()
         {
-            byte[] bytTemp = new byte[8];
+            byte[] bytDataOffset = new byte[8];
             int iReturnValue = 0;
             int iSize = Convert.ToInt32(SECTOR_SIZE);
             Byte[] Buffer = new Byte[iSize];
@@ -250,18 +250,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             /// <summary>
             /// Store the value for the data offset read from the footer buffer.
             /// </summary>
-            bytTemp[7] = m_VHDFooter.DATA_OFFSET[0];
-            bytTemp[6] = m_VHDFooter.DATA_OFFSET[1];
-            bytTemp[5] = m_VHDFooter.DATA_OFFSET[2];
-            bytTemp[4] = m_VHDFooter.DATA_OFFSET[3];
-            bytTemp[3] = m_VHDFooter.DATA_OFFSET[4];
-            bytTemp[2] = m_VHDFooter.DATA_OFFSET[5];
-            bytTemp[1] = m_VHDFooter.DATA_OFFSET[6];
-            bytTemp[0] = m_VHDFooter.DATA_OFFSET[7];
+            bytDataOffset[7] = m_VHDFooter.DATA_OFFSET[0];
+            bytDataOffset[6] = m_VHDFooter.DATA_OFFSET[1];
+            bytDataOffset[5] = m_VHDFooter.DATA_OFFSET[2];
+            bytDataOffset[4] = m_VHDFooter.DATA_OFFSET[3];
+            bytDataOffset[3] = m_VHDFooter.DATA_OFFSET[4];
+            bytDataOffset[2] = m_VHDFooter.DATA_OFFSET[5];
+            bytDataOffset[1] = m_VHDFooter.DATA_OFFSET[6];
+            bytDataOffset[0] = m_VHDFooter.DATA_OFFSET[7];
 
             try
             {
-                iOffsetOfDiskSig = System.BitConverter.ToInt64(bytTemp, 0);
+                iOffsetOfDiskSig = System.BitConverter.ToInt64(bytDataOffset, 0);
 
                 iReturnValue = ReadData(out Buffer, ref iOffsetOfDiskSig, ref iSize);
                 if (iReturnValue > 0)
@@ -401,27 +401,27 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             Int64 ltableoffset = -1;
             Int64 lNumOfBlocksAllocated = 0;
 
-            byte[] bytTemp = new byte[8];
+            byte[] bytTableOffset = new byte[8];
             byte[] bytBATValue = new byte[4];
 
             /// <summary>
             /// Table Offset is the offset that gives the BAT Offset. Store this in the long Integer for the calculation.
             /// </summary>
-            bytTemp[7] = m_DynamicDiskHeader.TABLE_OFFSET[0];
-            bytTemp[6] = m_DynamicDiskHeader.TABLE_OFFSET[1];
-            bytTemp[5] = m_DynamicDiskHeader.TABLE_OFFSET[2];
-            bytTemp[4] = m_DynamicDiskHeader.TABLE_OFFSET[3];
-            bytTemp[3] = m_DynamicDiskHeader.TABLE_OFFSET[4];
-            bytTemp[2] = m_DynamicDiskHeader.TABLE_OFFSET[5];
-            bytTemp[1] = m_DynamicDiskHeader.TABLE_OFFSET[6];
-            bytTemp[0] = m_DynamicDiskHeader.TABLE_OFFSET[7];
+            bytTableOffset[7] = m_DynamicDiskHeader.TABLE_OFFSET[0];
+            bytTableOffset[6] = m_DynamicDiskHeader.TABLE_OFFSET[1];
+            bytTableOffset[5] = m_DynamicDiskHeader.TABLE_OFFSET[2];
+            bytTableOffset[4] = m_DynamicDiskHeader.TABLE_OFFSET[3];
+            bytTableOffset[3] = m_DynamicDiskHeader.TABLE_OFFSET[4];
+            bytTableOffset[2] = m_DynamicDiskHeader.TABLE_OFFSET[5];
+            bytTableOffset[1] = m_DynamicDiskHeader.TABLE_OFFSET[6];
+            bytTableOffset[0] = m_DynamicDiskHeader.TABLE_OFFSET[7];
 
             /// <summary>
             /// Convert the table offset from the bytes to Int64.
             /// </summary>
             try
             {
-                ltableoffset = System.BitConverter.ToInt64(bytTemp, 0);
+                ltableoffset = System.BitConverter.ToInt64(bytTableOffset, 0);
             }
             catch (Exception objException)
             {
@@ -535,7 +535,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
             Int32 iBytesRead = 0;
 
-            byte[] bytTemp = new byte[8];
+            byte[] bytTableOffset = new byte[8];
             long lOffset = -1;
             byte[] bytBATValue = new byte[4];
             uint uiBATValue = 0;
@@ -543,18 +543,18 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             /// <summary>
             /// Table Offset is the offset that gives the BAT Offset.Start Get the Offset for the Offset.
             /// </summary>
-            bytTemp[7] = m_DynamicDiskHeader.TABLE_OFFSET[0];
-            bytTemp[6] = m_DynamicDiskHeader.TABLE_OFFSET[1];
-            bytTemp[5] = m_DynamicDiskHeader.TABLE_OFFSET[2];
-            bytTemp[4] = m_DynamicDiskHeader.TABLE_OFFSET[3];
-            bytTemp[3] = m_DynamicDiskHeader.TABLE_OFFSET[4];
-            bytTemp[2] = m_DynamicDiskHeader.TABLE_OFFSET[5];
-            bytTemp[1] = m_DynamicDiskHeader.TABLE_OFFSET[6];
-            bytTemp[0] = m_DynamicDiskHeader.TABLE_OFFSET[7];
+            bytTableOffset[7] = m_DynamicDiskHeader.TABLE_OFFSET[0];
+            bytTableOffset[6] = m_DynamicDiskHeader.TABLE_OFFSET[1];
+            bytTableOffset[5] = m_DynamicDiskHeader.TABLE_OFFSET[2];
+            bytTableOffset[4] = m_DynamicDiskHeader.TABLE_OFFSET[3];
+            bytTableOffset[3] = m_DynamicDiskHeader.TABLE_OFFSET[4];
+            bytTableOffset[2] = m_DynamicDiskHeader.TABLE_OFFSET[5];
+            bytTableOffset[1] = m_DynamicDiskHeader.TABLE_OFFSET[6];
+            bytTableOffset[0] = m_DynamicDiskHeader.TABLE_OFFSET[7];
 
             try
             {
-                lOffset = System.BitConverter.ToInt64(bytTemp, 0);
+                lOffset = System.BitConverter.ToInt64(bytTableOffset, 0);
             }
             catch (Exception objException)
             {

@@ -419,7 +419,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         else
                         {
-                            byte abyExt = 0;
+                            byte bytRunHeader = 0;
                             byte bytLengthFieldSize = 0;
                             byte bytOffsetFieldSize = 0;
                             ArrayList objNTFSMultipleDataRunsentry = new ArrayList();
@@ -429,15 +429,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             while (true)
                             {
 
-                                abyExt = f_bytDataBuffer[i_uiOffset];
-                                HelperBaseClass.m_objLogFile.Error("FixedNTFSManager : ReadSizeOfMFTEntry()-> " + abyExt.ToString());
+                                bytRunHeader = f_bytDataBuffer[i_uiOffset];
+                                HelperBaseClass.m_objLogFile.Error("FixedNTFSManager : ReadSizeOfMFTEntry()-> " + bytRunHeader.ToString());
                                 i_uiOffset++;
-                                if (!Convert.ToBoolean(abyExt))
+                                if (!Convert.ToBoolean(bytRunHeader))
                                 {
                                     break;
                                 }
-                                bytLengthFieldSize = Convert.ToByte(abyExt & 0xF);
-                                bytOffsetFieldSize = Convert.ToByte((abyExt & 0xF0) >> 4);
+                                bytLengthFieldSize = Convert.ToByte(bytRunHeader & 0xF);
+                                bytOffsetFieldSize = Convert.ToByte((bytRunHeader & 0xF0) >> 4);
 
                                 //Data Length Attribute field value.
                                 lEntryLength = 0;
@@ -596,7 +596,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
                         else
                         {
-                            byte abyExt = 0;
+                            byte bytRunHeader = 0;
                             byte bytLengthFieldSize = 0;
                             byte bytOffsetFieldSize = 0;
                             ArrayList objNTFSMultipleDataRunsentry = new ArrayList();
@@ -608,14 +608,14 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             while (true)
                             {
 
-                                abyExt = p_bytFileEntry[i_uiOffset];
+                                bytRunHeader = p_bytFileEntry[i_uiOffset];
                                 i_uiOffset++;
-                                if (!Convert.ToBoolean(abyExt))
+                                if (!Convert.ToBoolean(bytRunHeader))
                                 {
                                     break;
                                 }
-                                bytLengthFieldSize = Convert.ToByte(abyExt & 0xF);
-                                bytOffsetFieldSize = Convert.ToByte((abyExt & 0xF0) >> 4);
+                                bytLengthFieldSize = Convert.ToByte(bytRunHeader & 0xF);
+                                bytOffsetFieldSize = Convert.ToByte((bytRunHeader & 0xF0) >> 4);
 
                                 //Data Length Attribute field value.
                                 l_lRunLength = 0;
