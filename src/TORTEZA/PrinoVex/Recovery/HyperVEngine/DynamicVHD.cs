@@ -243,7 +243,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             byte[] bytDataOffset = new byte[8];
             int iReturnValue = 0;
             int iSize = Convert.ToInt32(SECTOR_SIZE);
-            Byte[] Buffer = new Byte[iSize];
+            Byte[] bytBuffer = new Byte[iSize];
 
             Int64 iOffsetOfDiskSig = 0;
 
@@ -263,12 +263,12 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
             {
                 iOffsetOfDiskSig = System.BitConverter.ToInt64(bytDataOffset, 0);
 
-                iReturnValue = ReadData(out Buffer, ref iOffsetOfDiskSig, ref iSize);
+                iReturnValue = ReadData(out bytBuffer, ref iOffsetOfDiskSig, ref iSize);
                 if (iReturnValue > 0)
                 {
                     m_DynamicDiskHeader = new DynamicDiskHeader();
 
-                    GCHandle handle = GCHandle.Alloc(Buffer, GCHandleType.Pinned);
+                    GCHandle handle = GCHandle.Alloc(bytBuffer, GCHandleType.Pinned);
                     IntPtr rBuff = handle.AddrOfPinnedObject();
 
                     m_DynamicDiskHeader = (DynamicDiskHeader)Marshal.PtrToStructure(rBuff, typeof(DynamicDiskHeader));
@@ -321,7 +321,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
             Int32 iBAT;
             Int32 iReadCount = 0;
-            Int32 value = -1;
+            Int32 iBytesRead = -1;
             int iBufferSize = Convert.ToInt32(BUFFER_SIZE);
             uint uiBATValueForReading = 0;
             byte[] bytBATValueForReading = new byte[4];
@@ -341,10 +341,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         return false;
                     }
                     iBAT = 0;
-                    value = ReadData(out bytBuffer, ref p_lStartBlockOffset, ref iBufferSize);
-                    if (value >= 0)
+                    iBytesRead = ReadData(out bytBuffer, ref p_lStartBlockOffset, ref iBufferSize);
+                    if (iBytesRead >= 0)
                     {
-                        while (iBAT < value && p_lStartBlockOffset < p_lEndBlockOffset)
+                        while (iBAT < iBytesRead && p_lStartBlockOffset < p_lEndBlockOffset)
                         {
                             UpdateTime();
                             if (!IsScan())
@@ -375,9 +375,9 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                             p_lStartBlockOffset += 4;
                             iBAT += 4;
                         }//End of While Loop
-                        iReadCount += value;
+                        iReadCount += iBytesRead;
                     }//End of If Loop
-                    if (value <= 0)
+                    if (iBytesRead <= 0)
                     {
                         return false;
                     }
@@ -530,7 +530,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         public long ReadOffsetFromBlockAllocationTable(uint p_uiBATIndex)
         {
             byte[] bytBATEntry = new Byte[4];
-            Byte[] Buffer = null;
+            Byte[] bytBuffer = null;
 
             Int32 iSize = Convert.ToInt32(SECTOR_SIZE);
             Int32 iBytesRead = 0;
@@ -593,13 +593,13 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 /// </summary>
                 try
                 {
-                    iBytesRead = ReadData(out Buffer, ref lOffset, ref iSize);
+                    iBytesRead = ReadData(out bytBuffer, ref lOffset, ref iSize);
                     if (iBytesRead > 0)
                     {
-                        bytBATEntry[3] = Buffer[0];
-                        bytBATEntry[2] = Buffer[1];
-                        bytBATEntry[1] = Buffer[2];
-                        bytBATEntry[0] = Buffer[3];
+                        bytBATEntry[3] = bytBuffer[0];
+                        bytBATEntry[2] = bytBuffer[1];
+                        bytBATEntry[1] = bytBuffer[2];
+                        bytBATEntry[0] = bytBuffer[3];
                         lOffset = System.BitConverter.ToUInt32(bytBATEntry, 0) * (long)SECTOR_SIZE + SECTOR_SIZE;
                     }
                 }
@@ -624,7 +624,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         {
             int prim_partition;
             int iSize = Convert.ToInt32(SECTOR_SIZE);
-            Byte[] Buffer = null;
+            Byte[] bytBuffer = null;
             PartitionMetaData objPartitionMetaData = null;
 
             /// <summary>
@@ -645,19 +645,19 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                 /// <summary>
                 /// Read the Data from the Offset value of the Sector Size.Check whether the reading is not error if so return false.
                 /// </summary>
-                int iBytesRead = ReadData(out Buffer, ref p_lOffset, ref iSize);
+                int iBytesRead = ReadData(out bytBuffer, ref p_lOffset, ref iSize);
                 if (iBytesRead > 0)
                 {
                     VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL tblpartition = new VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL();
 
-                    GCHandle handle = GCHandle.Alloc(Buffer, GCHandleType.Pinned);
+                    GCHandle handle = GCHandle.Alloc(bytBuffer, GCHandleType.Pinned);
                     IntPtr rBuff = handle.AddrOfPinnedObject();
 
                     /// <summary>
                     /// ExtendedBoot is valid from offset 446 to offset 510. This will support upto 4 patition. If more partition, we need to traverse to linked list to 4 partition.
                     /// Total size = 4(size of partition) * 16 (each partition takes 16 byte) = 64.
                     /// </summary>
-                    Marshal.Copy(Buffer, 446, rBuff, 64);
+                    Marshal.Copy(bytBuffer, 446, rBuff, 64);
                     tblpartition = (VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL)Marshal.PtrToStructure(rBuff, typeof(VHDCommonStructures.MBR_STRUCTURE_PARTITION_TBL));
                     handle.Free();
 
@@ -670,7 +670,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         {
                             break;
                         }
-                        if ((tblpartition.m_partition[prim_partition].m_bytPARTITION_TYPE == 5) || (tblpartition.m_partition[prim_partition] .m_bytPARTITION_TYPE  == 0x0f))  // an extended partition can also be of type 0Fh
+                        if ((tblpartition.m_partition[prim_partition].m_bytPARTITION_TYPE == (byte)VHDCommonStructures.PARTITION_TYPE.EXTENDED_WITH_CHS) || (tblpartition.m_partition[prim_partition] .m_bytPARTITION_TYPE  == (byte)VHDCommonStructures.PARTITION_TYPE.EXTENDED_WITH_LBA))  // an extended partition can also be of type 0Fh
                         {
                             // A logical partition's offset is relative to its own EBR, which lies
                             // this far past the first EBR (0 for the first EBR itself).

@@ -115,8 +115,8 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                         }
 
                         // Check in MBR for Extended Partitions
-                        if (5 == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE
-                            || 15 == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE)
+                        if ((byte)VHDCommonStructures.PARTITION_TYPE.EXTENDED_WITH_CHS == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE
+                            || (byte)VHDCommonStructures.PARTITION_TYPE.EXTENDED_WITH_LBA == objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE)
                         {
                             if (!f_bFirstEBRFoundFlag)
                             {
@@ -146,15 +146,15 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
 
                             objParMetaData.m_PARTITION_TYPE =  (VHDCommonStructures.PARTITION_TYPE)objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE;
 
-                            if ((5 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (15 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (14 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (6 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (11 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (12 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (7 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (1 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
-                                (4 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE))
+                            if (((byte)VHDCommonStructures.PARTITION_TYPE.EXTENDED_WITH_CHS != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.EXTENDED_WITH_LBA != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_CHS != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.FAT16_WITH_LBA != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.FAT32_WITH_CHS != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.FAT32X_WITH_LBA != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.NTFS != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.FAT12_WITH_LBA != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE) &&
+                                ((byte)VHDCommonStructures.PARTITION_TYPE.FAT16_DOS3_1 != objMbrPartTable.m_partition[iCnt].m_bytPARTITION_TYPE))
                             {
                                 // An unsupported type is passed over, and the later entries in
                                 // this table are still read.
