@@ -136,6 +136,39 @@ namespace HyperVRecovery.Tests
         }
 
         /// <summary>
+        /// On a dynamic image the search finds boot sectors by their place in the file, yet the
+        /// scans and the save read the partition through the block table from its disk sector.
+        /// </summary>
+        [Fact]
+        public void DeepScanOfADynamicImageScansAndSavesItsPartitions()
+        {
+            VHDManager objVHDManager = new VHDManager(m_objImages.Image("wiped-dynamic.vhd"), 1, "deep");
+            objVHDManager.OpenVHDFile();
+            Assert.Equal(3, objVHDManager.InitForDeepScan());
+            objVHDManager.StartScanProcess();
+            ArrayList objPartitions;
+            objVHDManager.DeepScanPartitionFinder(0, out objPartitions, false);
+            Assert.True(objVHDManager.AdvanceScanForPartitionList(VHDCommonStructures.FILE_TYPE.DynamicVHD, true));
+            foreach (string strFileSystem in new[] { "NTFS", "FAT32" })
+            {
+                foreach (bool bQuickScan in new[] { true, false })
+                {
+                    PartitionMetaData objPartition = objPartitions.Cast<PartitionMetaData>().First(p => p.m_PARTITION_TYPE.ToString().StartsWith(strFileSystem));
+                    objVHDManager.m_objFilesTable = new DataTable(objPartition.m_strPartitionName);
+                    objVHDManager.AddColumns();
+                    objVHDManager.StartScanProcess();
+                    Assert.True(objVHDManager.Scan(ref objPartition, bQuickScan));
+                    string strTarget = Path.Combine(m_objImages.Folder, "saved-wiped-dynamic-" + strFileSystem + bQuickScan);
+                    Directory.CreateDirectory(strTarget);
+                    FileMetaData objFile = TestFiles.FromRow(objVHDManager.m_objFilesTable.Rows.Cast<DataRow>().Single(r => (string)r["strName"] == "MULTI.BIN"));
+                    objVHDManager.StartSaveProcess();
+                    Assert.True(objVHDManager.Save(ref objFile, ref strTarget, ref strTarget));
+                    Assert.Equal(m_objImages.Original(strFileSystem, "MULTI.BIN"), File.ReadAllBytes(Path.Combine(strTarget, "MULTI.BIN")));
+                }
+            }
+        }
+
+        /// <summary>
         /// The folder tree and the files table of a scan: the partition's root under the machine
         /// node, DIR1 under the root, the files under their folders with their sizes, and the
         /// deleted file marked. FAT keeps the deleted name with its first letter lost.

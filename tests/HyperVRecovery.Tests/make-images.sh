@@ -9,7 +9,7 @@
 # G101.TXT to G500.TXT, whose records lie in later pieces of a fragmented $MFT, and
 # ZTOP/ALEVEL/BLEVEL/CLEVEL/LEAF.TXT, each recorded before its parent; then fixed.vhd, dynamic.vhd,
 # truncated.vhd (the first 512 bytes of dynamic.vhd: its footer's copy and no more),
-# wiped.vhd (fixed, partition table cleared), linuxfirst.vhd
+# wiped.vhd (fixed, partition table cleared), wiped-dynamic.vhd, linuxfirst.vhd
 # (fixed, the first partition typed Linux), differencing.vhd (a fixed image whose footer says
 # differencing) and notvhd.bin. Each file system's files are left in $1/files/NTFS, FAT32 and
 # FAT16 for comparison. unaligned.vhd, big.vhd and folders*.vhd are described where they are
@@ -114,6 +114,12 @@ qemu-img convert -f raw -O vpc -o subformat=dynamic "$disk" dynamic.vhd
 head -c 512 dynamic.vhd > truncated.vhd
 cp fixed.vhd wiped.vhd
 dd if=/dev/zero of=wiped.vhd bs=1 seek=446 count=64 conv=notrunc status=none
+# wiped-dynamic.vhd: dynamic.vhd with its partition table cleared, in the disk's first sector,
+# which lies after the sector bitmap of the block that BAT[0] gives.
+cp dynamic.vhd wiped-dynamic.vhd
+bat=$(od -An -tu8 --endian=big -j $(( 512 + 16 )) -N8 dynamic.vhd | tr -d ' ')
+block=$(od -An -tu4 --endian=big -j "$bat" -N4 dynamic.vhd | tr -d ' ')
+dd if=/dev/zero of=wiped-dynamic.vhd bs=1 seek=$(( block * 512 + 512 + 446 )) count=64 conv=notrunc status=none
 cp fixed.vhd linuxfirst.vhd
 printf '\x83' | dd of=linuxfirst.vhd bs=1 seek=450 conv=notrunc status=none
 cp fixed.vhd differencing.vhd

@@ -617,6 +617,25 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
         }//end for the function ReadOffsetFromBlockAllocationTable.
 
         /// <summary>
+        /// This function is used to get the sector on the disk that an offset in the VHD file holds, from the block whose data holds it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetSectorOnDisk(long p_lOffsetInFile)
+        {
+            uint uiBlockSizeInBytes = 0;
+            long lBlockOffset = -1;
+            GetBlockSizeInBytes(out uiBlockSizeInBytes);
+            for (uint uiBATIndex = 0; (lBlockOffset = ReadOffsetFromBlockAllocationTable(uiBATIndex)) != -1; uiBATIndex++)
+            {
+                if (p_lOffsetInFile >= lBlockOffset && p_lOffsetInFile < lBlockOffset + uiBlockSizeInBytes)
+                {
+                    return (uint)(uiBATIndex * (long)(uiBlockSizeInBytes / SECTOR_SIZE) + (p_lOffsetInFile - lBlockOffset) / SECTOR_SIZE);
+                }
+            }
+            return (uint)(p_lOffsetInFile / SECTOR_SIZE);
+        }//End of function GetSectorOnDisk.
+
+        /// <summary>
         /// This function is used to read all the partitions.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -303,8 +303,10 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                         objCurPartitionMetaData.m_lOffsetInBytes = f_loffset;
                                         // The sector offset uses the volume's own bytes-per-sector
                                         // field from the boot sector, not SECTOR_SIZE. A sector
-                                        // with a zero there is no volume and is stepped over.
-                                        objCurPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pCurPartitionInfo.BytesperSector, 0));
+                                        // with a zero there is no volume and is stepped over. On
+                                        // a dynamic image it is the disk's sector that the offset
+                                        // in the file holds.
+                                        objCurPartitionMetaData.m_uiOffsetInSectors = p_bFixedVHDFileFlag ? (uint)(f_loffset / System.BitConverter.ToInt16(pCurPartitionInfo.BytesperSector, 0)) : m_objDynamicVHD.GetSectorOnDisk(f_loffset);
                                         objCurPartitionMetaData.m_uiTotalSizeInSectors = (uint)pCurPartitionInfo.TotalSectors;
                                         // TotalSectors is widened to long before the multiply so
                                         // that volumes of 4 GB or more do not wrap. For example,
@@ -375,7 +377,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             objCurPartitionMetaData = new PartitionMetaData();
                                             objCurPartitionMetaData.m_PARTITION_TYPE = tempType;
                                             objCurPartitionMetaData.m_lOffsetInBytes = f_loffset;
-                                            objCurPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT32MetaData.BytesPerSector, 0));
+                                            objCurPartitionMetaData.m_uiOffsetInSectors = p_bFixedVHDFileFlag ? (uint)(f_loffset / System.BitConverter.ToInt16(pFAT32MetaData.BytesPerSector, 0)) : m_objDynamicVHD.GetSectorOnDisk(f_loffset);
                                             // The FAT32 size comes from TotalSectors times the
                                             // volume's own bytes-per-sector value.
                                             objCurPartitionMetaData.m_lTotalSizeInBytes = (long)pFAT32MetaData.TotalSectors * System.BitConverter.ToUInt16(pFAT32MetaData.BytesPerSector, 0);
@@ -419,7 +421,7 @@ namespace TORTEZA.PrinoVex.Recovery.HyperVEngine
                                             objCurPartitionMetaData = new PartitionMetaData();
                                             objCurPartitionMetaData.m_PARTITION_TYPE = tempType;
                                             objCurPartitionMetaData.m_lOffsetInBytes = f_loffset;
-                                            objCurPartitionMetaData.m_uiOffsetInSectors = (uint)(f_loffset / System.BitConverter.ToInt16(pFAT16MetaData.BytesPerSector, 0));
+                                            objCurPartitionMetaData.m_uiOffsetInSectors = p_bFixedVHDFileFlag ? (uint)(f_loffset / System.BitConverter.ToInt16(pFAT16MetaData.BytesPerSector, 0)) : m_objDynamicVHD.GetSectorOnDisk(f_loffset);
                                             // The 16-bit sector count is zero when the volume is
                                             // too large for it. In that case the 32-bit count is
                                             // used instead, so a 16-bit value of 0 paired with
